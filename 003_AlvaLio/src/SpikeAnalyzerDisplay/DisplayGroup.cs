@@ -1,0 +1,12 @@
+namespace AlvaLio.SpikeAnalyzerDisplay
+{
+    /// <summary>
+    /// Groups spike parameters by their kind of unit.
+    /// </summary>
+    public enum DisplayGroup
+    {
+        Time,
+        Frequency,
+        Number
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class SpikeCutoutDisplaySettings
+    {
+    }
+}

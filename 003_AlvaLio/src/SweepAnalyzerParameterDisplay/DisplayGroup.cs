@@ -1,0 +1,14 @@
+namespace AlvaLio.SweepAnalyzerParameterDisplay
+{
+    /// <summary>
+    /// Groups sweep parameters by their physical dimension.
+    /// </summary>
+    public enum DisplayGroup
+    {
+        Dimensionless,
+        Voltage,
+        Time,
+        VoltagePerTime,
+        VoltageMultipleTime
+    }
+}
