@@ -277,13 +277,13 @@ namespace CaldaNor
         {
             frequency = string.Empty;
 
-            // Negative values also take this branch and are printed in Hz.
-            if (f < 1000)
+            // Negative values, and values that kHz would give fractional digits (1500 Hz), are
+            // printed in Hz.
+            if (f < 1000 || (f < 1000000 && f % 1000 != 0))
                 frequency = f.ToString() + " Hz";
             else if (f >= 1000 && f < 1000000)
             {
-                // Integer division drops the remainder, so 1500 Hz is written as "1 kHz". Values
-                // of 1000000 Hz and above always fail.
+                // Values of 1000000 Hz and above always fail.
                 int fOut = f / 1000;
                 // kHz
                 frequency = fOut.ToString() + " kHz";

@@ -10,7 +10,7 @@ namespace CaldaNor
         /// be flagged. An empty source yields nothing, and the source is read only as results are
         /// consumed.
         /// </summary>
-        public static IEnumerable<Item<T>> WithIndex<T>(IEnumerable<T> enumerable)
+        public static IEnumerable<Item<T>> WithIndex<T>(this IEnumerable<T> enumerable)
         {
             Item<T> previous = null;
 

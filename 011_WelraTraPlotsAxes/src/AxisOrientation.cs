@@ -1,0 +1,11 @@
+namespace WelraTra.Plots.Axes
+{
+    /// <summary>
+    /// Direction in which an axis runs.
+    /// </summary>
+    public enum AxisOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}
