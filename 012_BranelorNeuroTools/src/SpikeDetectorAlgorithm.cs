@@ -281,7 +281,7 @@ namespace Branelor.NeuroTools
         private RingBuffer<int> buffer;
 
         private double channelDataBaselineMean = 0;
-        private double channelDataBaselineStdDev = 0;
+        private double channelDataBaselineStdDev = double.MaxValue;
 
         private int thresholdUpwards;
         private int thresholdDownwards;
@@ -344,7 +344,7 @@ namespace Branelor.NeuroTools
                 estimateThresholds = true;
 
                 channelDataBaselineMean = 0;
-                channelDataBaselineStdDev = 0;
+                channelDataBaselineStdDev = double.MaxValue;
             }
         }
 

@@ -67,8 +67,8 @@ namespace Branelor.MeaConfigurations
                 {
                     // IDs are parsed as hex, so "0x0001" and "1" both match; a value over FFFF
                     // throws OverflowException, which is not caught here.
-                    var vid = Convert.ToUInt16(device.Element("VendorID").Value, 16);
-                    var pid = Convert.ToUInt16(device.Element("ProductID").Value, 16);
+                    var vid = System.Convert.ToUInt16(device.Element("VendorID").Value, 16);
+                    var pid = System.Convert.ToUInt16(device.Element("ProductID").Value, 16);
                     if (vid == deviceID.VendorID && pid == deviceID.ProductID)
                     {
                         // Every matching device entry overwrites this value, and each connector
@@ -265,6 +265,31 @@ namespace Branelor.MeaConfigurations
                     break;
             }
             return ((IsHSConnector(deviceID.PropDeviceConfig.AdapterType)) && (connector == adapterConnector)) || (!IsHSConnector(deviceID.PropDeviceConfig.AdapterType));
+        }
+
+        /// <summary>
+        /// Whether the device loads layouts for this connector: for 256-channel devices only the
+        /// connector of their adapter type, as Load does.
+        /// </summary>
+        public static bool Exists(DeviceID deviceID, string connector)
+        {
+            return IsMea2_256_Connector(deviceID, connector);
+        }
+
+        /// <summary>
+        /// The channel count Load registers for this connector when the file gives nrChannels.
+        /// </summary>
+        public static int GetConnectorNumberOfChannels(DeviceID deviceID, string connector, int nrChannels)
+        {
+            return amountOfChannels(deviceID, connector, deviceID.IsMea21_256Device() ? 256 : nrChannels);
+        }
+
+        /// <summary>
+        /// A headstage adapter accepts only the connector named after it, as Load does.
+        /// </summary>
+        public static bool AcceptHeadstageFirst(DeviceID deviceID, string connector)
+        {
+            return ConnectorOK(deviceID, connector);
         }
 
         /// <summary>

@@ -63,9 +63,9 @@ namespace Branelor.MeaConfigurations
 
                 // IDs are stored as hexadecimal text, so "1A2B" parses to 0x1A2B; values above
                 // FFFF overflow and fail the read.
-                vendorID = Convert.ToUInt16(el.Element("Custom").Element("VendorID").Value, 16);
-                productID = Convert.ToUInt16(el.Element("Custom").Element("ProductID").Value, 16);
-                bcdDevice = Convert.ToUInt16(el.Element("Custom").Element("BCDDevice").Value, 16);
+                vendorID = System.Convert.ToUInt16(el.Element("Custom").Element("VendorID").Value, 16);
+                productID = System.Convert.ToUInt16(el.Element("Custom").Element("ProductID").Value, 16);
+                bcdDevice = System.Convert.ToUInt16(el.Element("Custom").Element("BCDDevice").Value, 16);
                 AdapterType = PropertyDeviceConfig.GetAdapterTypeFromString(el.Element("Custom").Element("AdapterType").Value);
 
                 maxParallelMeaConnectors = int.Parse(el.Element("Custom").Element("MaxParallelMEAConnectors").Value);

@@ -1,0 +1,72 @@
+using AlvaLio.Common;
+using AlvaLio.SweepsDisplay;
+using AlvaLio.WpfHelper.ChartCustomization;
+using Xunit;
+
+namespace Tests
+{
+    public class DisplaySettingsTests
+    {
+        [Fact]
+        public void VoltageIntervalStepsWithinItsBounds()
+        {
+            var interval = new VoltageResolutionInterval(1000);
+            interval.Increment();
+            Assert.Equal(2000, interval.ActualValueInMicroVolt);
+            Assert.Equal("mV", interval.ActualUnit);
+
+            interval.Decrement();
+            interval.Decrement();
+            Assert.Equal("±500 µV", interval.ActualDescription);
+
+            var top = new VoltageResolutionInterval(5000000);
+            top.Increment();
+            Assert.Equal(5000000, top.ActualValueInMicroVolt);
+            Assert.False(top.HasSuccessor);
+
+            Assert.Equal(100, new VoltageResolutionInterval(123).ActualValueInMicroVolt);
+        }
+
+        [Fact]
+        public void VoltageLabelsFollowTheIntervalUnit()
+        {
+            var interval = new AlvaLio.VoltageResolutionInterval(2000);
+            var formatter = new VoltageAxisLabelFormatter(interval);
+
+            Assert.Equal("2.5", formatter.FormatLabel(2500.0));
+
+            interval.ActualValueInMicroVolt = 100;
+            Assert.Equal("2500", formatter.FormatCursorLabel(2500.0));
+        }
+
+        [Fact]
+        public void TimeIntervalDescriptionParsesUnits()
+        {
+            var interval = new SmallTimeResolutionInterval();
+
+            interval.ActualDescription = "0,1 s";
+            Assert.Equal("100 ms", interval.ActualDescription);
+
+            interval.ActualDescription = "7 ms";
+            Assert.Equal("100 ms", interval.ActualDescription);
+        }
+
+        [Fact]
+        public void SettingsRoundTripThroughXml()
+        {
+            var settings = new SweepsDisplaySettings { OverlayNumber = 4 };
+            settings.SetDefaultValuesIfNull();
+            settings.ZoomVoltageResolutionInterval.ActualValueInMicroVolt = 20000;
+            settings.ZoomTimeResolutionInterval.ActualDescription = "200 ms";
+
+            Assert.True(SweepsDisplaySettings.FromXmlString(settings.GetXmlString(), out var read).IsOK());
+            Assert.Equal(4, read.OverlayNumber);
+            Assert.Equal(20000, read.ZoomVoltageResolutionInterval.ActualValueInMicroVolt);
+            Assert.Equal("200 ms", read.ZoomTimeResolutionInterval.ActualDescription);
+
+            string withoutOverlay = System.Text.RegularExpressions.Regex.Replace(settings.GetXmlString(), "<OverlayNumber>.*</OverlayNumber>", "");
+            Assert.True(SweepsDisplaySettings.FromXmlString(withoutOverlay, out var old).IsOK());
+            Assert.Equal(1, old.OverlayNumber);
+        }
+    }
+}
