@@ -13,7 +13,6 @@ using WpfTools.MVVM;
 using AlvaLio.Common;
 using AlvaLio.WpfHelper.ChartCustomization;
 using SciChart.Charting.Model;
-using BranelorSDK.Core.Utilities;
 using YAXLib;
 
 namespace AlvaLio

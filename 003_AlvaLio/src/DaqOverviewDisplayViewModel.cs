@@ -7,7 +7,6 @@ using AlvaLio.Common;
 using SciChart.Data.Model;
 using WpfTools.MVVM;
 using Branelor.DataStream;
-using WelraTra.Plots.Series;
 using Branelor.MeaConfigurations;
 using Branelor.DeviceTools;
 

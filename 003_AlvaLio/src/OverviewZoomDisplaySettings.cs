@@ -24,11 +24,11 @@ namespace AlvaLio
 
     public TimeResolutionInterval OverviewDisplayTimeResolutionInterval { get; set; }
 
-    public Common.VoltageResolutionInterval OverviewDisplayVoltageResolutionInterval { get; set; }
+    public VoltageResolutionInterval OverviewDisplayVoltageResolutionInterval { get; set; }
 
     public TimeResolutionInterval ZoomDisplayTimeResolutionInterval { get; set; }
 
-    public Common.VoltageResolutionInterval ZoomDisplayVoltageResolutionInterval { get; set; }
+    public VoltageResolutionInterval ZoomDisplayVoltageResolutionInterval { get; set; }
 
     #endregion
 
@@ -55,7 +55,7 @@ namespace AlvaLio
 
       if (OverviewDisplayVoltageResolutionInterval == null)
       {
-        OverviewDisplayVoltageResolutionInterval = new Common.VoltageResolutionInterval();
+        OverviewDisplayVoltageResolutionInterval = new VoltageResolutionInterval();
       }
 
       if (ZoomDisplayTimeResolutionInterval == null)
@@ -65,7 +65,7 @@ namespace AlvaLio
 
       if (ZoomDisplayVoltageResolutionInterval == null)
       {
-        ZoomDisplayVoltageResolutionInterval = new Common.VoltageResolutionInterval();
+        ZoomDisplayVoltageResolutionInterval = new VoltageResolutionInterval();
       }
     }
 
@@ -83,7 +83,7 @@ namespace AlvaLio
 
       if (OverviewDisplayVoltageResolutionInterval == null)
       {
-        OverviewDisplayVoltageResolutionInterval = new Common.VoltageResolutionInterval();
+        OverviewDisplayVoltageResolutionInterval = new VoltageResolutionInterval();
       }
 
       if (ZoomDisplayTimeResolutionInterval == null)
@@ -93,7 +93,7 @@ namespace AlvaLio
 
       if (ZoomDisplayVoltageResolutionInterval == null)
       {
-        ZoomDisplayVoltageResolutionInterval = new Common.VoltageResolutionInterval();
+        ZoomDisplayVoltageResolutionInterval = new VoltageResolutionInterval();
       }
     }
 

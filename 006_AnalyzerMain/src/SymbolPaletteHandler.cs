@@ -145,7 +145,7 @@ namespace AnalyzerMain
         /// <summary>
         /// Explorer names resolve to icons in the ExplorerPlugins assembly and offline analysis
         /// names to MellaNo. Any other name gets the base default image. For
-        /// "SpikeExplorer" the path is EvraNo/Resources/Images/EvraNoIcon.png
+        /// "SpikeExplorer" the path is BranelorSpikeExplorer/Resources/Images/BranelorSpikeExplorerIcon.png
         /// inside ExplorerPlugins.
         /// </summary>
         public override System.Uri GetInstrumentImageUri(IBranelorExtensionMetadata metaData)

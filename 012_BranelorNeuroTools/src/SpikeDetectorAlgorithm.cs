@@ -605,8 +605,8 @@ namespace Branelor.NeuroTools
 
         /// <summary>
         /// Returns the sample indices where the signal crosses an enabled threshold between i-1 and
-        /// i. After a hit, the deadWindow samples that follow are skipped, and because the loop
-        /// also increments, the next index checked is hit + deadWindow + 1.
+        /// i. After a hit, the next index checked is hit + deadWindow, as when the dead time
+        /// carries over into the next chunk (nextDetectionTimeStamp).
         /// </summary>
         private List<int> DetectThresholdExceedance(
                 int[] data,
@@ -648,7 +648,7 @@ namespace Branelor.NeuroTools
                 if (CrossingThreshold(data[i - 1], data[i]))
                 {
                     discoveredSpikePositions.Add(i);
-                    i += deadWindow;
+                    i += deadWindow - 1;
                 }
             }
 
@@ -686,7 +686,7 @@ namespace Branelor.NeuroTools
                 if (CrossingSlope(i, slopeAmplitudeThreshold))
                 {
                     discoveredSpikePositions.Add(i);
-                    i += deadWindow;
+                    i += deadWindow - 1;
                 }
             }
 

@@ -38,12 +38,15 @@ namespace Branelor.DataStream
     }
 
     /// <summary>
-    /// Sample rate (Hz) and conversion factor of the AD values of a sampled stream.
+    /// Sample rate (Hz) and conversion factor of the AD values of a sampled stream, and the voltage
+    /// range of its amplifier (0 to 0 when unknown).
     /// </summary>
     public class PhysicalUnitInfoHandler
     {
         public decimal SampleRate { get; set; }
         public decimal ConversionFactor { get; set; }
+        public decimal VoltageRangeMinimumInMicroVolt { get; set; }
+        public decimal VoltageRangeMaximumInMicroVolt { get; set; }
 
         public decimal GetSampleRate()
         {

@@ -16,6 +16,7 @@ namespace ExplorerPlugins.Common
     public event System.Action<System.EventArgs> EvtDisconnectInstrumentsFromExplorer;
     public abstract bool DispatcherIsNull();
     public abstract bool ReaderIsNull();
+    public bool IsFileOpen => this.reader != null;
     public abstract (BranelorSDK.Core.Streams.EnStreamType, BranelorSDK.Core.Streams.EnStreamSpecificType) GetSelectedStreamType();
     public abstract (BranelorSDK.Core.Streams.EnStreamType, BranelorSDK.Core.Streams.EnStreamSpecificType) GetSelectedTriggerStreamType();
     /// <summary>

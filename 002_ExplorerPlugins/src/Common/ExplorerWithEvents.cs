@@ -1,5 +1,4 @@
 using LiEvent;
-using BranelorWpfToolBox;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +8,6 @@ using CaldaNor;
 using CampdenDataHandling;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using Branelor.NeuroPlatformExplorer.BRANELORDataInterface;
 using static AlvaLio.EventExplorerDisplay.EventPlotInfos;
 using Branelor.DataStream;
 using EventPlotInfos = AlvaLio.EventExplorerDisplay.EventPlotInfos;
@@ -387,7 +385,7 @@ namespace ExplorerPlugins.Common
                                             // SMART marker times are multiplied by 1000 to match
                                             // recording time units, e.g. a start of 2500 becomes
                                             // 2500000.
-                                            EventCoordinate evCoord = new EventCoordinate(marker.StartTime * 1000, (marker.StartTime * 1000) + (marker.Duration * 1000));
+                                            EventCoordinate evCoord = new EventCoordinate(marker.StartTime * 1000L, (marker.StartTime * 1000L) + (marker.Duration * 1000L));
                                             eventIntervals.Add(evCoord);
                                         }
 

@@ -2,7 +2,6 @@ namespace ExplorerPlugins.Common
 {
   using Branelor.DataInterface;
   using AlvaLio.EventExplorerDisplay;
-  using AlvaLio.EventExplorerDisplay.EventPlotInfos;
   using BranelorUserControls;
   using BranelorUserControls.MeaLayoutDisplay;
   using Panlab;

@@ -174,12 +174,12 @@ namespace ExplorerPlugins.EvraNo
         #region ICollectExperimentalInformation
 
         /// <inheritdoc />
-        public override (EnStreamType strechamType, EnStreamSpecificType specificStreamType) GetSelectedStreamType()
+        public override (EnStreamType, EnStreamSpecificType) GetSelectedStreamType()
         {
             return (EnStreamType.Cutout, EnStreamSpecificType.Any);
         }
 
-        public override (EnStreamType strechamType, EnStreamSpecificType specificStreamType) GetSelectedTriggerStreamType()
+        public override (EnStreamType, EnStreamSpecificType) GetSelectedTriggerStreamType()
         {
             return (EnStreamType.Events, EnStreamSpecificType.Any);
         }
@@ -2021,7 +2021,7 @@ namespace ExplorerPlugins.EvraNo
                 // exporting skips the Dispose call.
                 using (StreamWriter streamWriter = new StreamWriter(fileName))
                 {
-                    ResultTuple result = await ExportHandler.ExportAsync(streamWriter, exportSettings, timestampSources);
+                    ResultTuple result = await ExportHandler.ExportFiles(streamWriter, exportSettings, timestampSources);
                     if (!result.IsOK())
                     {
                         StandardMessageBoxes.DisplayStandardErrorMessage(result.Message);
@@ -2035,21 +2035,21 @@ namespace ExplorerPlugins.EvraNo
         private List<ITimestampProvider> GetAvailableTimestampSources(ExportSettings settings, IJobQueue jobQueue)
         {
             //event timestamps of the event plots
-            List<ITimestampProvider> eventTSOut = ExportHandler.ConvertTimestampsToProvider(ViewModel.ExplorerEventsViewModel.EventPlotItems.Select(e => new EventDataWrapper(e)), settings);
+            List<ITimestampProvider> eventTSOut = ExportHandler.GetTimeStampProvidersgForEventDisplays(ViewModel.ExplorerEventsViewModel.EventPlotItems.Select(e => new EventDataWrapper(e)), settings);
 
             // Export uses the real timestamp stream, or falls back to cutouts converted to
             // timestamps, never both.
             if (selectedTimestampSettings != null)
             {
                 //all timestamp sources
-                List<ITimestampProvider> tsp = ExportHandler.ConvertTimestampsToProvider(jobQueue, new StreamSettingsWrapper(this.selectedTimestampSettings));
+                List<ITimestampProvider> tsp = ExportHandler.GetTimeStampProvidersForSpikeStreams(jobQueue, new StreamSettingsWrapper(this.selectedTimestampSettings));
                 eventTSOut.AddRange(tsp);
                 return eventTSOut;
             }
 
             if (selectedCutoutSettings != null)
             {
-                List<ITimestampProvider> tsp = ExportHandler.ConvertCutoutsToProvider(jobQueue, new StreamSettingsWrapper(this.selectedCutoutSettings));
+                List<ITimestampProvider> tsp = ExportHandler.GetTimeStampProvidersForWaveformStreams(jobQueue, new StreamSettingsWrapper(this.selectedCutoutSettings));
                 eventTSOut.AddRange(tsp);
                 return eventTSOut;
             }

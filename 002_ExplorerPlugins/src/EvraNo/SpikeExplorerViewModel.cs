@@ -418,11 +418,11 @@ namespace ExplorerPlugins.EvraNo
         {
             var dlgVm = sender as DlgExportViewModel;
             // Open progress spinner dialog
-            dlgVm?.OpenProgressSpinner();
+            dlgVm?.ShowMessageExporting();
             // Execute the following in the background so that UI update in Spinner is possible
             await Task.Run(() => ((SpikeExplorer)this.dataExplorer).ExportAsync(e.FileName, e.ExportSettings));
             // Close progress spinner dialog
-            dlgVm?.CloseProgressSpinner();
+            dlgVm?.HideMessageExporting();
         }
 
         private bool CmdEventExportCanDo(object args)
@@ -524,8 +524,8 @@ namespace ExplorerPlugins.EvraNo
                     if (SettingsFileInfo.GetSettingsFileInfoForFileList(fileName, this.dataExplorerSettings.PathToConfigFiles, out var newSettingsFileInfo, true).IsOK())
                     {
                         var newStreamInfos = CreateFileStreamInfos(newSettingsFileInfo.StreamIDs);
-                        var newTriggerStreamInfos = GetStreamInfosFromStreamIDs(newSettingsFileInfo.StreamIDs);
-                        // A file is accepted only if it has at least one spike or burst stream.
+                        var newTriggerStreamInfos = ExplorerViewModelBase.GetFileStreamInfosForDataSources(newSettingsFileInfo.StreamIDs);
+                        // A file is accepted only if it has at least one spike cutout or timestamp stream.
                         if (newStreamInfos.Count == 0)
                         {
                             MessageBox.Show("Could not open file " + fileName + ". No compatible stream found");
@@ -1175,10 +1175,9 @@ namespace ExplorerPlugins.EvraNo
         private void InitializeSpikeExplorerDisplay(SpikeExplorerDisplaySettings displaySettings)
         {
             explorerDisplayVm = new SpikeExplorerDisplayViewModel(displaySettings);
-            // The explore interval is sent as absolute bounds [offset, offset + interval] in
-            // seconds. For example, offset 10 and interval 5 give 10 to 15. CmdExploreDo uses the
-            // same form.
-            dataExplorer.SetExploreInterval(SpikeExplorerDisplayVm.TimeOffsetInSec, SpikeExplorerDisplayVm.TimeIntervalInSec + SpikeExplorerDisplayVm.TimeOffsetInSec);
+            // The explore interval is sent as offset and length in seconds; for example, offset 10
+            // and interval 5 explore 10 to 15.
+            dataExplorer.SetExploreInterval(SpikeExplorerDisplayVm.TimeOffsetInSec, SpikeExplorerDisplayVm.TimeIntervalInSec);
 
             SpikeExplorerDisplayVm.EvtNewXAxisPosition += SpikeExplorerDisplayUI_OnNewXAxisPosition;
 
@@ -1230,9 +1229,8 @@ namespace ExplorerPlugins.EvraNo
         public void SetPanlabActive(bool panlabActive)
         {
             isPanlabActive = panlabActive;
-            // The notification uses the name "isPanlabEnabled", but the field changed here is
-            // isPanlabActive.
-            OnChanged("isPanlabEnabled");
+            // IsPanlabEnabled depends on isPanlabActive, so its change is raised.
+            OnChanged(nameof(IsPanlabEnabled));
         }
 
         /// <summary>
@@ -1285,17 +1283,17 @@ namespace ExplorerPlugins.EvraNo
         public static List<ExtendedFileStreamInfo> CreateFileStreamInfos(List<StreamID> streamIDs)
         {
             var fileStreamInfos = new List<ExtendedFileStreamInfo>();
-            // Only streams whose general and specific types are both spike, or both burst, are
-            // kept. Every other stream is dropped here, so the switch below only ever sees the
-            // spike or burst specific types.
-            foreach (var streamID in streamIDs.Where(x => (x.StreamType == EnStreamType.eSpikeStream && x.SpecificType == EnStreamSpecificType.eSpikeStream) ||
-                                                          (x.StreamType == EnStreamType.eBurstStream && x.SpecificType == EnStreamSpecificType.eBurstStream)).ToList())
+            // Only spike cutout streams and spike timestamp streams (the types the spike explorer
+            // reads and sends) are kept. Every other stream is dropped here, so the switch below
+            // only ever sees these two specific types.
+            foreach (var streamID in streamIDs.Where(x => (x.StreamType == EnStreamType.Cutout && x.SpecificType == EnStreamSpecificType.ExtractedCutout) ||
+                                                          (x.StreamType == EnStreamType.Timestamp && x.SpecificType == EnStreamSpecificType.RelativeSpikes)).ToList())
             {
                 var description = $"{streamID.SourceInstrumentID.DisplayName} {streamID.SourceInstrumentID.Instance}";
 
-                // Spike and burst streams from the same source instrument are merged into one
-                // entry. The spike stream goes into StreamID and the burst stream into
-                // SecondStreamID. The instrument can match on either slot, because whichever
+                // Cutout and timestamp streams from the same source instrument are merged into one
+                // entry. The cutout stream goes into StreamID and the timestamp stream into
+                // SecondStreamID, as SpikeExplorer.OpenFile takes them. The instrument can match on either slot, because whichever
                 // stream type arrives first creates the entry.
                 var fileStreamInfosForInstrument = fileStreamInfos.Where(b => b.StreamID?.SourceInstrumentID.Equals(streamID.SourceInstrumentID) == true ||
                                                                               (b.SecondStreamID?.SourceInstrumentID.Equals(streamID.SourceInstrumentID) == true)).ToList();
@@ -1311,10 +1309,10 @@ namespace ExplorerPlugins.EvraNo
 
                 switch (streamID.SpecificType)
                 {
-                    case EnStreamSpecificType.eSpikeStream:
+                    case EnStreamSpecificType.ExtractedCutout:
                         extendedFileStreamInfo.StreamID = streamID;
                         break;
-                    case EnStreamSpecificType.eBurstStream:
+                    case EnStreamSpecificType.RelativeSpikes:
                         extendedFileStreamInfo.SecondStreamID = streamID;
                         break;
                     default: 
@@ -1328,7 +1326,7 @@ namespace ExplorerPlugins.EvraNo
                     continue;
                 }
 
-                // If an instrument has no spike stream, its entry is still added with a null
+                // If an instrument has no cutout stream, its entry is still added with a null
                 // StreamID and only SecondStreamID set.
                 fileStreamInfos.Add(extendedFileStreamInfo);
             }

@@ -149,12 +149,12 @@ namespace ExplorerPlugins.SyreNor
         {
             this.sweepExplorerViewModel.UserDefinedInstrumentName = this.UserDefinedInstrumentName;
         }
-        public override (EnStreamType StreamType, EnStreamSpecificType SpecificType) GetSelectedStreamType()
+        public override (EnStreamType, EnStreamSpecificType) GetSelectedStreamType()
         {
             return (EnStreamType.MC_Segment, EnStreamSpecificType.MC_RawData_Sweep);
         }
 
-        public override (EnStreamType StreamType, EnStreamSpecificType SpecificType) GetSelectedTriggerStreamType()
+        public override (EnStreamType, EnStreamSpecificType) GetSelectedTriggerStreamType()
         {
             return (EnStreamType.MC_Event, EnStreamSpecificType.MC_Event_Trigger);
         }

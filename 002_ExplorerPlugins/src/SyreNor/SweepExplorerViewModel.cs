@@ -467,7 +467,7 @@ namespace ExplorerPlugins.SyreNor
           if (SettingsFileInfo.GetSettingsFileInfoForFileList(dataFile, this.sweepExplorerSettings.PathToConfigFiles, out var settingsFileInfo, true).IsOK())
           {
             var selectedFileStreamInfos = CreateFileStreamInfos(settingsFileInfo.StreamIDs);
-            var triggerEventFileStreamInfos = ExplorerViewModelBase.CreateTriggerEventFileStreamInfos(settingsFileInfo.StreamIDs);
+            var triggerEventFileStreamInfos = ExplorerViewModelBase.GetFileStreamInfosForDataSources(settingsFileInfo.StreamIDs);
             if (selectedFileStreamInfos.Count == 0)
             {
               MessageBox.Show("Could not open file " + dataFile + ". No compatible stream found");

@@ -419,9 +419,9 @@ namespace ExplorerPlugins.ValreMex
             // Handlers subscribed to the old instance are not carried over.
             explorerDisplayVm = new ExplorerDataDisplayViewModel(explorerDataDisplaySettings);
 
-            // The end of the interval is offset + interval. For example, offset 2 s and interval 5
-            // s give the range 2 s to 7 s.
-            dataExplorer.SetExploreInterval(ExplorerDataDisplayVm.TimeOffsetInSec, ExplorerDataDisplayVm.TimeIntervalInSec + ExplorerDataDisplayVm.TimeOffsetInSec);
+            // The explore interval is sent as offset and length; for example, offset 2 s and
+            // interval 5 s give the range 2 s to 7 s.
+            dataExplorer.SetExploreInterval(ExplorerDataDisplayVm.TimeOffsetInSec, ExplorerDataDisplayVm.TimeIntervalInSec);
 
             // Every axis move updates the reader position and the event cursor. The cursor
             // position is the left edge multiplied by 1000, for example 1.5 becomes 1500. With
@@ -1202,7 +1202,7 @@ namespace ExplorerPlugins.ValreMex
         public void SetPanlabActive(bool panlabActive)
         {
             isPanlabActive = panlabActive;
-            OnChanged("isPanlabEnabled");
+            OnChanged(nameof(IsPanlabEnabled));
         }
 
         public void SetDuration(long startTimeInMicroSeconds, long durationInMicroSeconds)

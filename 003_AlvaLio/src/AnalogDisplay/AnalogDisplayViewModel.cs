@@ -1,7 +1,6 @@
 using Branelor.DataStream;
 using Branelor.MeaConfigurations;
 using AlvaLio.Common;
-using AlvaLio.WpfHelper.Chart;
 using AlvaLio.WpfHelper.ChartCustomization;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
@@ -11,7 +10,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using WpfTools.Logging;
 using WpfTools.MVVM;
 
 namespace AlvaLio.AnalogDisplay

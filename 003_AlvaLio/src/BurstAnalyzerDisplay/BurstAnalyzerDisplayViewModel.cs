@@ -195,10 +195,10 @@ namespace AlvaLio.BurstAnalyzerDisplay
         {
             lock (testLock)
             {
-                BurstAnalyzerZoomDisplayViewModel.ClearData();
-                BurstAnalyzerZoomDisplayViewModel.SetSpikeData(burstTraceViewModel.SpikeEventData.XValues,burstTraceViewModel.SpikeEventData.YValues);
-                BurstAnalyzerZoomDisplayViewModel.SetBurstData(burstTraceViewModel.BurstEventData.XValues,burstTraceViewModel.BurstEventData.YValues);
-                BurstAnalyzerZoomDisplayViewModel.SetNetworkBurstData(burstTraceViewModel.NetworkBurstEventData.XValues,burstTraceViewModel.NetworkBurstEventData.YValues);
+                BurstAnalyzerZoomDisplayViewModel.ResetAllData();
+                BurstAnalyzerZoomDisplayViewModel.ReactOnSpikeEvents(burstTraceViewModel.SpikeEventData.XValues,burstTraceViewModel.SpikeEventData.YValues);
+                BurstAnalyzerZoomDisplayViewModel.ReactOnBurstEvents(burstTraceViewModel.BurstEventData.XValues,burstTraceViewModel.BurstEventData.YValues);
+                BurstAnalyzerZoomDisplayViewModel.ReactOnNetworkBurstEvents(burstTraceViewModel.NetworkBurstEventData.XValues,burstTraceViewModel.NetworkBurstEventData.YValues);
             }
         }
 
@@ -206,7 +206,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
         {
             lock (testLock)
             {
-                BurstAnalyzerOverviewDisplayViewModel.AppendSpikeData(hwid, timeStamps);
+                BurstAnalyzerOverviewDisplayViewModel.AppendDataToDisplay(hwid, timeStamps);
                 
                 // Timestamps are in microseconds and chart X values in seconds, e.g. 2500000
                 // becomes 2.5. Only batches newer than the last plotted spike are appended, so
@@ -216,7 +216,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
                     (BurstAnalyzerZoomDisplayViewModel.SpikeEventData.XValues.Count == 0 || timeStamps.First().Timestamp / 1E6 >
                          BurstAnalyzerZoomDisplayViewModel.SpikeEventData.XValues.Last()))
                 {
-                    BurstAnalyzerZoomDisplayViewModel.AppendSpikeData(timeStamps);
+                    BurstAnalyzerZoomDisplayViewModel.ReactOnSpikeEvents(timeStamps);
                 }
             }
         }
@@ -232,7 +232,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
                 if (BurstAnalyzerZoomDisplayViewModel.DisplayIdent != null && BurstAnalyzerZoomDisplayViewModel.DisplayIdent.HardwareID == hwid &&
                     (BurstAnalyzerZoomDisplayViewModel.BurstEventData.XValues.Count == 0 || (timestamp + duration) / 1E6 > BurstAnalyzerZoomDisplayViewModel.EndOfLastBurst))
                 {
-                    BurstAnalyzerZoomDisplayViewModel.AppendBurstData(timestamp, duration, startBurst);
+                    BurstAnalyzerZoomDisplayViewModel.InsertNextBurst(timestamp, duration, startBurst);
                 }
             }
         }
@@ -248,7 +248,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
                 if (BurstAnalyzerZoomDisplayViewModel.DisplayIdent != null && selectedArrayIndex == arrayIndexOfNetworkBurst &&
                     (BurstAnalyzerZoomDisplayViewModel.NetworkBurstEventData.XValues.Count == 0 || (timestamp + duration) / 1E6 > BurstAnalyzerZoomDisplayViewModel.EndOfLastNetworkBurst))
                 {
-                    BurstAnalyzerZoomDisplayViewModel.AppendNetworkBurstData(timestamp, duration);
+                    BurstAnalyzerZoomDisplayViewModel.InsertNextNetworkBurst(timestamp, duration);
                 }
             }
         }
@@ -267,7 +267,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
                     return;
                 if (BurstAnalyzerZoomDisplayViewModel.DisplayIdent.HardwareID == hwid)
                 {
-                    BurstAnalyzerZoomDisplayViewModel.ClearData();
+                    BurstAnalyzerZoomDisplayViewModel.ResetAllData();
                 }
             }
         }
@@ -280,7 +280,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
             lock (testLock)
             {
                 BurstAnalyzerOverviewDisplayViewModel.ClearAllData();
-                BurstAnalyzerZoomDisplayViewModel.ClearData();
+                BurstAnalyzerZoomDisplayViewModel.ResetAllData();
             }
         }
 
@@ -320,7 +320,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
                 }
                 // When the channel does not exist in the new layout, the zoom chart is emptied and
                 // hidden.
-                BurstAnalyzerZoomDisplayViewModel.ClearData();
+                BurstAnalyzerZoomDisplayViewModel.ResetAllData();
                 BurstAnalyzerZoomDisplayViewModel.DisplayIdent = null;
                 BurstAnalyzerZoomDisplayViewModel.DisplayName=String.Empty;
                 BurstAnalyzerZoomDisplayViewModel.Visibility = Visibility.Collapsed;

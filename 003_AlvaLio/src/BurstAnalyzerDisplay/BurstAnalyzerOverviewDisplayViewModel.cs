@@ -208,7 +208,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
             {
                 foreach (BurstTraceDisplayViewModel vm in this.idxChannelIdToDisplayVM[hwid])
                 {
-                    vm.AppendBurstData(meaTimestamps);
+                    vm.ReactOnSpikeEvents(meaTimestamps);
                 }
             }
         }
@@ -229,7 +229,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
             {
                 foreach (BurstTraceDisplayViewModel vm in this.idxChannelIdToDisplayVM[hwid])
                 {
-                    vm.AppendBurstData(timestamp, duration, startBurst);
+                    vm.InsertNextBurst(timestamp, duration, startBurst);
                 }
             }
         }
@@ -252,7 +252,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
                     continue;
                 }
 
-                burstAnalyzerDisplayItem.AppendNetworkBurstData(timestamp, duration);
+                burstAnalyzerDisplayItem.InsertNextNetworkBurst(timestamp, duration);
             }
         }
 
@@ -266,7 +266,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
             {
                 foreach (BurstTraceDisplayViewModel vm in this.idxChannelIdToDisplayVM[hwid])
                 {
-                    vm.ClearData();
+                    vm.ResetAllData();
                 }
             }
         }
@@ -280,7 +280,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
             {
                 foreach (BurstTraceDisplayViewModel vm in keyValuePair.Value)
                 {
-                    vm.ClearData();
+                    vm.ResetAllData();
                 }
             }
         }
@@ -507,7 +507,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
                 {
                     // Passes the window in seconds together with the raw maximum timestamp, which
                     // is in microseconds given the 1e6 divisor.
-                    vm.ApplyTimeAxisChanges(from, internalMaxTimestamp, this.MaxTimestamp);
+                    vm.ReactOnZoomExtentChanged(from, internalMaxTimestamp, this.MaxTimestamp);
                 }
             }
         }

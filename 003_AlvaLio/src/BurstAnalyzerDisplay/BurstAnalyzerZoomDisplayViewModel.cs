@@ -157,7 +157,7 @@ namespace AlvaLio.BurstAnalyzerDisplay
             // at 0. Example: 3 s max with a 5 s window gives 0 to 5.
             double from = internalMaxTimestamp > this.timeResolutionInterval.ActualValueInSecondsD ? internalMaxTimestamp - this.timeResolutionInterval.ActualValueInSecondsD : 0;
 
-            this.ApplyTimeAxisChanges(from, internalMaxTimestamp, this.MaxTimestamp);
+            this.ReactOnZoomExtentChanged(from, internalMaxTimestamp, this.MaxTimestamp);
         }
 
         /// <summary>

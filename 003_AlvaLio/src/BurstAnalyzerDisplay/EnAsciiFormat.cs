@@ -1,14 +1,10 @@
 using AlvaLio.Common;
-using AlvaLio.WpfHelper.Chart;
 using SciChart.Charting.Visuals;
 using SciChart.Core.Framework;
 using System.Windows;
 using System.Windows.Threading;
-using WpfTools.Logging;
 using WpfTools.MVVM;
 using Branelor.MeaConfigurations;
-using Branelor.Core;
-using WpfTools.WpfHelper;
 
 namespace AlvaLio.BurstAnalyzerDisplay
 {

@@ -648,7 +648,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
                  BurstAnalyzerParameterOverviewDisplayViewModel.AddParameterData (burstAnalyzerData);
 
                     if (BurstAnalyzerParameterZoomDisplayViewModel.DisplayIdent != null && BurstAnalyzerParameterZoomDisplayViewModel.DisplayIdent.HardwareID == burstAnalyzerData.Hwid)
-                        BurstAnalyzerParameterZoomDisplayViewModel.AppendParameterData(burstAnalyzerData);
+                        BurstAnalyzerParameterZoomDisplayViewModel.AddData(burstAnalyzerData);
                
             }
         }

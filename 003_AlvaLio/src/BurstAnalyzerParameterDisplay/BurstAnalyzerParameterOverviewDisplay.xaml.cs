@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using SciChart.Charting.Visuals;
-using SciChart.Charting.Visuals.Events;
 
 using AlvaLio.Common;
 

@@ -132,7 +132,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
         {
             if (idxChannelIdToDisplayVM.ContainsKey(analyzerData.Hwid))
                 foreach (var traceDisplayViewModel in idxChannelIdToDisplayVM[analyzerData.Hwid])
-                    traceDisplayViewModel.AddParameterData(analyzerData);
+                    traceDisplayViewModel.AddData(analyzerData);
         }
 
         public void SetTimeRange(double min, double max)
@@ -189,7 +189,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
             // The lower bound stays at zero until the data runs past one interval, so the window
             // never starts below zero.
             var minTime2Display = maxTime2Display > TimeResolutionInterval.ActualValueInSecondsD ? maxTime2Display - TimeResolutionInterval.ActualValueInSecondsD : 0;
-            foreach (var trace in idxChannelIdToDisplayVM) foreach (var traceDisplayViewModel in trace.Value) traceDisplayViewModel.SetXAxisRange(minTime2Display, maxTime2Display, MaxTimestamp);
+            foreach (var trace in idxChannelIdToDisplayVM) foreach (var traceDisplayViewModel in trace.Value) traceDisplayViewModel.SetChartDisplayRange(minTime2Display, maxTime2Display, MaxTimestamp);
         }
 
         public void SetXAxisRange(double from, double to)
@@ -317,7 +317,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
             var ls = GetAnalyzerViewModelsWithValidHWID();
             var firstViewModel = ls.First();
 
-            return firstViewModel.TimeRange;
+            return (IRange<double>)firstViewModel.TimeRange;
         }
 
         public IRange<double> GetNumberRange()
@@ -325,7 +325,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
             var ls = GetAnalyzerViewModelsWithValidHWID();
             var firstViewModel = ls.First();
 
-            return firstViewModel.CountRange;
+            return (IRange<double>)firstViewModel.CountRange;
         }
 
         public IRange<double> GetFrequencyRange()
@@ -333,7 +333,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
             var ls = GetAnalyzerViewModelsWithValidHWID();
             var firstViewModel = ls.First();
 
-            return firstViewModel.FrequencyRange;
+            return (IRange<double>)firstViewModel.FrequencyRange;
         }
 
         public IRange<double> GetTime2Range()
@@ -341,7 +341,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
             var ls = GetAnalyzerViewModelsWithValidHWID();
             var firstViewModel = ls.First();
 
-            return firstViewModel.Time2Range;
+            return (IRange<double>)firstViewModel.Time2Range;
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
         {
             RenderableSeriesViewModels = new ObservableCollection<IRenderableSeriesViewModel>();
 
-            foreach (var item in Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>())
+            foreach (var item in Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>().Distinct())
             {
                 var marker = new EllipsePointMarker {
                                                         Height = markerDiameter,
@@ -221,7 +221,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
 
         private void InternalAddData(BurstAnalyzerData burstAnalyzerData)
         {
-            foreach (var item in Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>())
+            foreach (var item in Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>().Distinct())
             {
                 // The timestamp is divided by 1,000,000 to give seconds on the shared X axis, e.g.
                 // 2,500,000 becomes 2.5. Every series gets the same X so X and Y counts stay
@@ -239,7 +239,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
 
         public virtual void SetParameters(List<EnBurstAnalyzerParameter> parameters)
         {
-            foreach (var item in Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>())
+            foreach (var item in Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>().Distinct())
             {
                 // Hides unselected parameters without removing their data, so re-selecting shows
                 // the history again.

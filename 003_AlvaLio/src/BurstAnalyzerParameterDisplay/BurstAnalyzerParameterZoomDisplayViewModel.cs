@@ -19,7 +19,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
     public class BurstAnalyzerParameterZoomDisplayViewModel : BurstAnalyzerParameterTraceDisplayViewModel
     {
         private List<EnBurstAnalyzerParameter> parameters;
-        private TimeAxisLabelFormatter xTimeAxisLabelFormatter;
+        private WpfHelper.ChartCustomization.TimeAxisLabelFormatter xTimeAxisLabelFormatter;
         private string timeAxisDescription;
         private ILabelProvider timeAxisLabelFormatter;
         private ILabelProvider numberAxisLabelFormatter;
@@ -33,8 +33,8 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
         public BurstAnalyzerParameterZoomDisplayViewModel(LongTimeResolutionInterval zoomDisplayTimeResolutionInterval, double markerDiameter = 4d)
             : base(markerDiameter)
         {
-            this.XTimeAxisLabelFormatter = new TimeAxisLabelFormatter {
-                TimeFormat = TimeAxisLabelFormatter.TimeFormatType.HoursMinutesSeconds
+            this.XTimeAxisLabelFormatter = new WpfHelper.ChartCustomization.TimeAxisLabelFormatter {
+                TimeFormat = WpfHelper.ChartCustomization.TimeAxisLabelFormatter.TimeFormatType.HoursMinutesSeconds
             };
 
             this.TimeResolutionInterval = zoomDisplayTimeResolutionInterval;
@@ -78,7 +78,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
             }
         }
 
-        public TimeAxisLabelFormatter XTimeAxisLabelFormatter
+        public WpfHelper.ChartCustomization.TimeAxisLabelFormatter XTimeAxisLabelFormatter
         {
             get
             {
@@ -225,13 +225,13 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
         /// <summary>
         /// These throw if read before SetParameters has assigned the list.
         /// </summary>
-        public bool IsTimeGroup => this.parameters.GetDisplayGroups().Contains(DisplayGroup.Time);
+        public bool IsTimeGroup => BurstAnalyzerDisplayGroupHelper.GetDisplayGroups(this.parameters).Contains(DisplayGroup.Time);
 
-        public bool IsCountGroup => this.parameters.GetDisplayGroups().Contains(DisplayGroup.Count);
+        public bool IsCountGroup => BurstAnalyzerDisplayGroupHelper.GetDisplayGroups(this.parameters).Contains(DisplayGroup.Count);
 
-        public bool IsFrequencyGroup => this.parameters.GetDisplayGroups().Contains(DisplayGroup.Frequency);
+        public bool IsFrequencyGroup => BurstAnalyzerDisplayGroupHelper.GetDisplayGroups(this.parameters).Contains(DisplayGroup.Frequency);
 
-        public bool IsTime2Group => this.parameters.GetDisplayGroups().Contains(DisplayGroup.Time2);
+        public bool IsTime2Group => BurstAnalyzerDisplayGroupHelper.GetDisplayGroups(this.parameters).Contains(DisplayGroup.Time2);
 
         public bool ZoomOffline
         {
@@ -300,7 +300,7 @@ namespace AlvaLio.BurstAnalyzerParameterDisplay
         /// </summary>
         private void InnerCopyData(ObservableCollection<IRenderableSeriesViewModel> renderableSeriesViewModels)
         {
-            foreach (var parameter in Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>())
+            foreach (var parameter in Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>().Distinct())
             {
                 for (var i = 0; i < renderableSeriesViewModels[(int)parameter].DataSeries.XValues.Count; i++)
                 {

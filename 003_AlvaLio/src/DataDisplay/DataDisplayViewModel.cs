@@ -3,8 +3,6 @@ using System.Linq;
 using AlvaLio.Common;
 using WelraTra;
 using WelraTra.Helper;
-using BranelorUserControls.Dialogs.Tools.FileIo;
-using BranelorUserControls.Dialogs.Tools.YaXmlSerialization;
 using CaldaNor;
 
 namespace AlvaLio.DataDisplay

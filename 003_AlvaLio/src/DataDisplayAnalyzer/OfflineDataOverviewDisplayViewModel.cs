@@ -319,7 +319,7 @@ namespace AlvaLio.DataDisplayAnalyzer
             // Throws if the layout has no valid channel; callers can check HasAnyValidViewModel
             // first. Any single display's range stands for all of them, because SetVoltageRange
             // sets them together.
-            return GetFilteredDisplayItems().First().VoltageRange;
+            return (IRange<double>)GetFilteredDisplayItems().First().VoltageRange;
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace AlvaLio.ExplorerDisplay
                 this.ExplorerAuxVoltageResolutionInterval = new VoltageResolutionInterval();
 
             if (this.ExplorerRangeVoltageResolutionInterval == null)
-                this.ExplorerRangeVoltageResolutionInterval = new VoltageResolutionInterval(mainParameterValue: 1000);
+                this.ExplorerRangeVoltageResolutionInterval = new VoltageResolutionInterval(voltageValueInMicrovolt: 1000);
         }
 
         public override void SetSettingsFromGivenSettings(AnalyzerOverviewZoomDisplaySettings analyzerOverviewZoomDisplaySettings)

@@ -202,7 +202,7 @@ namespace AlvaLio.ExplorerDisplay
             foreach (var tvm in idxChannelIdToDisplayInfoVM[hwid]) tvm.IsVisible = isVisible;
         }
 
-        public IRange<double> GetVoltageRange()
+        public IRange GetVoltageRange()
         {
             // First() throws when no valid channel exists; callers can check HasAnyValidViewModel
             // beforehand.

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Media;
-using AlvaLio.BasicTraceDisplay;
 using AlvaLio.Common;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;

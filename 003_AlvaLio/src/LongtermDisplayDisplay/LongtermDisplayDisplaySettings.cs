@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.ComponentModel.DataAnnotations;
 using CaldaNor;
 using AlvaLio.Common;
 using BranelorSDK.Core.Instruments.Accessories;

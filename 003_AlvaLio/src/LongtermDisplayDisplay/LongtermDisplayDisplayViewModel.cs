@@ -3,7 +3,6 @@ using Branelor.DataStream;
 using Branelor.MeaConfigurations;
 using AlvaLio.WpfHelper.ChartCustomization;
 using GalteLio;
-using BranelorSDK.Core.Instruments.Interaction;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Core.Framework;

@@ -297,7 +297,7 @@ namespace AlvaLio.LongtermDisplayDisplay
         /// </summary>
         public SciChart.Data.Model.IRange<double> GetVoltageRange()
         {
-            return this.GetValidViewModelList().First().VoltageRange;
+            return (IRange<double>)this.GetValidViewModelList().First().VoltageRange;
         }
 
         private List<LongtermTraceDisplayViewModel> GetValidViewModelList()

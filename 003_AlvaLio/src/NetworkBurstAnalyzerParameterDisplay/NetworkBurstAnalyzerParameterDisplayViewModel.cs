@@ -410,8 +410,8 @@ namespace AlvaLio.NetworkBurstAnalyzerParameterDisplay
                 // previous resolution objects.
                 networkBurstAnalyzerParameterZoomDisplayViewModel.TimeAxisLabelFormatter = new TimeAxisLabelFormatter(timeResolution);
                 networkBurstAnalyzerParameterZoomDisplayViewModel.NumberAxisLabelFormatter = new NumberAxisLabelFormatter(numberResolution);
-                networkBurstAnalyzerParameterZoomDisplayViewModel.FrequencyAxisLabelFormatter = new BurstAnalyzerParameterDisplay.FrequencyAxisLabelFormatter(frequencyResolution);
-                networkBurstAnalyzerParameterZoomDisplayViewModel.Time2AxisLabelFormatter = new BurstAnalyzerParameterDisplay.TimeAxisLabelFormatter(timeIbiResolution);
+                networkBurstAnalyzerParameterZoomDisplayViewModel.FrequencyAxisLabelFormatter = new AlvaLio.BurstAnalyzerParameterDisplay.FrequencyAxisLabelFormatter(frequencyResolution);
+                networkBurstAnalyzerParameterZoomDisplayViewModel.Time2AxisLabelFormatter = new AlvaLio.BurstAnalyzerParameterDisplay.TimeAxisLabelFormatter(timeIbiResolution);
             }
 
             AnalyzerParameters = analyzerParameterList;
@@ -471,8 +471,8 @@ namespace AlvaLio.NetworkBurstAnalyzerParameterDisplay
                                                                                    {
                                                                                        TimeAxisLabelFormatter = new TimeAxisLabelFormatter(timeResolution),
                                                                                        NumberAxisLabelFormatter = new NumberAxisLabelFormatter(numberResolution),
-                                                                                       FrequencyAxisLabelFormatter = new BurstAnalyzerParameterDisplay.FrequencyAxisLabelFormatter(frequencyResolution),
-                                                                                       Time2AxisLabelFormatter = new BurstAnalyzerParameterDisplay.TimeAxisLabelFormatter(timeIbiResolution),
+                                                                                       FrequencyAxisLabelFormatter = new AlvaLio.BurstAnalyzerParameterDisplay.FrequencyAxisLabelFormatter(frequencyResolution),
+                                                                                       Time2AxisLabelFormatter = new AlvaLio.BurstAnalyzerParameterDisplay.TimeAxisLabelFormatter(timeIbiResolution),
                                                                                        DisplayIdent = new DisplayIdent(0, 0, i),
                                                                                        AllowXAxisManipulations = allowXAxisManipulations,
                                                                                    });
@@ -517,7 +517,7 @@ namespace AlvaLio.NetworkBurstAnalyzerParameterDisplay
                     // Displays without a DisplayIdent never receive data.
                     if (zoom.DisplayIdent != null && zoom.DisplayIdent.HardwareID == burstAnalyzerData.Hwid)
                     {
-                        zoom.AppendParameterData(burstAnalyzerData);
+                        zoom.AddData(burstAnalyzerData);
                     }
                 }
             }

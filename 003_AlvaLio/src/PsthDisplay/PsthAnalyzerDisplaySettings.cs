@@ -7,6 +7,7 @@ using BranelorSDK.Utilities;
 
 namespace AlvaLio.PsthDisplay
 {
+    using TimeResolutionInterval = AlvaLio.SpikeAnalyzerDisplay.TimeResolutionInterval;
     /// <summary>
     /// Display settings saved as XML with YAXLib; every resolution property is filled with a
     /// default when null.

@@ -10,12 +10,11 @@ using AlvaLio.Common;
 using AlvaLio.PsthDisplay;
 using AlvaLio.SpikeAnalyzerDisplay;
 using GalteLio.Parameter;
-using GalteLio.ValueObjects;
-using WpfTools.Controls.Chart;
 using WpfTools.MVVM;
 
 namespace AlvaLio.PsthDisplay
 {
+    using TimeResolutionInterval = AlvaLio.SpikeAnalyzerDisplay.TimeResolutionInterval;
     public class PsthAnalyzerDisplayViewModel : ViewModelBase
     {
         #region Private Fields
@@ -83,7 +82,7 @@ namespace AlvaLio.PsthDisplay
             PsthAnalyzerOverviewDisplayViewModel.EvtChannelDisplaySelected += OnOverviewEvtChannelDisplaySelected;
             PsthAnalyzerZoomDisplayViewModel = new PsthAnalyzerZoomDisplayViewModel(zoomXTimeResolution)
             {
-                TimeAxisLabelFormatter = new TimeAxisLabelFormatter(zoomTimeResolution),
+                TimeAxisLabelFormatter = new SpikeAnalyzerDisplay.TimeAxisLabelFormatter(zoomTimeResolution),
                 FrequencyAxisLabelFormatter = new FrequencyAxisLabelFormatter(zoomFrequencyResolution),
                 NumberAxisLabelFormatter = new NumberAxisLabelFormatter(zoomNumberResolution)
             };
@@ -563,7 +562,7 @@ namespace AlvaLio.PsthDisplay
             SetZoomFrequencyDefaultRange();
             zoomNumberResolution = displaySettings.ZoomNumberResolution;
             SetZoomNumberDefaultRange();
-            PsthAnalyzerZoomDisplayViewModel.TimeAxisLabelFormatter = new TimeAxisLabelFormatter(zoomTimeResolution);
+            PsthAnalyzerZoomDisplayViewModel.TimeAxisLabelFormatter = new SpikeAnalyzerDisplay.TimeAxisLabelFormatter(zoomTimeResolution);
             PsthAnalyzerZoomDisplayViewModel.FrequencyAxisLabelFormatter = new FrequencyAxisLabelFormatter(zoomFrequencyResolution);
         }
 

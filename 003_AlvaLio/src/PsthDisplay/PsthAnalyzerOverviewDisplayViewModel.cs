@@ -162,7 +162,7 @@ namespace AlvaLio.PsthDisplay
          {
             foreach (var traceDisplay in idxDisplayVm.Value)
             {
-               traceDisplay.UpdateXAxis(minOld, currentMaxTimeInSeconds, MaxTimestamp);
+               traceDisplay.SetVisibleXRange(minOld, currentMaxTimeInSeconds, MaxTimestamp);
             }
          }
       }

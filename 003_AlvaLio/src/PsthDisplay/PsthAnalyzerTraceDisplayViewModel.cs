@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -42,7 +43,7 @@ namespace AlvaLio.PsthDisplay
 
             // One series is built per enum value, in enum order. Both dictionaries need a key for
             // every value, or the indexer throws KeyNotFoundException here.
-            foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter)))
+            foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter)).Cast<EnPsthAnalyzerParameter>().Distinct())
             {
                 var pointMarker = new EllipsePointMarker
                 {
@@ -158,7 +159,7 @@ namespace AlvaLio.PsthDisplay
         {
             // Casting (int)parameter to a list index only holds while the enum values run 0..n-1,
             // matching the order in which the series were added.
-            foreach (var parameter in (EnPsthAnalyzerParameter[])Enum.GetValues(typeof(EnPsthAnalyzerParameter)))
+            foreach (var parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter)).Cast<EnPsthAnalyzerParameter>().Distinct())
             {
                 // Each value is added to the X list of every series before any Y is added, so all
                 // three series carry the same X for each sample. Timestamp / 1e6 turns a count of
@@ -176,7 +177,7 @@ namespace AlvaLio.PsthDisplay
 
         public virtual void SetParameters(List<EnPsthAnalyzerParameter> parameters)
         {
-            foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter)))
+            foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter)).Cast<EnPsthAnalyzerParameter>().Distinct())
             {
                 // A parameter missing from the list hides its series but keeps its data. A null
                 // list throws.

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -22,7 +23,7 @@ namespace AlvaLio.PsthDisplay
         private ILabelProvider frequencyAxisLabelFormatter;
         private string timeAxisDescription;
         private ILabelProvider timeAxisLabelFormatter;
-        private TimeAxisLabelFormatter xTimeAxisLabelFormatter;
+        private WpfHelper.ChartCustomization.TimeAxisLabelFormatter xTimeAxisLabelFormatter;
         private bool allowXAxisManipulations;
         private LongTimeResolutionInterval timeResolutionInterval;
         private bool zoomOffline;
@@ -80,13 +81,13 @@ namespace AlvaLio.PsthDisplay
         public PsthAnalyzerZoomDisplayViewModel(LongTimeResolutionInterval zoomDisplayTimeResolutionInterval)
             : base(4)
         {
-            this.XTimeAxisLabelFormatter = new TimeAxisLabelFormatter { TimeFormat = AlvaLio.WpfHelper.ChartCustomization.TimeAxisLabelFormatter.TimeFormatType.HoursMinutesSeconds };
+            this.XTimeAxisLabelFormatter = new WpfHelper.ChartCustomization.TimeAxisLabelFormatter { TimeFormat = AlvaLio.WpfHelper.ChartCustomization.TimeAxisLabelFormatter.TimeFormatType.HoursMinutesSeconds };
             // The interval must be set here because RefreshTimeRange reads it. With MaxTimestamp
             // still 0, the initial range is 0 to one interval.
             this.TimeResolutionInterval = zoomDisplayTimeResolutionInterval;
         }
 
-        public TimeAxisLabelFormatter XTimeAxisLabelFormatter
+        public WpfHelper.ChartCustomization.TimeAxisLabelFormatter XTimeAxisLabelFormatter
         {
             get { return this.xTimeAxisLabelFormatter; }
             private set
@@ -200,7 +201,7 @@ namespace AlvaLio.PsthDisplay
             {
                 // Points are appended, not replaced. The source collection must hold a series at
                 // the index of every EnPsthAnalyzerParameter value.
-                foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter)))
+                foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter)).Cast<EnPsthAnalyzerParameter>().Distinct())
                 {
                     for (int i = 0; i < renderableSeriesViewModels[(int)parameter].DataSeries.XValues.Count; i++)
                     {
@@ -224,7 +225,7 @@ namespace AlvaLio.PsthDisplay
             // gives 15 to 25 s; MaxTimestamp 4,000,000 gives 0 to 10 s.
             double min = recentTimestampConvertedToSeconds > this.timeResolutionInterval.ActualValueInSecondsD ? recentTimestampConvertedToSeconds - this.timeResolutionInterval.ActualValueInSecondsD : 0;
 
-            this.ApplyXRange(min, recentTimestampConvertedToSeconds, this.MaxTimestamp);
+            this.SetVisibleXRange(min, recentTimestampConvertedToSeconds, this.MaxTimestamp);
         }
 
         public void SetTimeRangeMin(double min)

@@ -13,10 +13,8 @@ using WpfTools.MVVM;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals;
 using System.Linq;
-using SciChart.Drawing.Utility;
 using SciChart.Data.Model;
 using SciChart.Charting.Model.DataSeries;
-using ConfigurationData;
 using Branelor.MeaConfigurations;
 
 
@@ -263,7 +261,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
                 foreach (var viewModel in item.Value)
                 {
                     IRange range = new DoubleRange(from, to);
-                    viewModel.XAxisRange = range;
+                    viewModel.XAxisRange = (IRange<double>)range;
 
                 }
             }

@@ -48,7 +48,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
 
          // Series are added in enum order, so RenderableSeriesViewModels[(int)parameter] finds a
          // parameter's series only while the enum values run 0, 1, 2 with no gaps.
-         foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+         foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
          {
             // Every enum member needs an entry in parameterColor and parameterAxisId, otherwise
             // this loop throws KeyNotFoundException.
@@ -196,7 +196,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
       {
          foreach (SpikeAnalyzerData spikeAnalyzerData in analyzerData)
          {
-            foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+            foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
                RenderableSeriesViewModels[(int) parameter].DataSeries.XValues.Add(spikeAnalyzerData.timestamp/1000000.0);
             RenderableSeriesViewModels[(int)EnAllSpikeAnalyzerParameter.ISI].DataSeries.YValues.Add(spikeAnalyzerData.isi);
             RenderableSeriesViewModels[(int)EnAllSpikeAnalyzerParameter.Frequency].DataSeries.YValues.Add(spikeAnalyzerData.frequency);
@@ -209,7 +209,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
       /// </summary>
       public virtual void SetParameters(List<EnAllSpikeAnalyzerParameter> parameters)
       {
-         foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+         foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
             RenderableSeriesViewModels[(int) parameter].IsVisible = parameters.Contains(parameter);
       }
 

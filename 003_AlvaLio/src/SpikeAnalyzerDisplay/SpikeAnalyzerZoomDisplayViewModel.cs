@@ -200,7 +200,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
       {
          if (plotSurface == null)
          {
-            foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+            foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
             {
                // The source collection must follow the same enum-order layout and have equal X and
                // Y counts per series.
@@ -215,7 +215,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
          {
             using (plotSurface.SuspendUpdates())
             {
-               foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+               foreach (EnAllSpikeAnalyzerParameter parameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
                {
                   for (int i = 0; i < renderableSeriesViewModels[(int) parameter].DataSeries.XValues.Count; i++)
                   {

@@ -1,3 +1,4 @@
+using AlvaLio.SpikeAnalyzerDisplay;
 using System.Collections.Generic;
 
 using GalteLio.Parameter;

@@ -1,3 +1,4 @@
+using AlvaLio.SpikeAnalyzerDisplay;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
 using System;
 

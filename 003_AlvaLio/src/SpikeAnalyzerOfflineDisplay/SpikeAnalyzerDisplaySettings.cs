@@ -1,3 +1,4 @@
+using AlvaLio.SpikeAnalyzerDisplay;
 using AlvaLio.Common;
 using BranelorSDK.Core.Instruments.Accessories;
 using
@@ -9,6 +10,7 @@ using YAXLib;
 
 namespace AlvaLio.SpikeAnalyzerOfflineDisplay
 {
+    using TimeResolutionInterval = AlvaLio.SpikeAnalyzerDisplay.TimeResolutionInterval;
     /// <summary>
     /// View settings for the offline spike display: one time, frequency, count and long time
     /// resolution each for the overview and the zoom chart.

@@ -1,9 +1,4 @@
-using Branelor.DataStream.MeaComponent;
-using Branelor.DataStream.RecordingDataAccess;
 using Branelor.MeaConfigurations;
-using BranelorDataStream.RecordingData;
-using BranelorDisplayDataAccess;
-using BranelorDisplayDataAccess.Interface;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals;
@@ -18,7 +13,6 @@ using AlvaLio.Common;
 using System.Windows.Media;
 using System.Runtime.CompilerServices;
 using System.Runtime;
-using SciChart.Charting.Numerics.TickProviders;
 
 namespace AlvaLio.SpikeAnalyzerOfflineDisplay
 {

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using AlvaLio.Common;
-using AlvaLio.DisplayBase;
 using AlvaLio.SpikeAnalyzerDisplay;
 using GalteLio.Parameter;
 using WpfTools.MVVM;
 
 namespace AlvaLio.SpikeAnalyzerOfflineDisplay
 {
+    using TimeResolutionInterval = AlvaLio.SpikeAnalyzerDisplay.TimeResolutionInterval;
     /// <summary>
     /// View model that encapsulates SpikeAnalyzer display and its behavior.
     /// </summary>
@@ -526,7 +526,7 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
                 }
             }
 
-            foreach (EnSweepAnalyzerParameter sweepParameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+            foreach (EnSweepAnalyzerParameter sweepParameter in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
                 SpikeAnalyzerZoomDisplayViewModel.RenderableSeriesViewModels[(int)sweepParameter].DataSeries.Clear();
                 
             // With no DisplayIdent, AddParameterData and ClearAllData(int) no longer forward data

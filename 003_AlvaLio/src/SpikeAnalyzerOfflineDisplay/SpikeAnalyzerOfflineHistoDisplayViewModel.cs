@@ -7,15 +7,12 @@ using System.Windows;
 using SciChart.Data.Model;
 using WpfTools;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Charting.Numerics.TickProviders;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Model.ChartSeries;
 using AlvaLio.Common;
-using Branelor.DataStream.RecordingDataAccess;
-using BranelorDataStream.RecordingData;
 
 namespace AlvaLio.SpikeAnalyzerOfflineDisplay
 {

@@ -8,8 +8,6 @@ using Microsoft.Win32;
 using SciChart.Data.Model;
 using SciChart.Charting.Model.DataSeries;
 using System;
-using BranelorDisplayDataAccess.Interface;
-using Branelor.DataStream.RecordingDataAccess;
 
 namespace AlvaLio.SpikeAnalyzerOfflineDisplay
 {

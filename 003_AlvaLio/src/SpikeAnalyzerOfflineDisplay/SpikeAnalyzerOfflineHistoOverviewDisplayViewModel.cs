@@ -11,22 +11,13 @@ using System.Windows;
 using SciChart.Data.Model;
 using System.Collections.ObjectModel;
 using WpfTools;
-using SciChart.Charting.Numerics.TickProviders;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Model.ChartSeries;
 using AlvaLio.Common;
-using BranelorDisplayDataAccess;
-using BranelorDisplayDataAccess.Interface;
-using Branelor.DataStream.RecordingDataAccess;
-using BranelorDataStream.RecordingData;
-using AlvaLio.Settings;
 using System.Windows.Input;
-using AlvaLio.IntegratorCorrectionDisplay;
-using Branelor.DataStream.MeaComponent;
-using Branelor.DataStream.DataSources;
 using SciChart.Charting.Model.DataSeries;
 
 namespace AlvaLio.SpikeAnalyzerOfflineDisplay

@@ -7,8 +7,6 @@ using System.Windows.Input;
 using SciChart.Data.Model;
 using SciChart.Charting.Model.DataSeries;
 using System;
-using BranelorDisplayDataAccess.Interface;
-using Branelor.DataStream.RecordingDataAccess;
 
 namespace AlvaLio.SpikeAnalyzerOfflineDisplay
 {

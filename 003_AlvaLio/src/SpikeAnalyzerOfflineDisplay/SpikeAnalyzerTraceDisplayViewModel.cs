@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -58,7 +59,7 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
             RenderableSeriesViewModels = new ObservableCollection<IRenderableSeriesViewModel>();
             // Series are added in enum order, so RenderableSeriesViewModels[(int)parameter] finds
             // a parameter's series only while the enum values run 0, 1, 2 without gaps.
-            foreach (EnAllSpikeAnalyzerParameter item in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+            foreach (EnAllSpikeAnalyzerParameter item in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
             {
                 var dataseries = new XyDataSeries<double, double>();
                 var marker = new EllipsePointMarker
@@ -203,7 +204,7 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
         {
             foreach (var item in analyzerData)
             {
-                foreach (EnAllSpikeAnalyzerParameter enParamItem in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+                foreach (EnAllSpikeAnalyzerParameter enParamItem in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
                 {
                     // Each point gets the same X value in every series; timestamps are in
                     // microseconds, so 2,500,000 becomes 2.5 s. X and Y lists must grow in step,
@@ -221,7 +222,7 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
 
         public virtual void SetParameters(List<EnAllSpikeAnalyzerParameter> parameters)
         {
-            foreach (EnAllSpikeAnalyzerParameter param in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)))
+            foreach (EnAllSpikeAnalyzerParameter param in Enum.GetValues(typeof(EnAllSpikeAnalyzerParameter)).Cast<EnAllSpikeAnalyzerParameter>().Distinct())
             {
                 // Parameters not in the list are hidden, not removed, so their data remains and
                 // shows again when selected.

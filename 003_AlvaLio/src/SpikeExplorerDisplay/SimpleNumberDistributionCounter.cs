@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using CaldaNor;
-using BranelorDataStream;
 using SciChart.Charting.Numerics.CoordinateCalculators;
 using SciChart.Charting.Visuals.Axes;
 using Xceed.Wpf.Toolkit;

@@ -13,7 +13,6 @@ using AlvaLio.WpfHelper.ChartCustomization;
 using GalteLio;
 using Microsoft.Win32;
 using WpfTools.MVVM;
-using WpfTools.Tools;
 using Branelor.DataStream;
 using Branelor.MeaConfigurations;
 using SciChart.Charting.Model.ChartSeries;
@@ -632,7 +631,7 @@ namespace AlvaLio.SpikeExplorerDisplay
 
         public void ClearAllData(int hwid)
         {
-            this.SpikeTsOverviewDisplayViewModel.ClearData(hwid);
+            this.SpikeTsOverviewDisplayViewModel.ClearChannelData(hwid);
             if (this.SpikeTsZoomDisplayViewModel.DisplayIdent != null)
             {
                 // Only the zoom view that shows a channel of the cleared hardware ID is emptied;

@@ -202,7 +202,7 @@ namespace AlvaLio.SpikeSorterDisplay
             {
                 foreach (var vm in scatterList)
                 {
-                    vm.AddUnitsAndColors(maxUnit);
+                    vm.Initialize(maxUnit);
                 }
             }
         }
@@ -220,7 +220,7 @@ namespace AlvaLio.SpikeSorterDisplay
             {
                 foreach (var ssvm in idxChannelIdToDisplayVm[hwid])
                 {
-                    ssvm.AddData(clusterData, to);
+                    ssvm.SetTimestamp(clusterData, to);
                 }
             }
         }

@@ -174,7 +174,7 @@ namespace AlvaLio.SpikeSorterDisplay
             else if (this.press)
             {
                 var viewModel = this.SpikeSorterDisplayControl.SpikeSorterClusterZoomSciChartSurface.DataContext as SpikeSorterDisplayViewModel;
-                viewModel.SpikeSorterClusterZoomDisplayViewModel.GetMaximumChannelUnit(out int channel);
+                viewModel.SpikeSorterClusterZoomDisplayViewModel.GetFirstUnselectedUnitIndex(out int channel);
 
                 if (this.Canvas.Children.Contains(line))
                 {
@@ -206,7 +206,7 @@ namespace AlvaLio.SpikeSorterDisplay
             // gives a 100 x 50 ellipse.
             double height = width / 2.0;
             var viewModel = this.SpikeSorterDisplayControl.SpikeSorterClusterZoomSciChartSurface.DataContext as SpikeSorterDisplayViewModel;
-            viewModel.SpikeSorterClusterZoomDisplayViewModel.GetMaximumChannelUnit(out int channel);
+            viewModel.SpikeSorterClusterZoomDisplayViewModel.GetFirstUnselectedUnitIndex(out int channel);
             // The unit recorded for the ellipse is the one the zoom view reports as the highest
             // channel unit when the mouse is released.
             viewModel.SpikeSorterClusterZoomDisplayViewModel.SelectedUnits.Add(channel);

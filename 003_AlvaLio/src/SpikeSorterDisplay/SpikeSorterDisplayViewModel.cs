@@ -151,7 +151,7 @@ namespace AlvaLio.SpikeSorterDisplay
             SpikeSorterClusterOverviewDisplayViewModel.EvtChannelDisplaySelected += OnChannelDisplaySelected;
             // The range is symmetric around zero, for example -100..100 µV for a 100 µV
             // resolution.
-            SpikeSorterZoomDisplayViewModel.SetVoltageRange(-voltageResolution.ActualValueInMicroVolt, voltageResolution.ActualValueInMicroVolt);
+            SpikeSorterZoomDisplayViewModel.SetConstraints(-voltageResolution.ActualValueInMicroVolt, voltageResolution.ActualValueInMicroVolt);
 
             // The window runs from 1 ms before the spike to 2 ms after it, in seconds.
             SpikeSorterZoomDisplayViewModel.SetPreAndPostInterval(-0.001, 0.002);
@@ -201,27 +201,27 @@ namespace AlvaLio.SpikeSorterDisplay
             selectedClusterTraceViewModel.Selected = true;
 
             SpikeSorterZoomDisplayViewModel.ClearData();
-            SpikeSorterZoomDisplayViewModel.TimeValues.SetData(selectedTraceViewModel.TimeValues);
+            SpikeSorterZoomDisplayViewModel.TimeValues.CopyDataFrom(selectedTraceViewModel.TimeValues);
             foreach (var selectedRenderableSeriesViewModel in selectedTraceViewModel.RenderableSeriesViewModels)
             {
-                SpikeSorterZoomDisplayViewModel.AddData(selectedRenderableSeriesViewModel.Timestamp, selectedRenderableSeriesViewModel.Unit, selectedRenderableSeriesViewModel.DataSeries.XValues.ToList(), selectedRenderableSeriesViewModel.DataSeries.YValues.ToList());
+                SpikeSorterZoomDisplayViewModel.AddTraceFromCurrentSegment(selectedRenderableSeriesViewModel.Timestamp, selectedRenderableSeriesViewModel.Unit, selectedRenderableSeriesViewModel.DataSeries.XValues.Cast<double>().ToList(), selectedRenderableSeriesViewModel.DataSeries.YValues.Cast<double>().ToList());
             }
-            SpikeSorterZoomDisplayViewModel.ResetRange();
+            SpikeSorterZoomDisplayViewModel.AutoRange();
             SpikeSorterZoomDisplayViewModel.DisplayIdent = selectedTraceViewModel.DisplayIdent;
             SpikeSorterZoomDisplayViewModel.DisplayName = selectedTraceViewModel.DisplayName;
 
             // Cluster series appear to come in pairs. For example, 6 series give index 2, and 0 or
             // 1 series clamp to 0.
-            SpikeSorterClusterZoomDisplayViewModel.SetSelectedVisibleSeries(Math.Max(0, (selectedClusterTraceViewModel.RenderableSeriesViewModels.Count / 2) - 1));
+            SpikeSorterClusterZoomDisplayViewModel.ClearAndInitialize(Math.Max(0, (selectedClusterTraceViewModel.RenderableSeriesViewModels.Count / 2) - 1));
             
             // The unit output is not used here; only the returned flag matters.
-            InkCanvasIsEnabled = SpikeSorterClusterZoomDisplayViewModel.CanAnalysisPane(out int unit);
+            InkCanvasIsEnabled = SpikeSorterClusterZoomDisplayViewModel.GetFirstUnselectedUnitIndex(out int unit);
             
             for (int i = 0; i < selectedClusterTraceViewModel.RenderableSeriesViewModels.Count; i++)
             {
                 var selectedRenderableSeriesViewModel = selectedClusterTraceViewModel.RenderableSeriesViewModels[i];
                 // Cluster
-                SpikeSorterClusterZoomDisplayViewModel.SetData(i, selectedRenderableSeriesViewModel.DataSeries.XValues.ToList(), selectedRenderableSeriesViewModel.DataSeries.YValues.ToList(), selectedRenderableSeriesViewModel.DataSeries.Metadata.ToList());
+                SpikeSorterClusterZoomDisplayViewModel.SetData(i, selectedRenderableSeriesViewModel.DataSeries.XValues.Cast<double>().ToList(), selectedRenderableSeriesViewModel.DataSeries.YValues.Cast<double>().ToList(), selectedRenderableSeriesViewModel.DataSeries.Metadata.ToList());
             }
             SpikeSorterClusterZoomDisplayViewModel.DisplayIdent = selectedClusterTraceViewModel.DisplayIdent;
             SpikeSorterClusterZoomDisplayViewModel.DisplayName = selectedClusterTraceViewModel.DisplayName;
@@ -231,7 +231,7 @@ namespace AlvaLio.SpikeSorterDisplay
             foreach (var spikeSorterTraceDisplayViewModel in SpikeSorterUnitsDisplayViewModel.SpikeSorterDisplayItems)
             {
                 spikeSorterTraceDisplayViewModel.ClearData();
-                spikeSorterTraceDisplayViewModel.TimeValues.SetData(selectedTraceViewModel.TimeValues);
+                spikeSorterTraceDisplayViewModel.TimeValues.CopyDataFrom(selectedTraceViewModel.TimeValues);
             }
 
             // Max throws on an empty sequence, so it is only computed when there are series.
@@ -240,12 +240,12 @@ namespace AlvaLio.SpikeSorterDisplay
                 // The highest unit number, not the count, sets how many unit plots are visible.
                 int highestUnit = selectedTraceViewModel.RenderableSeriesViewModels.Max((rvm) => rvm.Unit);
 
-                SpikeSorterUnitsDisplayViewModel.SetNumberOfVisibleSeries(highestUnit);
+                SpikeSorterUnitsDisplayViewModel.AdaptDisplayItemsToUnit(highestUnit);
             }
 
             foreach (var rvm in selectedTraceViewModel.RenderableSeriesViewModels)
             {
-                SpikeSorterUnitsDisplayViewModel.AddSeries(rvm.Timestamp, rvm.Unit, rvm.DataSeries.XValues.ToList(), rvm.DataSeries.YValues.ToList());
+                SpikeSorterUnitsDisplayViewModel.AddSeries(rvm.Timestamp, rvm.Unit, rvm.DataSeries.XValues.Cast<double>().ToList(), rvm.DataSeries.YValues.Cast<double>().ToList());
             }
         }
 
@@ -255,7 +255,7 @@ namespace AlvaLio.SpikeSorterDisplay
         protected override void SetVoltageRange(int min, int max)
         {
             SpikeSorterOverviewDisplayViewModel.SetVoltageRange(min, max);
-            SpikeSorterZoomDisplayViewModel.SetVoltageRange(min, max);
+            SpikeSorterZoomDisplayViewModel.SetConstraints(min, max);
             SpikeSorterUnitsDisplayViewModel.SetVoltageRange(min, max);
             // The overview range may now match or differ from the resolution, so the brush is
             // re-evaluated.
@@ -290,8 +290,8 @@ namespace AlvaLio.SpikeSorterDisplay
 
         public void ResetZoomRange()
         {
-            SpikeSorterZoomDisplayViewModel.ResetRange();
-            SpikeSorterZoomDisplayViewModel.SetVoltageRange(-voltageResolution.ActualValueInMicroVolt, voltageResolution.ActualValueInMicroVolt);
+            SpikeSorterZoomDisplayViewModel.AutoRange();
+            SpikeSorterZoomDisplayViewModel.SetConstraints(-voltageResolution.ActualValueInMicroVolt, voltageResolution.ActualValueInMicroVolt);
             ZoomVoltageChanged();
         }
 
@@ -299,12 +299,12 @@ namespace AlvaLio.SpikeSorterDisplay
         {
             // Every segment goes to the overview. CalibrationData is indexed by hwid, so it must
             // contain an entry for each incoming hardware ID.
-            SpikeSorterOverviewDisplayViewModel.AddSegmentData(hwid, segmentList, ElectrodeSampleRate, GainValues.CalibrationData[hwid], GainValues.Ge2100OffsetCorrection, to);
+            SpikeSorterOverviewDisplayViewModel.UpdateData(hwid, segmentList, ElectrodeSampleRate, GainValues.CalibrationData[hwid], GainValues.Ge2100OffsetCorrection, to);
             // A null DisplayIdent gives null, which never equals hwid, so no channel is focused.
             if (SpikeSorterZoomDisplayViewModel.DisplayIdent?.HardwareID == hwid)
             {
-                SpikeSorterZoomDisplayViewModel.AddSegmentData(segmentList, ElectrodeSampleRate, GainValues.CalibrationData[hwid], GainValues.Ge2100OffsetCorrection, to);
-                SpikeSorterUnitsDisplayViewModel.AddSegmentData(segmentList, ElectrodeSampleRate, GainValues.CalibrationData[hwid], GainValues.Ge2100OffsetCorrection, to);
+                SpikeSorterZoomDisplayViewModel.AddTracesFromCurrentSegment(segmentList, ElectrodeSampleRate, GainValues.CalibrationData[hwid], GainValues.Ge2100OffsetCorrection, to);
+                SpikeSorterUnitsDisplayViewModel.AddTracesOfSegment(segmentList, ElectrodeSampleRate, GainValues.CalibrationData[hwid], GainValues.Ge2100OffsetCorrection, to);
             }
         }
 
@@ -313,7 +313,7 @@ namespace AlvaLio.SpikeSorterDisplay
             SpikeSorterClusterOverviewDisplayViewModel.AddClusterData(hwid, clusterData, to);
             if (SpikeSorterClusterZoomDisplayViewModel.DisplayIdent?.HardwareID == hwid)
             {
-                SpikeSorterClusterZoomDisplayViewModel.AddClusterData(clusterData, to);
+                SpikeSorterClusterZoomDisplayViewModel.SetTimestamp(clusterData, to);
             }
         }
 
@@ -329,7 +329,7 @@ namespace AlvaLio.SpikeSorterDisplay
         /// </summary>
         public void ResetRange()
         {
-            SpikeSorterZoomDisplayViewModel.ResetRange();
+            SpikeSorterZoomDisplayViewModel.AutoRange();
             SetVoltageRange(-voltageResolution.ActualValueInMicroVolt, voltageResolution.ActualValueInMicroVolt);
             ZoomVoltageChanged();
         }

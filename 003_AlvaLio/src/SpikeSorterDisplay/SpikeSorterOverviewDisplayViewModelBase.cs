@@ -85,7 +85,7 @@ namespace AlvaLio.SpikeSorterDisplay
 		{
 			// Throws if no panel has a non-negative hardware ID, so call HasAnyValidViewModel
 			// first.
-			return GetValidTracesViewModels().First().VoltageRange;
+			return (IRange<double>)GetValidTracesViewModels().First().VoltageRange;
 		}
 
 		public bool HasAnyValidViewModel()
@@ -242,7 +242,7 @@ namespace AlvaLio.SpikeSorterDisplay
 			{
 				foreach (var traceViewModel in idxChannelIdToDisplayVm[idxChannelHwId])
 				{
-					traceViewModel.UpdateNeuralTraceMetadata(dataSegments, samplingInterval, calibrationData, isHighPassEnabled, timestamp);
+					traceViewModel.AddTracesFromCurrentSegment(dataSegments, samplingInterval, calibrationData, isHighPassEnabled, timestamp);
 				}
 			}
 		}
@@ -257,7 +257,7 @@ namespace AlvaLio.SpikeSorterDisplay
 			{
 				foreach (var traceViewModel in idxChannelIdToDisplayVm[unit])
 				{
-					traceViewModel.UpdateNeuralTraceMetadata(timestamp, unit, xValues, yValues);
+					traceViewModel.AddTraceFromCurrentSegment(timestamp, unit, xValues, yValues);
 				}
 			}
 		}

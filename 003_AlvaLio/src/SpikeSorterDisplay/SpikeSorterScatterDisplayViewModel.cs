@@ -120,7 +120,7 @@ namespace AlvaLio.SpikeSorterDisplay
             this.Initialize(nrOfUnits);
         }
 
-        private void Initialize(int nrOfUnits)
+        internal void Initialize(int nrOfUnits)
         {
             // Starts at the number of units already built, so repeated calls only add the missing
             // units up to nrOfUnits inclusive and keep the existing series and their data.

@@ -1,6 +1,5 @@
 #region Using directives
 
-using AlvaLio.Display;
 using AlvaLio.Common;
 using Branelor.DataStream;
 using GalteLio;
@@ -73,6 +72,13 @@ namespace AlvaLio.SpikeSorterDisplay
                 OnChanged(nameof(RenderableSeriesViewModels));
             }
         }
+
+        /// <summary>
+        /// Axis ids of the spike sorter charts; the views name their axes the same.
+        /// </summary>
+        public static string XAxisId => "XAxisId";
+
+        public static string VoltageAxisId => "VoltageAxisId";
 
         internal TimeValues TimeValues { get; }
 

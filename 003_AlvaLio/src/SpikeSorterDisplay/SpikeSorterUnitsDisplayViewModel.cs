@@ -5,7 +5,6 @@ using System.Linq;
 using MeaConfigurations;
 using Branelor.DataStream;
 using AlvaLio.Common;
-using AlvaLio.Display;
 using GalteLio;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Axes;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AlvaLio.Analyzer;
 using AlvaLio.Common;
 using AlvaLio.WpfHelper.ChartCustomization;
 using SciChart.Charting.Model.DataSeries;

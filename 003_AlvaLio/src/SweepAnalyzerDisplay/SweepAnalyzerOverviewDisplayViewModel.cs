@@ -205,7 +205,7 @@ namespace AlvaLio.SweepAnalyzerDisplay
         {
             // This throws when no panel has an electrode, such as before SetLayout. It assumes
             // every panel shares the range set by SetVoltageRange.
-            return SweepAnalyzerDisplayItems.Where(
+            return (IRange<double>)SweepAnalyzerDisplayItems.Where(
                     (b) => (b.DisplayIdent != null && b.DisplayIdent.HardwareID >= 0))
                 .First().VoltageRange;
         }

@@ -90,7 +90,7 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
       {
         foreach (var displayViewModel in item.Value)
         {
-          displayViewModel.SetXVisibleRange(begin, end, MaxTimestamp);
+          displayViewModel.UpdateXAxisRange(begin, end, MaxTimestamp);
         }
       }
     }

@@ -215,7 +215,7 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
 		/// </summary>
 		private void AddEventsToSeries(List<List<SweepAnalyzerEvent>> sweepAnalyzerEvents)
 		{
-			List<EnSweepAnalyzerParameter> allParameters = new List<EnSweepAnalyzerParameter>((EnSweepAnalyzerParameter[])System.Enum.GetValues(typeof(GalteLio.Parameter.EnSweepAnalyzerParameter)));
+			List<EnSweepAnalyzerParameter> allParameters = new List<EnSweepAnalyzerParameter>(parameterAxisId.Keys);
 			// The split depends on the enum's numeric order. A new enum member must fall on the
 			// correct side of StaticFDv, and it also needs an entry in both parameterAxisId and
 			// parameterColor, or SetSeries throws KeyNotFoundException.
@@ -263,7 +263,7 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
 		{
 			if (RenderableSeriesViewModels.Any())
 			{
-				List<EnSweepAnalyzerParameter> allParameters = new List<EnSweepAnalyzerParameter>((EnSweepAnalyzerParameter[])System.Enum.GetValues(typeof(GalteLio.Parameter.EnSweepAnalyzerParameter)));
+				List<EnSweepAnalyzerParameter> allParameters = new List<EnSweepAnalyzerParameter>(parameterAxisId.Keys);
 				List<EnSweepAnalyzerParameter> lowerParameters = allParameters.Where((EnSweepAnalyzerParameter parameter) => parameter < EnSweepAnalyzerParameter.StaticFDv).ToList<EnSweepAnalyzerParameter>();
 				List<EnSweepAnalyzerParameter> upperParameters = allParameters.Where((EnSweepAnalyzerParameter parameter) => parameter >= EnSweepAnalyzerParameter.StaticFDv).ToList<EnSweepAnalyzerParameter>();
 				for (int i = 0; i < lowerParameters.Count; i++)
@@ -284,7 +284,7 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
 		public void SetSeries()
 		{
 			RenderableSeriesViewModels.Clear();
-			List<EnSweepAnalyzerParameter> allParameters = new List<EnSweepAnalyzerParameter>((EnSweepAnalyzerParameter[])System.Enum.GetValues(typeof(GalteLio.Parameter.EnSweepAnalyzerParameter)));
+			List<EnSweepAnalyzerParameter> allParameters = new List<EnSweepAnalyzerParameter>(parameterAxisId.Keys);
 			List<EnSweepAnalyzerParameter> lowerParameters = allParameters.Where((EnSweepAnalyzerParameter parameter) => parameter < EnSweepAnalyzerParameter.StaticFDv).ToList<EnSweepAnalyzerParameter>();
 			List<EnSweepAnalyzerParameter> upperParameters = allParameters.Where((EnSweepAnalyzerParameter parameter) => parameter >= EnSweepAnalyzerParameter.StaticFDv).ToList<EnSweepAnalyzerParameter>();
 			foreach (EnSweepAnalyzerParameter enSweepAnalyzerParameter in lowerParameters)

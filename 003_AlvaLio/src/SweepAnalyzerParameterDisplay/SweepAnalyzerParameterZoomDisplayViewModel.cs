@@ -348,7 +348,7 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
             // gives 0 s to 5 s.
             double maxSeconds = Math.Max(this.MaxTimestamp / 1.0E6, this.timeResolutionInterval.ActualValueInSecondsD);
             double minSeconds = maxSeconds > this.timeResolutionInterval.ActualValueInSecondsD ? maxSeconds - this.timeResolutionInterval.ActualValueInSecondsD : 0;
-            UpdateVisibleRange(minSeconds, maxSeconds, this.MaxTimestamp);
+            UpdateXAxisRange(minSeconds, maxSeconds, this.MaxTimestamp);
         }
         #endregion public properties
     }

@@ -13,7 +13,6 @@ namespace AlvaLio.SweepExplorerDisplay
 	using Common.Export;
 	using WpfHelper.ChartCustomization;
 	using SciChart.Charting.Visuals.Axes.LabelProviders;
-	using WpfToolkit.TimelineControl;
 	using WpfTools.MVVM;
 	using SweepRawDisplay;
 	using AlvaLio;

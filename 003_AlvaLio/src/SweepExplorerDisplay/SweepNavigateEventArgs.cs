@@ -8,6 +8,11 @@ namespace AlvaLio.SweepExplorerDisplay
 			Sweeps,
 			Averages,
 			SweepsAndAverages,
+			// The sweep explorer (ExplorerPlugins) names the same displays so.
+			SweepOnly = Sweeps,
+			Averager = Averages,
+			AverageOnly = Averages,
+			Both = SweepsAndAverages,
 		}
 
 		public enum EnDirection

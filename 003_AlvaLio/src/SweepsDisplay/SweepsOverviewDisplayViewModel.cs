@@ -551,7 +551,7 @@ namespace AlvaLio.SweepsDisplay
         {
             // Reads the range from the first mapped channel only. First throws if the layout has
             // no mapped cells or SetLayout has not been called.
-            return this.SweepsDisplayItems.Where(b => b.DisplayIdent != null && b.DisplayIdent.HardwareID >= 0).ToList().First().VoltageRange;
+            return (SciChart.Data.Model.IRange<double>)this.SweepsDisplayItems.Where(b => b.DisplayIdent != null && b.DisplayIdent.HardwareID >= 0).ToList().First().VoltageRange;
         }
 
         /// <summary>

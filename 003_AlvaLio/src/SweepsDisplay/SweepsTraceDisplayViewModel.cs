@@ -104,7 +104,7 @@ namespace AlvaLio.SweepsDisplay
             RenderableSeriesViewModels = new ObservableCollection<ExtendedLineRenderableSeriesViewModel>();
             foreach (var seriesViewModel in displayVm.RenderableSeriesViewModels)
             {
-                RenderableSeriesViewModels.Add(seriesViewModel.Copy());
+                RenderableSeriesViewModels.Add(seriesViewModel.CreateCopy());
             }
         }
 
@@ -259,7 +259,7 @@ namespace AlvaLio.SweepsDisplay
             {
                 // A timestamp is used as a key, so sweeps with equal timestamps all resolve to the
                 // first match, and that one gets the later colour.
-                RenderableSeriesViewModels.First(b => b.Timestamp == timestamps[i] && b.SeriesType == ExtendedLineRenderableSeriesViewModel.EnSeriesType.SweepData).Stroke = ColorList.Get(i, CurrentGuiTheme);
+                RenderableSeriesViewModels.First(b => b.Timestamp == timestamps[i] && b.SeriesType == ExtendedLineRenderableSeriesViewModel.EnSeriesType.SweepData).Stroke = ColorList.GetColor(i, CurrentGuiTheme);
             }
         }
 

@@ -469,7 +469,7 @@ namespace MellaNo.BranelorOfflineFilterInstrument
                 if (null != analogStreamSettings.PhysicalUnitInfoHandler)
                 {
                     displayViewModel.ElectrodeSampleRate = analogStreamSettings.PhysicalUnitInfoHandler.GetSampleRate();
-                    displayViewModel.FilteredElectrodeSampleRate = analogStreamSettings.PhysicalUnitInfoHandler.GetSampleRate();
+                    displayViewModel.FilteredElectrodeSampleRate = GetFilteredSampleRate(analogStreamSettings.PhysicalUnitInfoHandler.GetSampleRate());
                     // The conversion factor is divided by 1,000,000 to scale it for the display;
                     // for example, 59605 becomes 0.059605.
                     displayViewModel.ElectrodeAdcStepFactor = analogStreamSettings.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
@@ -516,7 +516,7 @@ namespace MellaNo.BranelorOfflineFilterInstrument
             if (pui != null)
             {
                 ((OfflineFilterInstrumentViewModel)filterInstrumentViewModel).FilterOfflineDisplayViewModel.ElectrodeSampleRate = ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler.GetSampleRate();
-                ((OfflineFilterInstrumentViewModel)filterInstrumentViewModel).FilterOfflineDisplayViewModel.FilteredElectrodeSampleRate = ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler.GetSampleRate();
+                ((OfflineFilterInstrumentViewModel)filterInstrumentViewModel).FilterOfflineDisplayViewModel.FilteredElectrodeSampleRate = GetFilteredSampleRate(((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler.GetSampleRate());
                 ((OfflineFilterInstrumentViewModel)filterInstrumentViewModel).FilterOfflineDisplayViewModel.ElectrodeAdcStepFactor = ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
             }
         }

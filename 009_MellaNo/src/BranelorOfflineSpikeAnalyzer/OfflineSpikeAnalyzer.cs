@@ -39,17 +39,17 @@ namespace MellaNo.BranelorOfflineSpikeAnalyzer
         {
             // Tracking starts off. Live processing must explicitly enable it.
             isOfflineInstrument = true;
-            spikeAnalyzerViewModel.SpikeAnalyzerDisplayViewModel.EnableTracking = false;
-            spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.EnableTracking = false;
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.EnableTracking = false;
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.EnableTracking = false;
         }
 
         protected override System.Windows.FrameworkElement LoadUI()
         {
             var offlineSpikeAnalyzerUI =
                 new OfflineSpikeAnalyzerUI { DataContext = spikeAnalyzerViewModel };
-            offlineSpikeAnalyzerUI.SpikeAnalyzerOfflineDisplay.DataContext = this.spikeAnalyzerViewModel.SpikeAnalyzerDisplayViewModel;
-            offlineSpikeAnalyzerUI.SpikeAnalyzerOfflineBinDisplay.DataContext = this.spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel;
-            offlineSpikeAnalyzerUI.SpikeAnalyzerOfflineHistoDisplay.DataContext = this.spikeAnalyzerViewModel.SpikeAnalyzerHistoDisplayViewModel;
+            offlineSpikeAnalyzerUI.SpikeAnalyzerOfflineDisplay.DataContext = this.spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel;
+            offlineSpikeAnalyzerUI.SpikeAnalyzerOfflineBinDisplay.DataContext = this.spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel;
+            offlineSpikeAnalyzerUI.SpikeAnalyzerOfflineHistoDisplay.DataContext = this.spikeAnalyzerViewModel.SpikeAnalyzerOfflineHistoDisplayViewModel;
             return offlineSpikeAnalyzerUI;
         }
 
@@ -85,14 +85,14 @@ namespace MellaNo.BranelorOfflineSpikeAnalyzer
                 // Results whose ID has no hardware mapping are dropped without being shown.
                 if (timeStampIdToHwId.TryGetValue(evtResult.ID, out int hWId))
                 {
-                    spikeAnalyzerViewModel.SpikeAnalyzerDisplayViewModel.AddParameterData(hWId, evtResult.AnalyzerData);
+                    spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.AddParameterData(hWId, evtResult.AnalyzerData);
                 }
             }
             if (evtHisto.AnalyzerData.Count > 0)
             {
                 if (timeStampIdToHwId.TryGetValue(evtHisto.ID, out int hWId))
                 {
-                    spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.AddParameterData(hWId, evtHisto.AnalyzerData);
+                    spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.AddParameterData(hWId, evtHisto.AnalyzerData);
                 }
             }
         }
@@ -101,8 +101,8 @@ namespace MellaNo.BranelorOfflineSpikeAnalyzer
         {
             // Tracking stays off during replay so the displays do not chase the replayed data.
             // DoStartDataProcessing turns it back on.
-            spikeAnalyzerViewModel.SpikeAnalyzerDisplayViewModel.EnableTracking = false;
-            spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.EnableTracking = false;
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.EnableTracking = false;
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.EnableTracking = false;
             // The view model stays disabled from explorer start until HandleExplorerFinished.
             spikeAnalyzerViewModel.IsEnabled = false;
             // Settings are applied and the analyzer is reset before the first bin is anchored to
@@ -113,8 +113,8 @@ namespace MellaNo.BranelorOfflineSpikeAnalyzer
             // upper bound. It is reset on every explorer run, so bounds from an earlier run do not
             // carry over.
             upperValueOfTimeInterval = long.MinValue;
-            spikeAnalyzerViewModel.SpikeAnalyzerDisplayViewModel.ClearAllData();
-            spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.ClearAllData();
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.ClearAllData();
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.ClearAllData();
 
             analyzer.SetStartTimeForFirstBin(startTime);
         }
@@ -128,25 +128,25 @@ namespace MellaNo.BranelorOfflineSpikeAnalyzer
             spikeAnalyzerViewModel.IsEnabled = true;
 
             // Only the end of a replay unlocks x-axis manipulation.
-            spikeAnalyzerViewModel.SpikeAnalyzerDisplayViewModel.SpikeAnalyzerZoomDisplayViewModel.AllowXAxisManipulations = true;
-            spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.SpikeAnalyzerZoomDisplayViewModel.AllowXAxisManipulations = true;
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.SpikeAnalyzerZoomDisplayViewModel.AllowXAxisManipulations = true;
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.SpikeAnalyzerZoomDisplayViewModel.AllowXAxisManipulations = true;
         }
 
         protected override void HandleEvtExplorerXAxisPosition(ExplorerXAxisPositionEventArgs evtExplorerXAxisPosition)
         {
             // Explorer offset and range are divided by a million for the display axis. For
             // example, Offset 2,500,000 with Range 1,000,000 gives 2.5 to 3.5.
-            spikeAnalyzerViewModel.SpikeAnalyzerDisplayViewModel.SetXAxisRange(evtExplorerXAxisPosition.Offset / 1e6,
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.SetXAxisRange(evtExplorerXAxisPosition.Offset / 1e6,
                                                                              (evtExplorerXAxisPosition.Offset + evtExplorerXAxisPosition.Range) / 1e6);
 
-            spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.SetXAxisRange(evtExplorerXAxisPosition.Offset / 1e6,
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.SetXAxisRange(evtExplorerXAxisPosition.Offset / 1e6,
                                                                                  (evtExplorerXAxisPosition.Offset + evtExplorerXAxisPosition.Range) / 1e6);
         }
 
         protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args)
         {
-            spikeAnalyzerViewModel.SpikeAnalyzerDisplayViewModel.EnableTracking = true;
-            spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.EnableTracking = true;
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.EnableTracking = true;
+            spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.EnableTracking = true;
 
             return base.DoStartDataProcessing(args);
         }

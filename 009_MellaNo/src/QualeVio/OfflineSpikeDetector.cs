@@ -9,7 +9,6 @@ using BranelorSDK.Core.Ports.PortTypes;
 using BranelorSDK.Core.Streams;
 using GalteLio;
 using CaldaNor;
-using CaldaNor.ForeachHelper;
 using Branelor.DataStream;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;

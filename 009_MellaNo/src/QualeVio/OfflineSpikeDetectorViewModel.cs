@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using System.Linq;
 using System.Windows.Controls;
-using BRANELOR.MEATemplateAnalyzerPlugin;
 using BranelorSDK.Core.Instruments.Accessories.VisualAppearance;
 using CommonInstruments.CommonSpikeDetector;
 using UserControl = System.Windows.Controls.UserControl;
@@ -12,7 +11,6 @@ using Branelor.MeaConfigurations;
 using AlvaLio.SpikeOfflineDisplay.CutoutDisplay;
 using AlvaLio.SpikeOfflineDisplay.TimestampDisplay;
 using AlvaLio.Common;
-using BranelorUserControls.ElectrodeBrowser;
 
 namespace MellaNo.QualeVio
 {

@@ -279,16 +279,22 @@ namespace ExplorerPlugins.Common.ExplorationCache
             });
         }
 
-        public async Task<Dictionary<int, ResampleMinMaxPoint<int>[]>> GetSubsampledDataOfAllChannelsAsync(int sampleRange, CancellationToken cancellationToken, Action<Dictionary<int, ResampleMinMaxPoint<int>[]>> uiUpdateAction, TaskScheduler uiTaskScheduler)
+        public async Task<Dictionary<int, List<ResampleMinMaxPoint<int>>>> GetSubSampledDataOfAllChannelsAsync(int sampleRange, CancellationToken cancellationToken, Action<Dictionary<int, List<ResampleMinMaxPoint<int>>>> uiUpdateAction)
         {
             // The preview is built once and reused; a cancelled run stores null, so the next call
-            // starts over. uiUpdateAction and uiTaskScheduler are not used here.
+            // starts over. The whole preview is handed to uiUpdateAction at once.
             if (dataPreview == null)
             {
                 dataPreview = await GetSubsampledDataOfAllChannelsAsync(sampleRange, DataFile, RecordingHeaderNumber, StreamGuid, ChannelToEntityMap, cancellationToken).ConfigureAwait(false);
             }
 
-            return dataPreview;
+            Dictionary<int, List<ResampleMinMaxPoint<int>>> preview = dataPreview?.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.ToList());
+            if (preview != null)
+            {
+                uiUpdateAction?.Invoke(preview);
+            }
+
+            return preview;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace ExplorerPlugins.Common.ExplorationCache
     /// An exploration cache that works with segment streams.
     /// </summary>
     /// <typeparam name="T">The data type of the stream.</typeparam>
-    public class SegmentExplorationCache<T> : ExplorationCache, ISegmentExplorationCache<T> where T : struct
+    public class SegmentExplorationCache<T> : ExplorationCache, ISegmentExplorationCache<T>, ITimestampExplorationCache where T : struct
     {
         private Dictionary<int, List<DataSegment<T>>> segments;
         private readonly int typeSize;

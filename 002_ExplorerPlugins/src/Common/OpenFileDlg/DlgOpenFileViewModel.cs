@@ -125,7 +125,7 @@ namespace ExplorerPlugins.Common.OpenFileDlg
                             {
                                 // The raw data view offers raw, auxiliary and digital analog
                                 // streams only.
-                                this.selectedFileStreamInfos = new ObservableCollection<FileStreamInfo>(ExplorerViewModelBase.CreateFileStreamInfos(this.selectedFileInfo.SettingsFileInfo.StreamIDs, new List<Tuple<EnStreamType, EnStreamSpecificType>>
+                                this.selectedFileStreamInfos = new ObservableCollection<FileStreamInfo>(ExplorerViewModelBase.GetFileStreamInfosForSpecificTypes(this.selectedFileInfo.SettingsFileInfo.StreamIDs, new List<Tuple<EnStreamType, EnStreamSpecificType>>
                                 {
                                     Tuple.Create(EnStreamType.AnalogStream, EnStreamSpecificType.Raw),
                                     Tuple.Create(EnStreamType.AnalogStream, EnStreamSpecificType.Auxiliary),
@@ -143,7 +143,7 @@ namespace ExplorerPlugins.Common.OpenFileDlg
                         default:
                             throw new ArgumentOutOfRangeException();
                     }
-                    this.selectedTriggerEventFileStreamInfos = new ObservableCollection<FileStreamInfo>(ExplorerViewModelBase.CreateTriggerEventFileStreamInfos(this.selectedFileInfo.SettingsFileInfo.StreamIDs));
+                    this.selectedTriggerEventFileStreamInfos = new ObservableCollection<FileStreamInfo>(ExplorerViewModelBase.GetFileStreamInfosForDataSources(this.selectedFileInfo.SettingsFileInfo.StreamIDs));
                     // The fields were set directly, so change notices are raised by hand.
                     this.OnChanged("SelectedFileStreamInfos");
                     this.OnChanged("SelectedTriggerEventFileStreamInfos");

@@ -185,6 +185,12 @@ namespace ExplorerPlugins.Common.VideoSyncToTimeMapper
                     // Clamped so the search can read idx + 1.
                     guessIdx = syncTimeStamps.Length - 2;
                 }
+                else if (guessIdx < 0)
+                {
+                    // An unknown experiment duration (-1) gives a negative guess; the search then
+                    // starts at the first stamp.
+                    guessIdx = 0;
+                }
 
                 return GetTCForTimeStampInMicroSecThroughSyncStamps(ts, guessIdx);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using BranelorSDK.Core.Streams;
 using Branelor.DataStream;
-using ExplorerPlugins.Transform;
 
 namespace ExplorerPlugins.EvraNo.Export
 {

@@ -59,7 +59,7 @@ namespace ExplorerPlugins.EvraNo.Export
             bool hasNext = this.timeStampQueue.TryDequeue(out long timestamp);
             // The buffer is empty but a job is still running, so block until it finishes and try
             // the buffer again.
-            if (!hasNext && this.currentJob != null && !this.currentJob.HasFinished())
+            if (!hasNext && this.currentJob != null && !this.currentJob.IsFinished())
             {
                 hasNext = this.WaitForReaderJob(out timestamp);
             }
@@ -126,7 +126,7 @@ namespace ExplorerPlugins.EvraNo.Export
             // queue is getting low => read more
             if (this.timeStampQueue.Count < this.queueMinSize)
             {
-                if (this.currentJob != null && this.currentJob.HasFinished())
+                if (this.currentJob != null && this.currentJob.IsFinished())
                 {
                     return !this.jobQueue.IsFinished(this.id);
                 }

@@ -3,7 +3,6 @@ using System.Linq;
 using CaldaNor;
 using Branelor.RawDataFileIO;
 using Branelor.DataStream;
-using ExplorerPlugins.Transform;
 
 namespace ExplorerPlugins.EvraNo.Export
 {

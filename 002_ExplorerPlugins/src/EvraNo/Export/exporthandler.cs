@@ -16,7 +16,7 @@ namespace ExplorerPlugins.EvraNo.Export
 		{
 			try
 			{
-				var timeStampExporter = TimeStampExporterFactory.CreateTimeStampExporter(settings, timestampProviders);
+				var timeStampExporter = TimeStampExporterFactory.Create(settings, timestampProviders);
 				var asciiTimeStampExportResult = await timeStampExporter.ExportAsync(writer);
 
 				return asciiTimeStampExportResult;
@@ -121,7 +121,7 @@ namespace ExplorerPlugins.EvraNo.Export
 
             switch (settings.ExportDuration)
             {
-                case enExportEventDuration.StartDuration:
+                case enExportEventDuration.Duration:
                     {
 						// From 100 to 250 gives start 100 with duration 150.
 						var duration = toExport.Select(e => e.To - e.From);

@@ -458,6 +458,7 @@ namespace AlvaLio.Common.RangeSelector
       {
          // The event bubbles, with this control set as its source.
          RangeChangedEventArgs changeRange = new RangeChangedEventArgs(start, end);
+         changeRange.RoutedEvent = RangeChangedEvent;
          changeRange.Source = this;
          this.RaiseEvent(changeRange);
       }

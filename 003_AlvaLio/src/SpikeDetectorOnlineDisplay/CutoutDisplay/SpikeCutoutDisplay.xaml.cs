@@ -1,5 +1,4 @@
 using CaldaNor;
-using CaldaNor.Logger;
 using BranelorSDK.Utilities;
 using SciChart.Charting.Visuals;
 using System;

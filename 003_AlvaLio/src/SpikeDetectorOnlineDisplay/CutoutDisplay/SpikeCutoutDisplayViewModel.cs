@@ -8,7 +8,6 @@ using AlvaLio.Common;
 using AlvaLio.SpikeDetectorOnlineDisplay;
 using AlvaLio.WpfHelper.ChartCustomization;
 using GalteLio;
-using NeuroTools;
 using SciChart.Data.Model;
 using WpfTools.MVVM;
 

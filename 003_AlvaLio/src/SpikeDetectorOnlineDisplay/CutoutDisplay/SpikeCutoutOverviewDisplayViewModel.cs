@@ -305,7 +305,7 @@ namespace AlvaLio.SpikeDetectorOnlineDisplay.CutoutDisplay
         public IRange<double> GetVoltageRange()
         {
             var result1=GetAllValidViewModels();
-            return result1.First().VoltageRange;
+            return (IRange<double>)result1.First().VoltageRange;
         }
 
         private List<SpikeCutoutTraceDisplayViewModel> GetAllValidViewModels()

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using Branelor.DataStream;
 using WelraTra.Helper;
-using WelraTra.ViewSettings;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.PointMarkers;

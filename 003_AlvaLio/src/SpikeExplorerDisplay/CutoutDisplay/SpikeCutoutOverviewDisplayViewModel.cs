@@ -192,7 +192,7 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
         /// Rebuilds every cell from scratch and clears the index, so cached data and earlier view
         /// models are dropped.
         /// </summary>
-        public void SetLayout(DisplayElectrodeArrayLayout displayLayout, int arrayIndex, double preIntervalInSec, double postIntervalInSec, Common.VoltageResolutionInterval voltageRange)
+        public void SetLayout(DisplayElectrodeArrayLayout displayLayout, int arrayIndex, double preIntervalInSec, double postIntervalInSec, VoltageResolutionInterval voltageRange)
         {
             Rows = displayLayout.DisplayLayoutRows;
             Columns = displayLayout.DisplayLayoutColumns;
@@ -263,7 +263,7 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
         /// <summary>
         /// Throws if there is no valid cell, so check HasAnyValidViewModel first.
         /// </summary>
-        public IRange<double> GetVoltageRange()
+        public IRange GetVoltageRange()
         {
             List<SpikeCutoutDisplayViewModel> validModels = GetValidSpikeCutoutDisplayItems();
             return validModels.First().VoltageRange;

@@ -183,7 +183,7 @@ namespace AlvaLio.SpikeExplorerDisplay.TimestampDisplay
             int arrayIndex,
             double fromInSec,
             double toInSec,
-            Common.VoltageResolutionInterval voltageRange)
+            VoltageResolutionInterval voltageRange)
         {
             this.Rows = displayLayout.DisplayLayoutRows;
             this.Columns = displayLayout.DisplayLayoutColumns;

@@ -1,7 +1,6 @@
 using Branelor.MeaConfigurations;
 using Branelor.DataStream;
 using AlvaLio.Common;
-using AlvaLio.Display;
 using AlvaLio.WpfHelper.ChartCustomization;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
 using System.Collections.Generic;

@@ -267,7 +267,7 @@ namespace AlvaLio.SpikeOfflineDisplay.CutoutDisplay
 		public IRange<double> GetVoltageRange()
 		{
 			// Throws when no valid cell exists; callers check HasAnyValidViewModel first.
-			return GetValidDisplayViewModels().First().VoltageRange;
+			return (IRange<double>)GetValidDisplayViewModels().First().VoltageRange;
 		}
 
 		private List<SpikeCutoutTraceDisplayViewModel> GetValidDisplayViewModels()

@@ -5,9 +5,7 @@ using AlvaLio.Common;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Data.Model;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Charting.Visuals.RenderableSeries.Interfaces;
 using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Charting.Utility;
 using YAXLib;
 
 namespace AlvaLio.SpikeOfflineDisplay.TimestampDisplay

@@ -9,7 +9,6 @@ using Branelor.MeaConfigurations;
 using GalteLio;
 using SciChart.Data.Model;
 using WpfTools.MVVM;
-using WpfTools.Utilities;
 
 namespace AlvaLio.SpikeOfflineDisplay.TimestampDisplay
 {

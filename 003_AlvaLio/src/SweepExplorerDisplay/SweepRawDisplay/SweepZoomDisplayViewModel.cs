@@ -2,7 +2,6 @@ namespace AlvaLio.SweepExplorerDisplay.SweepRawDisplay
 {
 	using SciChart.Charting.Model.ChartSeries;
 	using SciChart.Charting.Visuals.Axes.LabelProviders;
-	using WpfHelper.WpfToolkit;
 	using WpfTools.MVVM;
 
 	public class SweepZoomDisplayViewModel : SweepTraceDisplayViewModel

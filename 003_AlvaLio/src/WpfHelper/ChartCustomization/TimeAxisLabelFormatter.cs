@@ -9,6 +9,8 @@ namespace AlvaLio.WpfHelper.ChartCustomization
         {
             HoursMinutesSeconds = 0,
             MilliSeconds,
+            Seconds,
+            TimeIntervalRounded,
         }
         
         public TimeAxisLabelFormatter()
@@ -50,6 +52,16 @@ namespace AlvaLio.WpfHelper.ChartCustomization
                 case TimeFormatType.MilliSeconds:
                     {
                         return StringFormatMs(value);
+                    }
+
+                case TimeFormatType.Seconds:
+                    {
+                        return string.Format("{0:G5}", value);
+                    }
+
+                case TimeFormatType.TimeIntervalRounded:
+                    {
+                        return StringFormatRounded(value);
                     }
 
                 // An undefined TimeFormat value gives an empty label, not an exception.
@@ -109,6 +121,22 @@ namespace AlvaLio.WpfHelper.ChartCustomization
             timeInSeconds = timeInSeconds * 1000;
 
             return string.Format("{0:G5}", timeInSeconds);
+        }
+
+        /// <summary>
+        /// The value in the largest unit below its size, with one decimal: 0.0123 gives "12.3 ms",
+        /// 2.5 gives "2.5 s", 150 gives "2.5 min" and 5400 gives "1.5 h".
+        /// </summary>
+        private static string StringFormatRounded(double timeInSeconds)
+        {
+            double timeAbs = Math.Abs(timeInSeconds);
+            if (timeAbs > 0 && timeAbs < 1)
+                return string.Format("{0:0.#} ms", timeInSeconds * 1000);
+            if (timeAbs < 60)
+                return string.Format("{0:0.#} s", timeInSeconds);
+            if (timeAbs < 3600)
+                return string.Format("{0:0.#} min", timeInSeconds / 60);
+            return string.Format("{0:0.#} h", timeInSeconds / 3600);
         }
 
         public override string FormatCursorLabel(IComparable dataValue)

@@ -2,6 +2,7 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
+using SciChart.Charting.Model.ChartData;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.PointMarkers;
@@ -36,7 +37,7 @@ namespace SciChart.Charting.Visuals.RenderableSeries
         /// data point within hitTestRadius pixels is a hit; with interpolation the nearest line segment is, and the
         /// X value is the one under the point.
         /// </summary>
-        HitTestInfo HitTest(Point rawPoint, double hitTestRadius, bool interpolate);
+        HitTestInfo HitTest(Point rawPoint, double hitTestRadius = 7.07, bool interpolate = false);
     }
 
     /// <summary>
@@ -44,15 +45,18 @@ namespace SciChart.Charting.Visuals.RenderableSeries
     /// </summary>
     public class HitTestInfo
     {
-        internal HitTestInfo(bool isHit, IComparable xValue)
+        internal HitTestInfo(bool isHit, IComparable xValue, IComparable yValue = null)
         {
             IsHit = isHit;
             XValue = xValue;
+            YValue = yValue;
         }
 
         public bool IsHit { get; }
 
         public IComparable XValue { get; }
+
+        public IComparable YValue { get; }
     }
 
     /// <summary>
@@ -153,6 +157,14 @@ namespace SciChart.Charting.Visuals.RenderableSeries
         public IHitTestProvider HitTestProvider { get; }
 
         /// <summary>
+        /// The hit point of a hit test on this series.
+        /// </summary>
+        public SeriesInfo GetSeriesInfo(HitTestInfo hitTestInfo)
+        {
+            return new SeriesInfo(this, hitTestInfo.XValue, hitTestInfo.YValue);
+        }
+
+        /// <summary>
         /// The surface whose RenderableSeries holds this series (set by the surface).
         /// </summary>
         internal SciChartSurface ParentSurface
@@ -249,7 +261,10 @@ namespace SciChart.Charting.Visuals.RenderableSeries
             IComparable xValue = interpolate
                 ? xCalculator.GetDataValue(rawPoint.X)
                 : (IComparable)dataSeries.XValues[bestIndex];
-            return new HitTestInfo(true, xValue);
+            IComparable yValue = interpolate
+                ? yCalculator.GetDataValue(rawPoint.Y)
+                : (IComparable)dataSeries.YValues[bestIndex];
+            return new HitTestInfo(true, xValue, yValue);
         }
 
         private static double DistanceToSegment(Point p, Point a, Point b)
