@@ -123,40 +123,40 @@ namespace SmartBRANELORInterface
             bool itsHeaderRow = true;
             if (fileRow.StartsWith("# File Version"))
             {
-                // Split on every colon keeps only the text up to the second colon, so a value
-                // containing a colon, such as a drive path, is cut short.
-                string[] value = fileRow.Split(':');
+                // Split on the first colon only, so a value containing a colon, such as a drive
+                // path, is kept whole.
+                string[] value = fileRow.Split(new[] { ':' }, 2);
                 _FileVersion = value[1].Trim();
             }
             else if (fileRow.StartsWith("# BRANELOR Guid"))
             {
-                string[] value = fileRow.Split(':');
+                string[] value = fileRow.Split(new[] { ':' }, 2);
                 // An unparsable Guid leaves the field as Guid.Empty rather than throwing.
                 Guid.TryParse(value[1].Trim(), out _BRANELORGuid);
             }
             else if (fileRow.StartsWith("# Video"))
             {
-                string[] value = fileRow.Split(':');
+                string[] value = fileRow.Split(new[] { ':' }, 2);
                 _VideoFilePath = value[1].Trim();
             }
             else if (fileRow.StartsWith("# Report Type"))
             {
-                string[] value = fileRow.Split(':');
+                string[] value = fileRow.Split(new[] { ':' }, 2);
                 _ReportType = value[1].Trim();
             }
             else if (fileRow.StartsWith("# Number of Events"))
             {
-                string[] value = fileRow.Split(':');
+                string[] value = fileRow.Split(new[] { ':' }, 2);
                 _NumberOfEvents = value[1].Trim();
             }
             else if (fileRow.StartsWith("# Event Names"))
             {
-                string[] value = fileRow.Split(':');
+                string[] value = fileRow.Split(new[] { ':' }, 2);
                 _EventNamesList = value[1].Trim();
             }
             else if (fileRow.StartsWith("# Number of Trials"))
             {
-                string[] value = fileRow.Split(':');
+                string[] value = fileRow.Split(new[] { ':' }, 2);
                 _NumberOfTrials = value[1].Trim();
             }
             else

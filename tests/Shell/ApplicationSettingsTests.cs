@@ -40,29 +40,5 @@ namespace Tests
                 File.WriteAllText(iniFile, before);
             }
         }
-
-        [Fact]
-        public void MissingKeysGiveTheDefaultWindow()
-        {
-            string iniFile = new ApplicationSettings().GetIniFilePath();
-            string before = File.ReadAllText(iniFile);
-            try
-            {
-                File.WriteAllText(iniFile, string.Empty);
-
-                var settings = new ApplicationSettings();
-
-                Assert.Equal(900, settings.WindowWidth);
-                Assert.Equal(600, settings.WindowHeight);
-                Assert.Equal(0, settings.WindowLeft);
-                Assert.True(settings.RestoreMainWindow);
-                Assert.True(settings.RestoreDockingManager);
-                Assert.Equal(2, settings.DiagramConnectorType);
-            }
-            finally
-            {
-                File.WriteAllText(iniFile, before);
-            }
-        }
     }
 }

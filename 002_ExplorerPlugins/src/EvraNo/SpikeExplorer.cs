@@ -778,7 +778,7 @@ namespace ExplorerPlugins.EvraNo
                     else if (selectedTimestampSettings != null)
                     {
                         ViewModel.SetLayout(selectedTimestampSettings.MeaLayout.GetDisplayElectrodeArrayLayout(SpikeExplorerSettings.SelectedArrayIndex), SpikeExplorerSettings.SelectedArrayIndex,
-                            preInterval: -1000, postInterval: 3000);
+                            preIntervalInMicroSec: -1000, postIntervalInMicroSec: 3000);
                     }
 
                     ViewModel.SpikeExplorerDisplayVm.ClearAllData();

@@ -11,7 +11,6 @@ using Branelor.Dispatcher;
 using Branelor.MeaConfigurations;
 using Branelor.RawDataFileIO;
 using CaldaNor;
-using CaldaNor.Extensions;
 using GalteLio;
 using GalteLio.InstrumentManagement;
 using AlvaLio.SweepExplorerDisplay;
@@ -436,7 +435,7 @@ namespace ExplorerPlugins.SyreNor
 
                     try
                     {
-                        (result, errorMessage) = this.ProcessFirstSweeps(channels, SweepNavigateEventArgs.EnDisplay.Both, SweepNavigateEventArgs.EnDirection.Forward, true, false);
+                        (result, errorMessage) = this.ProcessFirstSweeps(channels, SweepNavigateEventArgs.EnDisplay.Both, SweepNavigateEventArgs.EnDirection.DoNotMove, true, false);
                     }
                     catch (ChannelNotFoundException x)
                     {
@@ -490,9 +489,9 @@ namespace ExplorerPlugins.SyreNor
                 return (ResultTuple.CreateFailTuple("File does not have sweeps or averages"), "");
 
             var position = this.SetPosition(display, direction);
-            // Only Forward and Next pass true. Previous reads with false, which enables the
+            // Only DoNotMove and Forward pass true. Backward reads with false, which enables the
             // shortfall top-up in ProcessSweeps.
-            bool resetAverageMinMax = direction == SweepNavigateEventArgs.EnDirection.Forward || direction == SweepNavigateEventArgs.EnDirection.Next;
+            bool resetAverageMinMax = direction == SweepNavigateEventArgs.EnDirection.DoNotMove || direction == SweepNavigateEventArgs.EnDirection.Forward;
 
             return this.ProcessSweeps(channels, display, position, resetAverageMinMax, updateDisplay, sendExplorerEvents);
         }
@@ -527,13 +526,13 @@ namespace ExplorerPlugins.SyreNor
         {
             switch (direction)
             {
-                // Forward and Previous both start from the first shown item. Previous differs only
+                // DoNotMove and Backward both start from the first shown item. Backward differs only
                 // in passing false as the reset flag to the read.
-                case SweepNavigateEventArgs.EnDirection.Forward:
-                case SweepNavigateEventArgs.EnDirection.Previous:
+                case SweepNavigateEventArgs.EnDirection.DoNotMove:
+                case SweepNavigateEventArgs.EnDirection.Backward:
                     return timestampList.First().Item1;
-                case SweepNavigateEventArgs.EnDirection.Next:
-                    // A last item flagged Last is the end of the stream, so Next stays on it
+                case SweepNavigateEventArgs.EnDirection.Forward:
+                    // A last item flagged Last is the end of the stream, so Forward stays on it
                     // instead of stepping past the end.
                     if (timestampList.Last().Item2)
                         return timestampList.Last().Item1;
@@ -766,7 +765,7 @@ namespace ExplorerPlugins.SyreNor
                     this.Ports.GetDataOutPort(EnStreamType.MC_RawData).SendEvtExplorerStarted(firstTimestamp.Item1);
                     // Forward with SweepOnly re-reads from the first shown sweep, so the tools
                     // receive the same overlay the display holds.
-                    this.ProcessFirstSweeps(channels, SweepNavigateEventArgs.EnDisplay.SweepOnly, SweepNavigateEventArgs.EnDirection.Forward, false, true);
+                    this.ProcessFirstSweeps(channels, SweepNavigateEventArgs.EnDisplay.SweepOnly, SweepNavigateEventArgs.EnDirection.DoNotMove, false, true);
                     var explorerXAxisPositionEventArgs = new ExplorerXAxisPositionEventArgs(sweepsXAxisPosition, sweepsXAxisRange);
                     this.Ports.GetDataOutPort(EnStreamType.MC_RawData).SendEvtExplorerXAxisPosition(explorerXAxisPositionEventArgs);
                     this.Ports.GetDataOutPort(EnStreamType.MC_RawData).SendEvtExplorerFinished();
@@ -779,7 +778,7 @@ namespace ExplorerPlugins.SyreNor
                     var averagesXAxisPosition = firstTimestamp.Item1;
                     var averagesXAxisRange = this.averageTimestampList.Count == 1 ? 1000000 : lastTimestamp.Item1 - firstTimestamp.Item1;
                     this.Ports.GetDataOutPort(EnStreamType.MC_RawDataAverager).SendEvtExplorerStarted(firstTimestamp.Item1);
-                    this.ProcessFirstSweeps(channels, SweepNavigateEventArgs.EnDisplay.AverageOnly, SweepNavigateEventArgs.EnDirection.Forward, false, true);
+                    this.ProcessFirstSweeps(channels, SweepNavigateEventArgs.EnDisplay.AverageOnly, SweepNavigateEventArgs.EnDirection.DoNotMove, false, true);
                     var explorerXAxisPositionEventArgs = new ExplorerXAxisPositionEventArgs(averagesXAxisPosition, averagesXAxisRange);
                     this.Ports.GetDataOutPort(EnStreamType.MC_RawDataAverager).SendEvtExplorerXAxisPosition(explorerXAxisPositionEventArgs);
                     this.Ports.GetDataOutPort(EnStreamType.MC_RawDataAverager).SendEvtExplorerFinished();
@@ -1244,7 +1243,7 @@ namespace ExplorerPlugins.SyreNor
             {
                 List<int> availableChannelsIds = new List<int>();
                 availableChannelsIds.Add(hwid);
-                this.ProcessFirstSweeps(availableChannelsIds, SweepNavigateEventArgs.EnDisplay.Both, SweepNavigateEventArgs.EnDirection.Forward, true, false);
+                this.ProcessFirstSweeps(availableChannelsIds, SweepNavigateEventArgs.EnDisplay.Both, SweepNavigateEventArgs.EnDirection.DoNotMove, true, false);
             }
             else
             {

@@ -10,8 +10,6 @@ using BranelorSDK.Utilities;
 
 namespace ExplorerPlugins.SyreNor
 {
-	using BranelorSDK.Core.Accessories;
-	using BranelorSDK.EvokedResponse.Instruments;
 	using CaldaNor;
 
 	using System;

@@ -7,23 +7,17 @@ namespace ExplorerPlugins.SyreNor
 	using System.Windows;
 	using System.Windows.Controls;
 
-	using Branelor.DataStream.Util;
 	using Branelor.DataInterface;
-	using Branelor.DataStream.Common;
-	using Branelor.SmartBranelorTransfer;
 	using CaldaNor;
 
 	using AlvaLio.SweepExplorerDisplay;
 
 	using CaldaNor;
 
-	using BranelorUserControls.GenericDlg.DlgMessageBox;
 	using BranelorUserControls.MeaLayoutDisplay;
 
-	using SmartBRANELORInterface.Common;
 	using BranelorSDK.Core.Instruments;
 	using BranelorSDK.Core.Instruments.Accessories;
-	using BranelorSDK.EvokedResponse.Instruments;
 
 	/// <summary>
 	/// Interaction logic for SweepExplorerUI.xaml.

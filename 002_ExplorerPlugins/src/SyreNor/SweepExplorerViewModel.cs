@@ -11,7 +11,6 @@ using CampdenDataHandling;
 using ExplorerPlugins.Common;
 using ExplorerPlugins.Common.IniFileHandling;
 using ExplorerPlugins.Common.OpenFileDlg;
-using ExplorerPlugins.Common.VideoTimestampSynchronization;
 using ExplorerPlugins.ValreMex;
 using AlvaLio.EventExplorerDisplay;
 using AlvaLio.SweepExplorerDisplay;

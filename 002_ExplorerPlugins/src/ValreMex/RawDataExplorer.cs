@@ -1,7 +1,6 @@
 using ExplorerPlugins.Common;
 using ExplorerPlugins.Common.EventDisplay;
 using ExplorerPlugins.Common.ExplorationCache;
-using ExplorerPlugins.Common.ExplorerControls;
 using ExplorerPlugins.Common.ExplorerEvents;
 using ExplorerPlugins.Common.Panlab;
 using ExplorerPlugins.Common.VideoSyncToTimeMapper;
@@ -25,7 +24,7 @@ using Branelor.Dispatcher;
 using CaldaNor;
 
 using ExplorerWithEvents = ExplorerPlugins.Common.ExplorerWithEvents;
-using ExplorerSettingsWithEvents = ExplorerPlugins.Common.ExplorerSettingsWithEvents;
+using ExplorerSettingsWithEvents = ExplorerPlugins.ValreMex.ExplorerSettingsWithEvents;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -36,7 +35,6 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using CampdenDataHandling;
-using ExplorerPlugins.Common.ExplorerControls.PanlabPlayback;
 using Branelor.DataInterface;
 using WpfTools;
 using BranelorSDK.Core.ExtensionDefinitions;
@@ -1647,7 +1645,7 @@ namespace ExplorerPlugins.ValreMex
             }
             long xAxisMaxInMSec = xAxisMinInMSec + timeInterval;
 
-            this.ViewModel.ExplorerDataDisplayVm.SetXRange(xAxisMinInMSec * 1000);
+            this.ViewModel.ExplorerDataDisplayVm.SetXRange(xAxisMinInMSec * 1000, false);
             this.ViewModel.ExplorerDataDisplayVm.ExplorerRangeZoomDisplayViewModel.LeftAnnotationPos = xAxisMinInMSec / 1000.0;
             this.ViewModel.ExplorerDataDisplayVm.ExplorerSecondRangeZoomDisplayViewModel.LeftAnnotationPos = xAxisMinInMSec / 1000.0;
 
@@ -1821,9 +1819,9 @@ namespace ExplorerPlugins.ValreMex
                 {
                     switch (explorerExportEventArgs.ExportMethod)
                     {
-                        case EnExportMethod.ConvertMcDToMat:
-                        case EnExportMethod.HdfExport:
-                        case EnExportMethod.MatlabExport:
+                        case EnExportMethod.AroundEvents:
+                        case EnExportMethod.BetweenEvents:
+                        case EnExportMethod.BetweenPairedEvents:
                             EventRelatedExport.Export(reader, explorerExportEventArgs, selectedSettings, RawDataExplorerSettings.PathToDataFiles);
                             break;
                         case EnExportMethod.EventTimestamps:

@@ -549,14 +549,14 @@ namespace ExplorerPlugins.ValreMex
                 {
                     // Only analog electrode, Sensor0 and Sensor1 streams are offered as data
                     // channels.
-                    var fileStreamInfos = SelectFileStreamInfosForHWSelection(settingsFileInfo.StreamIDs,
+                    var fileStreamInfos = ExplorerViewModelBase.GetFileStreamInfosForSpecificTypes(settingsFileInfo.StreamIDs,
                         new List<Tuple<EnStreamType, EnStreamSpecificType>>()
                         {
                             Tuple.Create(EnStreamType.AnalogData, EnStreamSpecificType.ElectrodeData),
                             Tuple.Create(EnStreamType.AnalogData, EnStreamSpecificType.Sensor0),
                             Tuple.Create(EnStreamType.AnalogData, EnStreamSpecificType.Sensor1)
                         });
-                    var triggerEventFileStreamInfos = SelectTriggerEventFileStreamInfosForHWSelection(settingsFileInfo.StreamIDs);
+                    var triggerEventFileStreamInfos = ExplorerViewModelBase.GetFileStreamInfosForDataSources(settingsFileInfo.StreamIDs);
 
                     if (fileStreamInfos.Count == 0)
                     {

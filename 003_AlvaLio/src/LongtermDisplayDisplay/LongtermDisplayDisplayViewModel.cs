@@ -271,7 +271,7 @@ namespace AlvaLio.LongtermDisplayDisplay
 
         private void UpdateZoomChartForLongtermTraceDisplayViewModel(LongtermTraceDisplayViewModel longtermTraceDisplayViewModel)
         {
-            LongtermDisplayZoomViewModel.SetData(longtermTraceDisplayViewModel.ElectrodeRawData, longtermTraceDisplayViewModel.count,
+            LongtermDisplayZoomViewModel.SetChannelData(longtermTraceDisplayViewModel.ElectrodeRawData, longtermTraceDisplayViewModel.count,
                 longtermTraceDisplayViewModel.xMinValue, longtermTraceDisplayViewModel.xMaxValue,
                 longtermTraceDisplayViewModel.yMinValue, longtermTraceDisplayViewModel.yMaxValue);
         }

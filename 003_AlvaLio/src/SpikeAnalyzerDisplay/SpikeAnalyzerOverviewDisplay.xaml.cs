@@ -180,7 +180,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
                 foreach (var spikeAnalyzerTraceDisplayViewModel in channelIdToDisplayVm.Value)
                 {
                     // The raw microsecond value is passed along as well as the second-based range.
-                    spikeAnalyzerTraceDisplayViewModel.SetupTimeRanges(calcMinTimestamp, calcMaxTimestamp, MaxTimestamp);
+                    spikeAnalyzerTraceDisplayViewModel.SetTimeAxisRange(calcMinTimestamp, calcMaxTimestamp, MaxTimestamp);
                 }
             }
         }

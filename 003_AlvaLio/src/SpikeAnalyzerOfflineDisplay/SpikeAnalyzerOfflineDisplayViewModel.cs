@@ -28,6 +28,8 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
         /// </summary>
         private List<EnAllSpikeAnalyzerParameter> analyzerParameters;
 
+        private bool enableTracking;
+
         /// <summary>
         /// Spike analyzer display settings.
         /// </summary>
@@ -163,6 +165,19 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
             {
                 zoomOffline = value;
                 OnChanged("ZoomOffline");
+            }
+        }
+
+        /// <summary>
+        /// While tracking is on, selecting a trace lets the zoom display follow the overview again.
+        /// </summary>
+        public bool EnableTracking
+        {
+            get { return enableTracking; }
+            set
+            {
+                enableTracking = value;
+                OnChanged(nameof(EnableTracking));
             }
         }
 
@@ -327,6 +342,9 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
             SpikeAnalyzerZoomDisplayViewModel.DisplayIdent = selectedTraceViewModel.DisplayIdent;
             SpikeAnalyzerZoomDisplayViewModel.DisplayName = selectedTraceViewModel.DisplayName;
             SpikeAnalyzerZoomDisplayViewModel.Visibility = selectedTraceViewModel.Visibility;
+
+            if (EnableTracking)
+                ZoomOffline = false;
         }
 
         /// <summary>
