@@ -43,6 +43,19 @@ namespace ExplorerPlugins.ValreMex
             // A cancelled dialog returns null, and nothing is written.
             if (!string.IsNullOrEmpty(saveFilePath))
             {
+                ExportToFile(reader, explorerExportEventArgs, electrodeSettings, saveFilePath);
+            }
+        }
+
+        /// <summary>
+        /// Writes the export of the chosen method into saveFilePath (replacing the file).
+        /// </summary>
+        internal static void ExportToFile(Reader reader,
+            ExplorerExportEventArgs explorerExportEventArgs,
+            SampledDataStreamSettings electrodeSettings,
+            string saveFilePath)
+        {
+            {
                 // The incoming times are divided by 1000 to get microseconds. Integer division
                 // truncates, so for example 1500 becomes 1.
                 var preTimeUs = explorerExportEventArgs.PreTime / 1000;
@@ -413,8 +426,9 @@ namespace ExplorerPlugins.ValreMex
                             foreach (var electrodeId in electrodes)
                             {
                                 // Raw integer samples are scaled by each channel's own conversion
-                                // factor and printed with three decimals.
-                                var value = channelData[electrodeId].Values.First()[sampleIndex] * analog.Entities[electrodeId].ConversionFactor;
+                                // factor (pV per step, as the displays take it) to µV and printed
+                                // with three decimals.
+                                var value = channelData[electrodeId].Values.First()[sampleIndex] * analog.Entities[electrodeId].ConversionFactor / 1000000.0;
                                 stringBuilder.Append(string.Format("{0:0.000}", value));
                                 stringBuilder.Append(Separator);
                             }
@@ -470,12 +484,23 @@ namespace ExplorerPlugins.ValreMex
             var saveFilePath = GetSaveFilepath(pathToDataFiles);
             if (!string.IsNullOrEmpty(saveFilePath))
             {
+                ExportEventsToFile(saveFilePath, eventPlotItems.Select(e => new ExportEventData(e.EventName,
+                    e.EventCoordinatesList.Select(c => new ExportEvent((long)c.X1, (long)c.X2)).ToList())).ToList());
+            }
+        }
+
+        /// <summary>
+        /// Writes the event list of each plot (name and start/stop in µs) into saveFilePath.
+        /// </summary>
+        internal static void ExportEventsToFile(string saveFilePath, List<ExportEventData> eventPlotItems)
+        {
+            {
                 var stringHeaderBundle = GenerateHeader(eventPlotItems);
                 var stringEventBundle = new List<List<string>>();
                 foreach (var eventPlotItem in eventPlotItems)
                 {
                     var eventText = new List<string>();
-                    foreach (var coordinates in eventPlotItem.EventCoordinatesList)
+                    foreach (var coordinates in eventPlotItem.EventList)
                     {
                         eventText.Add(coordinates.X1 + ";" + (coordinates.X2 - coordinates.X1));
                     }
@@ -537,7 +562,7 @@ namespace ExplorerPlugins.ValreMex
         }
 
 
-        private static List<string> GenerateHeader(List<EventPlotData> eventPlotDatas)
+        private static List<string> GenerateHeader(List<ExportEventData> eventPlotDatas)
         {
             var stringBundle = new List<string>();
             var headerList = stringBundle;
@@ -551,7 +576,7 @@ namespace ExplorerPlugins.ValreMex
             // Event names are joined by tabs with no trailing separator, unlike the data rows.
             foreach (var item in eventPlotDatas.WithIndex())
             {
-                line += item.Value.EventName;
+                line += item.Value.EventDisplayName;
                 if (!item.IsLast)
                 {
                     line += Separator;
