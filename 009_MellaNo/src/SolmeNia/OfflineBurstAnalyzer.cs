@@ -101,7 +101,7 @@ namespace MellaNo.SolmeNia
 
             packetDuration = eventArgs.Timestamp.To - eventArgs.Timestamp.From;
 
-            var infoStreamIndex = eventArgs.Timestamp.TimeStampID;
+            var infoStreamIndex = eventArgs.Timestamp.ID;
             var streamTimestamps = eventArgs.Timestamp.TimeStamps.ToArray();
 
             // Empty spike packets reach no detector but still advance the packet bounds below.
@@ -181,7 +181,10 @@ namespace MellaNo.SolmeNia
         protected override void HandleExplorerFinished()
         {
             // Network bursts are analysed once, after the replay, using the last spike packet's
-            // end and duration. Single-channel detectors were already flushed per packet.
+            // end and duration. Single-channel detectors were flushed per packet; their last
+            // bursts end with the replay.
+            foreach (var burstDetector in burstDetectors.Values)
+                burstDetector.Finish();
             foreach (var networkBurstDetector in networkBurstDetectors.Values)
             {
                 networkBurstDetector.SetCurrentTimestamp(currentPacketTo, packetDuration);

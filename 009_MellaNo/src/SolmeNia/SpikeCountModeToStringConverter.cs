@@ -47,7 +47,7 @@ namespace MellaNo.SolmeNia
             {
                 case "No Spike Counting":
                     return NetworkBurstDetectorAlgorithm.enSpikeCountMode.enNoSpikeCounting;
-                case "Participating Bursts":
+                case "Only in Bursts":
                     return NetworkBurstDetectorAlgorithm.enSpikeCountMode.enOnlyInBursts;
                 case "All in Duration":
                     return NetworkBurstDetectorAlgorithm.enSpikeCountMode.enAllInDuration;

@@ -48,5 +48,14 @@ namespace CommonInstruments
                 state.DoesNotSendProgress = doesNotSendProgress;
             }
         }
+
+        /// <summary>
+        /// True when the stream's stop packet came, or when the stream sends no progress (it is not
+        /// waited for); false for a stream that is not followed.
+        /// </summary>
+        public bool IsStreamFinished(StreamID streamID)
+        {
+            return streamID != null && streams.TryGetValue(streamID, out StreamState state) && (state.Finished || state.DoesNotSendProgress);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using AlvaLio.Common;
+using GalteLio.Parameter;
 using System.Collections.Generic;
 using YAXLib;
 
