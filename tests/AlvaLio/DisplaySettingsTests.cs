@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Globalization;
 using AlvaLio.Common;
+using GalteLio.Parameter;
 using AlvaLio.SweepsDisplay;
 using AlvaLio.WpfHelper.ChartCustomization;
 using Xunit;
@@ -67,6 +70,56 @@ namespace Tests
             string withoutOverlay = System.Text.RegularExpressions.Regex.Replace(settings.GetXmlString(), "<OverlayNumber>.*</OverlayNumber>", "");
             Assert.True(SweepsDisplaySettings.FromXmlString(withoutOverlay, out var old).IsOK());
             Assert.Equal(1, old.OverlayNumber);
+        }
+        [Fact]
+        public void AddedResolutionKeepsOrderAndSelection()
+        {
+            var interval = new AlvaLio.AngularVelocityResolutionInterval(50);
+            Assert.True(interval.AddResolutionInterval(30, "±30 °/s", "°/s", 1));
+            Assert.False(interval.AddResolutionInterval(30, "other", "°/s", 1));
+            Assert.False(interval.AddResolutionInterval(40, "±40 °/s", "°/s", 0));
+            Assert.Equal(50, interval.ActualValueBaseUnit);
+
+            interval.Decrement();
+            Assert.Equal(30, interval.ActualValueBaseUnit);
+
+            var nearest = new AlvaLio.AngularVelocityResolutionInterval(1000);
+            nearest.SetToNearestResolutionIntervalOf(interval);
+            Assert.Equal(10, nearest.ActualValueBaseUnit);
+        }
+
+        [Fact]
+        public void TimeLabelsInHoursMinutesSeconds()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            var formatter = new TimeAxisLabelFormatter();
+
+            Assert.Equal("0:1:15", formatter.FormatLabel(75.0));
+            Assert.Equal("1:2:5.5", formatter.FormatLabel(3725.5));
+            Assert.Equal("-0:0:30", formatter.FormatLabel(-30.0));
+
+            formatter.TimeFormat = TimeAxisLabelFormatter.TimeFormatType.MilliSeconds;
+            Assert.Equal("12.3", formatter.FormatCursorLabel(0.0123));
+        }
+
+        [Fact]
+        public void ParametersGroupedOncePerUnit()
+        {
+            var sweepGroups = AlvaLio.SweepAnalyzerParameterDisplay.DisplayGroupHelper.GetDisplayGroups(new List<EnSweepAnalyzerParameter>
+            {
+                EnSweepAnalyzerParameter.Pause, EnSweepAnalyzerParameter.StartOffset, EnSweepAnalyzerParameter.Stimulus, EnSweepAnalyzerParameter.Gain
+            });
+            Assert.Equal(new[]
+            {
+                AlvaLio.SweepAnalyzerParameterDisplay.DisplayGroup.Time, AlvaLio.SweepAnalyzerParameterDisplay.DisplayGroup.Voltage,
+                AlvaLio.SweepAnalyzerParameterDisplay.DisplayGroup.Dimensionless
+            }, sweepGroups);
+
+            var spikeGroups = AlvaLio.SpikeAnalyzerDisplay.SpikeAnalyzerDisplayGroupHelper.GetDisplayGroups(new List<EnAllSpikeAnalyzerParameter>
+            {
+                EnAllSpikeAnalyzerParameter.NumberOfSpikes, EnAllSpikeAnalyzerParameter.ISI, EnAllSpikeAnalyzerParameter.SpikeCount
+            });
+            Assert.Equal(new[] { AlvaLio.SpikeAnalyzerDisplay.DisplayGroup.Number, AlvaLio.SpikeAnalyzerDisplay.DisplayGroup.Time }, spikeGroups);
         }
     }
 }

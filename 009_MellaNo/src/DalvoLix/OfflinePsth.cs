@@ -1,9 +1,8 @@
 using CommonInstruments.CommonPSTH;
+using CommonInstruments.CommonSweepAnalyzer;
 using Branelor.DataStream;
-using Branelor.DataStream.NeuralData;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
-using Branelor.ToolsNeuro;
 using CaldaNor;
 using AlvaLio.PsthDisplay;
 using GalteLio;
@@ -127,7 +126,7 @@ namespace MellaNo.DalvoLix
                         List<int> trigGroupIds = spikeTsMainIds.Select(i => infoTimeStamps.GetItem(i).GroupID).Distinct().ToList();
                         int iTrig = GetTriggerIndex(trigGroupIds.First());
                         TriggerSetup setup = triggerSetups[iTrig];
-                        var eventTimestampsList = dictionaryEvents.Events[setup.TriggerConfig1.EventEntityIDStart];
+                        dictionaryEvents.Events.TryGetValue(setup.TriggerConfig1.EventEntityIDStart, out var eventTimestampsList);
                         if (eventTimestampsList != null)
                         {
                             foreach (DataEvent<int> eventTimestamps in eventTimestampsList)
@@ -191,7 +190,7 @@ namespace MellaNo.DalvoLix
                     dictionarySpikeTimestamps = new Dictionary<int, TimeStamp[]>();
                 // Add throws if the same TimeStampID arrives twice in one run. The dictionary is
                 // reset to null at each explorer start.
-                dictionarySpikeTimestamps.Add(spikeArgs.Timestamp.TimeStampID, spikeArgs.Timestamp.TimeStamps);
+                dictionarySpikeTimestamps.Add(spikeArgs.Timestamp.ID, spikeArgs.Timestamp.TimeStamps);
                 return;
             }
             DictionaryEventTimestampsEventArgs eventsArgs = args as DictionaryEventTimestampsEventArgs;
@@ -208,7 +207,7 @@ namespace MellaNo.DalvoLix
             List<double> timeValues = new List<double>();
             List<List<double>> parameterValues = new List<List<double>>();
             List<(EnPsthAnalyzerParameter, ParameterDescription)> parameterDescription = new List<(EnPsthAnalyzerParameter, ParameterDescription)>();
-            Array values = Enum.GetValues(typeof(EnPsthAnalyzerParameter));
+            Array values = Enum.GetValues(typeof(EnPsthAnalyzerParameter)).Cast<EnPsthAnalyzerParameter>().Distinct().ToArray();
             for (int idx = 0; idx < values.Length; idx++)
             {
                 EnPsthAnalyzerParameter parameter = (EnPsthAnalyzerParameter)values.GetValue(idx);

@@ -10,7 +10,7 @@ using GalteLio;
 using BranelorSDK.Core.Instruments.Accessories.VisualAppearance;
 using BranelorSDK.Core.Ports;
 using BranelorSDK.Core.Streams;
-using BranelorSDK.Core.Streams.ChannelStateMap;
+using static BranelorSDK.Core.Streams.ChannelStateMap;
 using WelraTra.Helper;
 
 namespace MellaNo.SolneRia

@@ -5,14 +5,13 @@ using BranelorSDK.Core.Instruments;
 using BranelorSDK.Core.Instruments.Contracts;
 using Branelor.DataStream;
 using Branelor.MeaConfigurations;
-using BranelorDeviceTools;
 using AlvaLio.Common;
 using WelraTra.Helper;
 using GalteLio;
 using BranelorSDK.Core.Instruments.Accessories.VisualAppearance;
 using BranelorSDK.Core.Ports;
 using BranelorSDK.Core.Streams;
-using BranelorSDK.Core.Streams.ChannelStateMap;
+using static BranelorSDK.Core.Streams.ChannelStateMap;
 
 namespace MellaNo.SolneRia
 {

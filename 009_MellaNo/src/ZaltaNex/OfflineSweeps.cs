@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using CommonInstruments;
 using CommonInstruments.CommonSweeps;
-using CommonInstruments.CommonUI.Views;
 using AlvaLio.SweepsDisplay;
 using WelraTra.Helper;
 using GalteLio.InstrumentManagement;

@@ -9,6 +9,7 @@ using BranelorSDK.Core.Instruments;
 using BranelorSDK.Core.Ports;
 using BranelorSDK.Core.Streams;
 using CaldaNor;
+using GalteLio;
 using WelraTra.Helper;
 
 namespace CommonInstruments.CommonSpikeSorter
@@ -64,6 +65,36 @@ namespace CommonInstruments.CommonSpikeSorter
         public StreamSettings GetInPortStreamSettings()
         {
             return Ports.GetDataInPorts().FirstOrDefault()?.InPortStreamSettings.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Gains of the channels of the cutouts: conversion factor (pV per step, shown in µV) and
+        /// offset.
+        /// </summary>
+        public ElectrodeGains GetChannelGains()
+        {
+            var gains = new ElectrodeGains();
+            foreach (KeyValuePair<int, InfoSegment> channel in channelEntities)
+            {
+                InfoChannel info = channel.Value.SourceChannels[channel.Key];
+                gains.CalibrationData[channel.Key] = new ChannelCalibrationData((info?.ConversionFactor ?? 0) / 1e6, info?.Offset ?? 0);
+            }
+            return gains;
+        }
+
+        /// <summary>
+        /// Sample rate of the cutouts in Hz: the stream's, else from a channel's sample interval;
+        /// 0 when unknown.
+        /// </summary>
+        public decimal GetSampleRate()
+        {
+            decimal rate = sortedCutoutStreamSettings.PhysicalUnitInfoHandler?.GetSampleRate() ?? 0;
+            if (rate > 0)
+            {
+                return rate;
+            }
+            long tick = channelEntities.Select(c => c.Value.SourceChannels[c.Key]?.Tick ?? 0).FirstOrDefault(t => t > 0);
+            return tick > 0 ? 1000000m / tick : 0;
         }
 
         public override ResultTuple SetSettingsFromXmlString(string xmlSettingsNodeString, string pathToConfigFiles, string pathToCustomLayouts)
@@ -165,7 +196,7 @@ namespace CommonInstruments.CommonSpikeSorter
             }
             if (dataEventArgs is StopPacketEventsArgs)
             {
-                FinishSorting(long.MaxValue);
+                FinishSorting(long.MaxValue, false);
                 Ports.GetDataOutPort(EnStreamType.BRANELOR_SPIKE_TIMESTAMPS).SendEvtStopPacket(new StopPacketEventsArgs(sortedTimestampStreamSettings.StreamID));
                 Ports.GetDataOutPort(EnStreamType.BRANELOR_SPIKE_WAVEFORMS).SendEvtStopPacket(new StopPacketEventsArgs(sortedCutoutStreamSettings.StreamID));
                 return;
@@ -211,11 +242,11 @@ namespace CommonInstruments.CommonSpikeSorter
         /// <summary>
         /// Sorts the channels that are still collecting and hands on their spikes.
         /// </summary>
-        protected void FinishSorting(long to)
+        protected void FinishSorting(long to, bool asExplorerPacket)
         {
             foreach (KeyValuePair<int, List<Spike>> released in spikeSorterComputation.Finish())
             {
-                HandleSortedSpikes(released.Key, released.Value, to, false);
+                HandleSortedSpikes(released.Key, released.Value, to, asExplorerPacket);
             }
         }
 

@@ -196,12 +196,20 @@ namespace CommonInstruments.CommonSweeps
         }
 
         /// <summary>
-        /// Starts cutting at the input's sample rate, with fresh averagers and empty displays.
+        /// Starts cutting at the input's sample rate (else the rate of its channels' sample
+        /// interval), with fresh averagers, empty displays, and both streams not finished.
         /// </summary>
         protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args)
         {
-            decimal sampleRate = InPortSampleRate;
-            sweepCutter = sampleRate > 0 ? new SweepCutter((double)sampleRate) : null;
+            double sampleRate = (double)InPortSampleRate;
+            long tick = (GetInPortStreamSettings()?.InfoStream as InfoStreamAnalog)?.Entities.Select(c => c.Tick).FirstOrDefault(t => t > 0) ?? 0;
+            if (sampleRate <= 0 && tick > 0)
+            {
+                sampleRate = 1e6 / tick;
+            }
+            sweepCutter = sampleRate > 0 ? new SweepCutter(sampleRate) : null;
+            progressHandler.AddStream(GetInPortStreamSettings());
+            progressHandler.AddStream(GetTriggerInPortStreamSettings());
             CreateAveragers();
             ResetGui();
             return ResultTuple.CreateOkTuple();

@@ -1,8 +1,5 @@
 using AlvaLio.PsthDisplay;
-using GalteLio.Serialization.Converters;
 using BranelorSDK.Core.Instruments.Accessories;
-using BranelorSDK.Core.Instruments.MaterialSettings;
-using BranelorSDK.Core.Instruments.Templates.Hardware;
 using BranelorSDK.Core.Instruments.TriggerHandling;
 using BranelorSDK.Utilities;
 using CaldaNor;
@@ -68,6 +65,9 @@ namespace LorreNia.BranelorPSTH
         [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = false)]
         public bool IsNotificationVisibleInApplication { get; set; }
 
+        [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = null)]
+        public PsthAnalyzerSettings PsthAnalyzerSettings { get; set; }
+
         public PsthInstrumentSettings()
         {
             // Settings format version written with the XML.
@@ -88,6 +88,8 @@ namespace LorreNia.BranelorPSTH
             HeadstageOffsetDictionary = new Dictionary<string, int>();
 
             PsthDisplaySettings = new PsthDisplaySettings();
+
+            PsthAnalyzerSettings = new PsthAnalyzerSettings();
         }
 
         /// <summary>
@@ -104,6 +106,11 @@ namespace LorreNia.BranelorPSTH
                 {
                     settings.HeadstageOffsetDictionary = new Dictionary<string, int>();
                 }
+                if (settings.PsthAnalyzerSettings == null)
+                {
+                    settings.PsthAnalyzerSettings = new PsthAnalyzerSettings();
+                }
+                settings.PsthAnalyzerSettings.SetDefaultValuesIfNull();
             }
 
             return r;
