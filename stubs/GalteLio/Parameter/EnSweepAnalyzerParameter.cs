@@ -3,96 +3,76 @@ namespace GalteLio.Parameter
 {
     /// <summary>
     /// Parameters of the sweep analyzer and of the stimuli it is shown with. The members are numbered in the order
-    /// below; the parameter displays split them at StaticFDv. MinimumAmplitude and MaximumAmplitude are other names
-    /// for VoltageMin and VoltageMax (aliases); Enum.GetValues lists an alias as a further copy of its value.
+    /// below; the parameter displays split them at StaticFDv. The trace display's names, MinimumAmplitude and
+    /// MaximumAmplitude are other names for the values of the analyzer (aliases); Enum.GetValues lists an alias as a further copy of its value.
     /// </summary>
     public enum EnSweepAnalyzerParameter
     {
-        // Sweep shape parameters drawn as triangles (the members below StaticFDv).
-        [ParameterDescription("V 100-1", "µV", "Voltage")]
-        V_100_1 = 0,
-        [ParameterDescription("V Delta", "µV", "Voltage")]
-        V_Delta = 1,
-        [ParameterDescription("V 10-90", "µV", "Voltage")]
-        V_10_90 = 2,
-        [ParameterDescription("T Delta", "µs", "Time")]
-        TDelta = 3,
-        [ParameterDescription("T Half Amplitude", "µs", "Time")]
-        THalfAmplitude = 4,
-        [ParameterDescription("dV/dt max", "µV/s", "VoltagePerTime")]
-        DvDtMax = 5,
-        [ParameterDescription("dV/dt min", "µV/s", "VoltagePerTime")]
-        DvDtMin = 6,
-        [ParameterDescription("dV/dt max / 100", "µV/s", "VoltagePerTime")]
-        DvDtMaxDiv100 = 7,
-        [ParameterDescription("dV/dt min / 100", "µV/s", "VoltagePerTime")]
-        DvDtMinDiv100 = 8,
-        [ParameterDescription("dV/dt max / Delta", "µV·s", "VoltageMultipleTime")]
-        DvDtMaxDivDelta = 9,
-
-        // Sweep shape parameters drawn as ellipses (StaticFDv and the members after it up to ShDiff).
-        [ParameterDescription("Static FDv", "", "Dimensionless")]
-        StaticFDv = 10,
-        [ParameterDescription("V at 0.10 T before 0.7 max", "", "Dimensionless")]
-        VAt010TBefore07Max = 11,
-        [ParameterDescription("Dynamic FDv", "", "Dimensionless")]
-        DynamicFDv = 12,
-        [ParameterDescription("Dynamic FDv (Eltas-Sarus)", "", "Dimensionless")]
-        DynamicFDvEltasSarus = 13,
-        [ParameterDescription("Area", "µV·s", "VoltageMultipleTime")]
-        Area = 14,
-        [ParameterDescription("S-", "", "Dimensionless")]
-        SMinus = 15,
-        [ParameterDescription("S+", "", "Dimensionless")]
-        SPlus = 16,
-        [ParameterDescription("F exp", "", "Dimensionless")]
-        FExp = 17,
-        [ParameterDescription("S diff", "", "Dimensionless")]
-        SDiff = 18,
-        [ParameterDescription("Sh diff", "", "Dimensionless")]
-        ShDiff = 19,
-
-        // Amplitude, time and slope of each sweep inside a region of interest.
+        // Amplitude, time, slope and area of each sweep inside a region of interest (the members below the
+        // ratios, drawn as triangles).
         [ParameterDescription("Min", "µV", "Voltage")]
-        VoltageMin = 20,
+        VoltageMin = 0,
         [ParameterDescription("Max", "µV", "Voltage")]
-        VoltageMax = 21,
+        VoltageMax = 1,
         [ParameterDescription("Peak-Peak Amplitude", "µV", "Voltage")]
-        PeakAmplitude = 22,
+        PeakAmplitude = 2,
         [ParameterDescription("T min", "µs", "Time")]
-        TimeToVoltageMin = 23,
+        TimeToVoltageMin = 3,
         [ParameterDescription("T max", "µs", "Time")]
-        TimeToVoltageMax = 24,
+        TimeToVoltageMax = 4,
         [ParameterDescription("Slope", "µV/s", "VoltagePerTime")]
-        Slope = 25,
+        Slope = 5,
         [ParameterDescription("Slope 10%-90%", "µV/s", "VoltagePerTime")]
-        Slope1090 = 26,
+        Slope1090 = 6,
         [ParameterDescription("Slope 20%-80%", "µV/s", "VoltagePerTime")]
-        Slope2080 = 27,
+        Slope2080 = 7,
         [ParameterDescription("Slope 30%-70%", "µV/s", "VoltagePerTime")]
-        Slope3070 = 28,
+        Slope3070 = 8,
+        [ParameterDescription("Area", "µV·s", "VoltageMultipleTime")]
+        Area = 9,
 
-        // The same, in relation to the raster.
+        // The same, in relation to the raster (drawn as ellipses, from VoltageMinInRelationToRaster on).
         [ParameterDescription("Ratio Min", "", "Dimensionless")]
-        VoltageMinInRelationToRaster = 29,
+        VoltageMinInRelationToRaster = 10,
         [ParameterDescription("Ratio Max", "", "Dimensionless")]
-        VoltageMaxInRelationToRaster = 30,
+        VoltageMaxInRelationToRaster = 11,
         [ParameterDescription("Ratio Peak-Peak Amplitude", "", "Dimensionless")]
-        PeakAmplitudeInRelationToRaster = 31,
+        PeakAmplitudeInRelationToRaster = 12,
         [ParameterDescription("Ratio T min", "", "Dimensionless")]
-        TimeToVoltageMinInRelationToRaster = 32,
+        TimeToVoltageMinInRelationToRaster = 13,
         [ParameterDescription("Ratio T max", "", "Dimensionless")]
-        TimeToVoltageMaxInRelationToRaster = 33,
+        TimeToVoltageMaxInRelationToRaster = 14,
         [ParameterDescription("Ratio Slope", "", "Dimensionless")]
-        SlopeInRelationToRaster = 34,
+        SlopeInRelationToRaster = 15,
         [ParameterDescription("Ratio Slope 10%-90%", "", "Dimensionless")]
-        Slope1090InRelationToRaster = 35,
+        Slope1090InRelationToRaster = 16,
         [ParameterDescription("Ratio Slope 20%-80%", "", "Dimensionless")]
-        Slope2080InRelationToRaster = 36,
+        Slope2080InRelationToRaster = 17,
         [ParameterDescription("Ratio Slope 30%-70%", "", "Dimensionless")]
-        Slope3070InRelationToRaster = 37,
+        Slope3070InRelationToRaster = 18,
         [ParameterDescription("Ratio Area", "", "Dimensionless")]
-        AreaInRelationToRaster = 38,
+        AreaInRelationToRaster = 19,
+
+        // The names the parameter trace display uses for the same twenty values, slot by slot (aliases).
+        V_100_1 = VoltageMin,
+        V_Delta = VoltageMax,
+        V_10_90 = PeakAmplitude,
+        TDelta = TimeToVoltageMin,
+        THalfAmplitude = TimeToVoltageMax,
+        DvDtMax = Slope,
+        DvDtMin = Slope1090,
+        DvDtMaxDiv100 = Slope2080,
+        DvDtMinDiv100 = Slope3070,
+        DvDtMaxDivDelta = Area,
+        StaticFDv = VoltageMinInRelationToRaster,
+        VAt010TBefore07Max = VoltageMaxInRelationToRaster,
+        DynamicFDv = PeakAmplitudeInRelationToRaster,
+        DynamicFDvEltasSarus = TimeToVoltageMinInRelationToRaster,
+        SMinus = SlopeInRelationToRaster,
+        SPlus = Slope1090InRelationToRaster,
+        FExp = Slope2080InRelationToRaster,
+        SDiff = Slope3070InRelationToRaster,
+        ShDiff = AreaInRelationToRaster,
 
         // Stimulus settings (scan, ramp, transmit).
         [ParameterDescription("Start Offset", "µV", "Voltage")]
