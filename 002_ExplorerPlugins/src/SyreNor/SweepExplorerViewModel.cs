@@ -736,11 +736,11 @@ namespace ExplorerPlugins.SyreNor
     public static List<ExtendedFileStreamInfo> CreateFileStreamInfos(List<StreamID> streamIDs)
     {
       var fileStreamInfos = new List<ExtendedFileStreamInfo>();
-      // Keeps only MEA signal streams and serialized spike streams from triggers. Both kinds from
-      // the same source instrument are merged into one entry, the signal as StreamID and the spike
-      // stream as SecondStreamID. For example, an MEA signal and a spike stream from instance 2 of
+      // Keeps only MEA signal streams and averages streams. Both kinds from
+      // the same source instrument are merged into one entry, the signal as StreamID and the averages
+      // stream as SecondStreamID. For example, an MEA signal and an averages stream from instance 2 of
       // one instrument give a single entry, while a second instrument gives a second entry.
-      foreach (var streamID in streamIDs.Where(b => (b.StreamType == EnStreamType.MEA && b.SpecificType == EnStreamSpecificType.Signal) || (b.StreamType == EnStreamType.Trigger && b.SpecificType == EnStreamSpecificType.SpikeHunterSerialized)).ToList())
+      foreach (var streamID in streamIDs.Where(b => (b.StreamType == EnStreamType.MEA && b.SpecificType == EnStreamSpecificType.Signal) || (b.StreamType == EnStreamType.MC_RawDataAverager && b.SpecificType == EnStreamSpecificType.SpikeHunterSerialized)).ToList())
       {
         //add the channel streamID to the correct FileStreamInfo with the same SourceInstrumentID
         var description = $"{streamID.SourceInstrumentID.DisplayName} {streamID.SourceInstrumentID.Instance}";

@@ -173,15 +173,7 @@ namespace MellaNo.SolneRia
                 case EnStreamSettingsChangedAction.StreamChanged:
                 case EnStreamSettingsChangedAction.PhysicalUnitInfoHandlerChanged:
                 case EnStreamSettingsChangedAction.SampleRateChanged:
-                    SetInPortSampledStreamSettings(args);
-                    SetInPortMeaLayout(args);
-                    SetInPortChannelStateMap(args);
-                    if (changedAction == EnStreamSettingsChangedAction.StreamAdded)
-                    {
-                        progressHandler.AddStream(GetInPortStreamSettings());
-                    }
-                    CopySettingsToOutPort(args);
-                    SetLayout(isFromDeserialize);
+                    TakeInPortStreamSettings(args, changedAction, isFromDeserialize);
                     break;
 
                 default:

@@ -104,6 +104,23 @@ namespace CommonInstruments
             MakeInfoFromChannelStateMap();
         }
 
+        /// <summary>
+        /// Takes the settings, layout and channels of the incoming stream (a new stream is followed
+        /// for its progress), passes them on to the out-ports and shows the layout.
+        /// </summary>
+        protected void TakeInPortStreamSettings(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, bool isFromDeserialize)
+        {
+            SetInPortSampledStreamSettings(args);
+            SetInPortMeaLayout(args);
+            SetInPortChannelStateMap(args);
+            if (changedAction == EnStreamSettingsChangedAction.StreamAdded)
+            {
+                progressHandler.AddStream(GetInPortStreamSettings());
+            }
+            CopySettingsToOutPort(args);
+            SetLayout(isFromDeserialize);
+        }
+
         protected void SetSelectedElectrodeArray(int arrayIndex)
         {
             SelectedArrayIndex = arrayIndex;

@@ -10,7 +10,6 @@ using Branelor.MeaConfigurations;
 using BranelorSDK.Core.ExtensionDefinitions;
 using BranelorSDK.Core.Instruments;
 using BranelorSDK.Core.Ports;
-using BranelorSDK.Core.Streams;
 using CaldaNor;
 using GalteLio.Parameter;
 using WelraTra.Helper;
@@ -25,9 +24,8 @@ namespace CommonInstruments.CommonBurstAnalyzer
     /// burst display, the parameters of finished bursts to the parameter displays, and the results
     /// (<see cref="BurstResults"/>) can be exported.
     /// </summary>
-    public abstract class BurstAnalyzerBase : DataProcessingInstrumentBase
+    public abstract class BurstAnalyzerBase : TimeStampAnalyzerBase
     {
-        protected bool isOfflineInstrument;
         protected readonly BurstAnalyzerViewModelBase burstAnalyzerViewModel;
         protected readonly BurstResults burstResults = new BurstResults();
 
@@ -42,11 +40,6 @@ namespace CommonInstruments.CommonBurstAnalyzer
         protected readonly Dictionary<int, NetworkBurstDetector> networkBurstDetectors = new Dictionary<int, NetworkBurstDetector>();
 
         /// <summary>
-        /// Timestamp entity ID of the incoming stream to the hardware ID of its channel.
-        /// </summary>
-        protected Dictionary<int, int> timeStampIdToHwId = new Dictionary<int, int>();
-
-        /// <summary>
         /// Bounds (µs) of the latest spike packet and its length.
         /// </summary>
         protected long currentPacketFrom;
@@ -59,7 +52,6 @@ namespace CommonInstruments.CommonBurstAnalyzer
         protected BurstAnalyzerBase()
         {
             Settings = new BurstAnalyzerSettings();
-            Ports.AddDataInPort(this, EnPortMultiplicity.Single, EnStreamType.Timestamp);
             burstAnalyzerViewModel = new BurstAnalyzerViewModelBase(this);
         }
 
@@ -78,14 +70,6 @@ namespace CommonInstruments.CommonBurstAnalyzer
         /// The network burst detection parameters of an array.
         /// </summary>
         public abstract NetworkBurstDetectorSettings GetNetworkBurstDetectorSettings(int arrayIndex);
-
-        /// <summary>
-        /// The settings of the stream connected to the in-port, or null.
-        /// </summary>
-        public StreamSettings GetInPortStreamSettings()
-        {
-            return Ports.GetDataInPorts().FirstOrDefault()?.InPortStreamSettings.FirstOrDefault();
-        }
 
         public override ResultTuple SetSettingsFromXmlString(string xmlSettingsNodeString, string pathToConfigFiles, string pathToCustomLayouts)
         {
@@ -106,34 +90,13 @@ namespace CommonInstruments.CommonBurstAnalyzer
         }
 
         /// <summary>
-        /// Maps the timestamp entities of the incoming stream to their channels and shows the
-        /// selected array of its layout.
+        /// Shows the selected array (the first one where the layout has no such array).
         /// </summary>
-        public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction,
-            out bool notifyOutPort, bool isFromDeserialize, Branelor.DeviceTools.DeviceID deviceID)
+        protected override void ShowLayout(MeaLayout meaLayout, int arrayIndex)
         {
-            notifyOutPort = false;
-            if (changedAction == EnStreamSettingsChangedAction.StreamRemoved || args.StreamSettings == null)
-            {
-                timeStampIdToHwId = new Dictionary<int, int>();
-                return;
-            }
-            var map = new Dictionary<int, int>();
-            if (args.StreamSettings.InfoStream is InfoStreamTimeStamp timestamps)
-            {
-                foreach (InfoTimeStamp entity in timestamps.Entities.Where(e => e.SourceChannels.Count > 0))
-                {
-                    map[entity.ID] = entity.SourceChannels.Keys.First();
-                }
-            }
-            timeStampIdToHwId = map;
-            MeaLayout meaLayout = args.StreamSettings.MeaLayout;
-            if (meaLayout != null)
-            {
-                selectedArrayIndex = args.StreamSettings.SelectedArrayIndex < meaLayout.GetNumberOfArrays() ? args.StreamSettings.SelectedArrayIndex : 0;
-                int arrayIndex = selectedArrayIndex;
-                UIAction.Invoke(() => burstAnalyzerViewModel.SetLayout(true, arrayIndex, meaLayout));
-            }
+            selectedArrayIndex = arrayIndex < meaLayout.GetNumberOfArrays() ? arrayIndex : 0;
+            int shownArrayIndex = selectedArrayIndex;
+            UIAction.Invoke(() => burstAnalyzerViewModel.SetLayout(true, shownArrayIndex, meaLayout));
         }
 
         /// <summary>

@@ -16,14 +16,13 @@ namespace CommonInstruments.CommonBurstAnalyzer
     /// View model of the burst analyzers: the three burst displays, the detection parameters of the
     /// selected array (the text boxes of the UI) and the export command.
     /// </summary>
-    public class BurstAnalyzerViewModelBase : ViewModelBase
+    public class BurstAnalyzerViewModelBase : InstrumentViewModelBase
     {
         private readonly BurstAnalyzerBase burstAnalyzer;
-        private string userDefinedInstrumentName;
         private bool isEnabled;
         private int selectedArrayIndex;
 
-        public BurstAnalyzerViewModelBase(BurstAnalyzerBase burstAnalyzer)
+        public BurstAnalyzerViewModelBase(BurstAnalyzerBase burstAnalyzer) : base("Burst Analyzer")
         {
             this.burstAnalyzer = burstAnalyzer;
             BurstAnalyzerSettings settings = burstAnalyzer.BurstAnalyzerSettings;
@@ -55,16 +54,6 @@ namespace CommonInstruments.CommonBurstAnalyzer
             {
                 isEnabled = value;
                 OnChanged(nameof(IsEnabled));
-            }
-        }
-
-        public string UserDefinedInstrumentName
-        {
-            get => userDefinedInstrumentName ?? "Burst Analyzer";
-            set
-            {
-                userDefinedInstrumentName = value;
-                OnChanged(nameof(UserDefinedInstrumentName));
             }
         }
 

@@ -1,7 +1,6 @@
 using Branelor.MeaConfigurations;
 using BranelorSDK.Core.Instruments.Accessories.VisualAppearance;
 using WelraTra.Helper;
-using WpfTools.MVVM;
 
 namespace CommonInstruments.CommonCrossChannelInstrument
 {
@@ -9,26 +8,15 @@ namespace CommonInstruments.CommonCrossChannelInstrument
     /// Base of the cross-channel view models: the instrument, its name, and the layouts of the
     /// input electrodes and of the output channels as they change.
     /// </summary>
-    public abstract class CrossChannelInstrumentViewModelBase : ViewModelBase
+    public abstract class CrossChannelInstrumentViewModelBase : InstrumentViewModelBase
     {
-        private string userDefinedInstrumentName;
 
-        protected CrossChannelInstrumentViewModelBase(CrossChannelInstrumentBase crossChannelInstrument)
+        protected CrossChannelInstrumentViewModelBase(CrossChannelInstrumentBase crossChannelInstrument) : base("Cross-Channel")
         {
             CrossChannelInstrument = crossChannelInstrument;
         }
 
         public CrossChannelInstrumentBase CrossChannelInstrument { get; }
-
-        public string UserDefinedInstrumentName
-        {
-            get => userDefinedInstrumentName ?? "Cross-Channel";
-            set
-            {
-                userDefinedInstrumentName = value;
-                OnChanged(nameof(UserDefinedInstrumentName));
-            }
-        }
 
         /// <summary>
         /// Forgets both layouts (no input connected).

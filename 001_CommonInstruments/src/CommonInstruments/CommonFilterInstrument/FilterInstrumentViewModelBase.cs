@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BranelorUserControls;
 using LorreNia.BranelorFilterInstrument;
-using WpfTools.MVVM;
 
 namespace CommonInstruments.CommonFilterInstrument
 {
@@ -12,13 +11,12 @@ namespace CommonInstruments.CommonFilterInstrument
     /// edits it; every change filters the shown data again and is passed on to the connected
     /// instruments.
     /// </summary>
-    public abstract class FilterInstrumentViewModelBase : ViewModelBase
+    public abstract class FilterInstrumentViewModelBase : InstrumentViewModelBase
     {
         protected readonly FilterInstrumentBase filterInstrument;
         private int selectedArray;
-        private string userDefinedInstrumentName;
 
-        protected FilterInstrumentViewModelBase(FilterInstrumentBase filterInstrument)
+        protected FilterInstrumentViewModelBase(FilterInstrumentBase filterInstrument) : base("Filter")
         {
             this.filterInstrument = filterInstrument;
             MultiwellLayoutViewModel = new MultiwellLayoutViewModel(filterInstrument.FilterSettings.MultiwellLayoutSettings);
@@ -35,16 +33,6 @@ namespace CommonInstruments.CommonFilterInstrument
             {
                 selectedArray = value;
                 RefreshGui();
-            }
-        }
-
-        public string UserDefinedInstrumentName
-        {
-            get => userDefinedInstrumentName ?? "Filter";
-            set
-            {
-                userDefinedInstrumentName = value;
-                OnChanged(nameof(UserDefinedInstrumentName));
             }
         }
 

@@ -3,7 +3,6 @@ using System.Linq;
 using AlvaLio.PsthDisplay;
 using BranelorSDK.Core.Instruments.TriggerHandling;
 using LorreNia.BranelorPSTH;
-using WpfTools.MVVM;
 
 namespace CommonInstruments.CommonPSTH
 {
@@ -12,15 +11,14 @@ namespace CommonInstruments.CommonPSTH
     /// displays, the trigger counters, and the trigger of every setup (event entity, pre- and
     /// post-trigger time in ms) as the UI sets it.
     /// </summary>
-    public class PsthInstrumentViewModel : ViewModelBase
+    public class PsthInstrumentViewModel : InstrumentViewModelBase
     {
         private readonly PsthInstrumentBase psthInstrument;
         private readonly List<int> triggerCounters = new List<int>();
         private List<KeyValuePair<int, string>> eventEntities = new List<KeyValuePair<int, string>>();
-        private string userDefinedInstrumentName;
         private bool isEnabled;
 
-        public PsthInstrumentViewModel(PsthInstrumentBase psthInstrument)
+        public PsthInstrumentViewModel(PsthInstrumentBase psthInstrument) : base("PSTH")
         {
             this.psthInstrument = psthInstrument;
             PsTsDisplayViewModel = new PsTsDisplayViewModel();
@@ -42,16 +40,6 @@ namespace CommonInstruments.CommonPSTH
             {
                 isEnabled = value;
                 OnChanged(nameof(IsEnabled));
-            }
-        }
-
-        public string UserDefinedInstrumentName
-        {
-            get => userDefinedInstrumentName ?? "PSTH";
-            set
-            {
-                userDefinedInstrumentName = value;
-                OnChanged(nameof(UserDefinedInstrumentName));
             }
         }
 

@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Branelor.DataStream;
+using Branelor.MeaConfigurations;
 using BranelorSDK.Core.ExtensionDefinitions;
 using BranelorSDK.Core.Instruments;
 using BranelorSDK.Core.Ports;
-using BranelorSDK.Core.Streams;
 using CaldaNor;
 using GalteLio.Parameter;
 using WelraTra.Helper;
@@ -17,7 +17,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
     /// results, the spikes per bin and the interspike interval histograms are shown. The computing
     /// is done by <see cref="SpikeAnalyzer"/>.
     /// </summary>
-    public abstract class SpikeAnalyzerBase : DataProcessingInstrumentBase
+    public abstract class SpikeAnalyzerBase : TimeStampAnalyzerBase
     {
         /// <summary>
         /// The view model of the analyzer (its constructor with the analyzer is protected).
@@ -31,12 +31,6 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
         protected readonly SpikeAnalyzer analyzer = new SpikeAnalyzer();
         protected readonly SpikeAnalyzerViewModelBase spikeAnalyzerViewModel;
-        protected bool isOfflineInstrument;
-
-        /// <summary>
-        /// Timestamp entity ID of the incoming stream to the hardware ID of its channel.
-        /// </summary>
-        protected Dictionary<int, int> timeStampIdToHwId = new Dictionary<int, int>();
 
         /// <summary>
         /// End (µs) of the latest packet with spikes; the bins are completed up to it.
@@ -46,7 +40,6 @@ namespace CommonInstruments.CommonSpikeAnalyzer
         protected SpikeAnalyzerBase()
         {
             Settings = new SpikeAnalyzerSettings();
-            Ports.AddDataInPort(this, EnPortMultiplicity.Single, EnStreamType.Timestamp);
             spikeAnalyzerViewModel = new AnalyzerViewModel(this);
         }
 
@@ -74,34 +67,9 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             spikeAnalyzerViewModel.UserDefinedInstrumentName = UserDefinedInstrumentName;
         }
 
-        /// <summary>
-        /// Maps the timestamp entities of the incoming stream to their channels and shows the
-        /// selected array of its layout.
-        /// </summary>
-        public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction,
-            out bool notifyOutPort, bool isFromDeserialize, Branelor.DeviceTools.DeviceID deviceID)
+        protected override void ShowLayout(MeaLayout meaLayout, int arrayIndex)
         {
-            notifyOutPort = false;
-            if (changedAction == EnStreamSettingsChangedAction.StreamRemoved || args.StreamSettings == null)
-            {
-                timeStampIdToHwId = new Dictionary<int, int>();
-                return;
-            }
-
-            var map = new Dictionary<int, int>();
-            if (args.StreamSettings.InfoStream is InfoStreamTimeStamp timestamps)
-            {
-                foreach (InfoTimeStamp entity in timestamps.Entities.Where(e => e.SourceChannels.Count > 0))
-                {
-                    map[entity.ID] = entity.SourceChannels.Keys.First();
-                }
-            }
-            timeStampIdToHwId = map;
-            if (args.StreamSettings.MeaLayout != null)
-            {
-                int arrayIndex = args.StreamSettings.SelectedArrayIndex;
-                UIAction.Invoke(() => spikeAnalyzerViewModel.SetLayout(true, arrayIndex, args.StreamSettings.MeaLayout));
-            }
+            UIAction.Invoke(() => spikeAnalyzerViewModel.SetLayout(true, arrayIndex, meaLayout));
         }
 
         protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args)

@@ -3,7 +3,6 @@ using AlvaLio;
 using BranelorSDK.Core.Instruments.Accessories.VisualAppearance;
 using BranelorUserControls;
 using GalteLio;
-using WpfTools.MVVM;
 
 namespace CommonInstruments.CommonSpikeDetector
 {
@@ -12,7 +11,7 @@ namespace CommonInstruments.CommonSpikeDetector
     /// shows and edits them. A change of the thresholds in use or of the cutout window detects the
     /// spikes again.
     /// </summary>
-    public abstract class SpikeDetectorViewModelBase : ViewModelBase
+    public abstract class SpikeDetectorViewModelBase : InstrumentViewModelBase
     {
         protected SpikeDetectorBase spikeDetector;
 
@@ -22,7 +21,10 @@ namespace CommonInstruments.CommonSpikeDetector
         protected ISpikeDetectorDisplayViewModel spikeDetectorDisplayVMI;
 
         private int selectedArray;
-        private string userDefinedInstrumentName;
+
+        protected SpikeDetectorViewModelBase() : base("Spike Detector")
+        {
+        }
 
         public List<DetectionType> AvailableDetectionTypes { get; set; }
 
@@ -49,16 +51,6 @@ namespace CommonInstruments.CommonSpikeDetector
             {
                 selectedArray = value;
                 OnChanged(nameof(SelectedArray));
-            }
-        }
-
-        public string UserDefinedInstrumentName
-        {
-            get => userDefinedInstrumentName ?? "Spike Detector";
-            set
-            {
-                userDefinedInstrumentName = value;
-                OnChanged(nameof(UserDefinedInstrumentName));
             }
         }
 

@@ -1,6 +1,5 @@
 using AlvaLio.SweepAnalyzerDisplay;
 using AlvaLio.SweepAnalyzerParameterDisplay;
-using WpfTools.MVVM;
 
 namespace CommonInstruments.CommonSweepAnalyzer
 {
@@ -8,12 +7,11 @@ namespace CommonInstruments.CommonSweepAnalyzer
     /// View model of the sweep analyzer: the display of the sweeps with their ROIs and the display
     /// of the parameters over time.
     /// </summary>
-    public class SweepAnalyzerViewModel : ViewModelBase
+    public class SweepAnalyzerViewModel : InstrumentViewModelBase
     {
         private bool isEnabled = true;
-        private string userDefinedInstrumentName;
 
-        public SweepAnalyzerViewModel(SweepAnalyzerSettings settings)
+        public SweepAnalyzerViewModel(SweepAnalyzerSettings settings) : base("Sweep Analyzer")
         {
             sweepAnalyzerDisplayViewModel = new SweepAnalyzerDisplayViewModel(settings.SweepAnalyzerDisplaySettings);
             SweepAnalyzerParameterDisplayViewModel = new SweepAnalyzerParameterDisplayViewModel(settings.NumberOfRois, settings.SweepAnalyzerParameterDisplaySettings);
@@ -34,16 +32,6 @@ namespace CommonInstruments.CommonSweepAnalyzer
             {
                 isEnabled = value;
                 OnChanged(nameof(IsEnabled));
-            }
-        }
-
-        public string UserDefinedInstrumentName
-        {
-            get => userDefinedInstrumentName ?? "Sweep Analyzer";
-            set
-            {
-                userDefinedInstrumentName = value;
-                OnChanged(nameof(UserDefinedInstrumentName));
             }
         }
     }

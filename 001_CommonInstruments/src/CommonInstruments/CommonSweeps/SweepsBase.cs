@@ -180,16 +180,7 @@ namespace CommonInstruments.CommonSweeps
                 case EnStreamSettingsChangedAction.PhysicalUnitInfoHandlerChanged:
                 case EnStreamSettingsChangedAction.SampleRateChanged:
                 case EnStreamSettingsChangedAction.MeaLayoutInfoChanged:
-                    SetInPortSampledStreamSettings(args);
-                    SetInPortMeaLayout(args);
-                    SetInPortChannelStateMap(args);
-                    if (changedAction == EnStreamSettingsChangedAction.StreamAdded)
-                    {
-                        progressHandler.AddStream(GetInPortStreamSettings());
-                    }
-                    AddTriggerSetupsForGroups(args.StreamSettings.MeaLayout);
-                    CopySettingsToOutPort(args);
-                    SetLayout(isFromDeserialize);
+                    TakeInPortStreamSettings(args, changedAction, isFromDeserialize);
                     notifyOutPort = true;
                     break;
             }
@@ -361,8 +352,12 @@ namespace CommonInstruments.CommonSweeps
             return meaLayout.GetArrayFromHardwareID(hardwareID) == GetGroupID(triggerIndex);
         }
 
+        /// <summary>
+        /// Gives every group its trigger setup first: the out-port's sweep entities take its window.
+        /// </summary>
         protected override void CopySettingsToOutPort(StreamSettingsChangedEventArgs args)
         {
+            AddTriggerSetupsForGroups(args.StreamSettings.MeaLayout);
             PhysicalUnitInfoHandler units = (args.StreamSettings as SampledDataStreamSettings)?.PhysicalUnitInfoHandler;
             sweepStreamSettings.PhysicalUnitInfoHandler = units;
             averageStreamSettings.PhysicalUnitInfoHandler = units;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using AlvaLio.SweepsDisplay;
-using WpfTools.MVVM;
 
 namespace CommonInstruments.CommonSweeps
 {
@@ -9,12 +8,11 @@ namespace CommonInstruments.CommonSweeps
     /// View model of the sweeps instrument: the display of the sweeps, the display of the
     /// averages, and the number of sweeps each trigger setup has given.
     /// </summary>
-    public class SweepsViewModel : ViewModelBase
+    public class SweepsViewModel : InstrumentViewModelBase
     {
         private readonly Dictionary<int, int> sweepCounters = new Dictionary<int, int>();
-        private string userDefinedInstrumentName;
 
-        public SweepsViewModel(SweepsSettings settings)
+        public SweepsViewModel(SweepsSettings settings) : base("Sweeps")
         {
             SweepsDisplayViewModel = new SweepsDisplayViewModel(settings.SweepsDisplaySettings);
             AverageDisplayViewModel = new SweepsDisplayViewModel(settings.AverageDisplaySettings);
@@ -23,16 +21,6 @@ namespace CommonInstruments.CommonSweeps
         public SweepsDisplayViewModel SweepsDisplayViewModel { get; }
 
         public SweepsDisplayViewModel AverageDisplayViewModel { get; }
-
-        public string UserDefinedInstrumentName
-        {
-            get => userDefinedInstrumentName ?? "Sweeps";
-            set
-            {
-                userDefinedInstrumentName = value;
-                OnChanged(nameof(UserDefinedInstrumentName));
-            }
-        }
 
         /// <summary>
         /// Sweeps of all trigger setups since the start.
