@@ -592,12 +592,15 @@ namespace ExplorerPlugins.EvraNo
                 SelectedFileStreamInfos = new ObservableCollection<ExtendedFileStreamInfo>(selectedFileStreamInfos);
                 SelectedTriggerEventFileStreamInfos = new ObservableCollection<FileStreamInfo>(selectedTriggerEventFileStreamInfos);
                 // This throws if the list is empty. FileOpen rejects an empty stream list before
-                // calling, but the dialog path passes its list through unchecked. Setting this
-                // property also triggers a display of the stream, before OpenFile below has run.
-                SelectedFileStreamInfo = selectedFileStreamInfos[0];
+                // calling, but the dialog path passes its list through unchecked. The fields are
+                // set directly so the setters do not display the streams of the file still open
+                // (or of none) before OpenFile below has run; only the notifications are raised.
+                selectedFileStreamInfo = selectedFileStreamInfos[0];
+                OnChanged("SelectedFileStreamInfo");
                 // With no trigger-event streams the selection is null, and OpenFile receives a
                 // null trigger stream ID.
-                SelectedTriggerEventFileStreamInfo = selectedTriggerEventFileStreamInfos.Any() ? selectedTriggerEventFileStreamInfos[0] : null;
+                selectedTriggerEventFileStreamInfo = selectedTriggerEventFileStreamInfos.Any() ? selectedTriggerEventFileStreamInfos[0] : null;
+                OnChanged("SelectedTriggerEventFileStreamInfo");
                 settingsFileInfoOfSelectedFile = settingsFileInfo;
             }
 
