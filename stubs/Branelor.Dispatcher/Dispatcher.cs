@@ -128,14 +128,16 @@ namespace Branelor.Dispatcher
                 for (int r = 0; r < regions.Count; r++)
                 {
                     RegionOfInterest region = regions[r];
-                    for (long from = region.From; from <= region.To; from += SliceLength)
+                    for (long from = region.From, to; from <= region.To; from = to)
                     {
                         if (token.IsCancellationRequested)
                         {
                             break;
                         }
 
-                        long to = Math.Min(from + SliceLength, region.To + 1);
+                        // The slice that reaches To takes it in, so the last slice holds the last
+                        // samples (an end time To gives no empty slice after them) and marks them Last.
+                        to = from + SliceLength >= region.To ? region.To + 1 : from + SliceLength;
                         bool finalSlice = r == regions.Count - 1 && to > region.To;
                         foreach ((Guid stream, List<int> entities) in streams)
                         {

@@ -119,13 +119,15 @@ namespace BranelorSDK.Core.Streams
         /// <summary>Averages of sweeps.</summary>
         MC_RawData_Average = 11,
         SpikeHunterSerialized = MC_RawData_Average,
-        AverageSweep = MC_RawData_Average,
 
         /// <summary>High-pass filtered spike band.</summary>
         Spike = 12,
 
         /// <summary>Streams made up by an instrument (test signals).</summary>
-        Artificial = 13
+        Artificial = 13,
+
+        /// <summary>Average sweep outputs that the shell does not reconnect after loading a setup.</summary>
+        AverageSweep = 14
     }
 
     /// <summary>

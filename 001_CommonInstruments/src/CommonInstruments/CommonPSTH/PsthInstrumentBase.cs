@@ -58,6 +58,7 @@ namespace CommonInstruments.CommonPSTH
         {
             Settings = new PsthInstrumentSettings();
             spikeInPort = Ports.AddDataInPort(this, EnPortMultiplicity.Single, EnStreamType.Timestamp);
+            spikeInPort.EvtDataReceived += HandleSpikesReceived;
             triggerInPort = Ports.AddTriggerInPort(this, EnPortMultiplicity.Single, EnStreamType.Events);
             UpdateTriggerSetups(null);
             psthInstrumentViewModel = new PsthInstrumentViewModel(this);
@@ -225,18 +226,30 @@ namespace CommonInstruments.CommonPSTH
         }
 
         /// <summary>
-        /// Spikes go into the trigger windows of every trigger; each window whose spikes have all
-        /// come is shown. The stop packet shows the rest.
+        /// The stop packet of the spike stream marks it finished (the spikes themselves are taken
+        /// by HandleSpikesReceived, so that a derived instrument's own DoContinuousWork, like the
+        /// offline PSTH's, does not keep them from the trigger windows).
         /// </summary>
         protected override void DoContinuousWork(DataEventArgs dataEventArgs)
         {
-            if (IsDataAcquisitionCanceled)
+            if (dataEventArgs is StopPacketEventsArgs)
+            {
+                progressHandler.SetStreamFinished(dataEventArgs.StreamID);
+            }
+        }
+
+        /// <summary>
+        /// Spikes go into the trigger windows of every trigger; each window whose spikes have all
+        /// come is shown. The stop packet shows the rest.
+        /// </summary>
+        private void HandleSpikesReceived(DataInPort inPort, DataEventArgs dataEventArgs)
+        {
+            if (!IsDataProcessingRunning || IsDataProcessingSuspended || IsDataAcquisitionCanceled)
             {
                 return;
             }
             if (dataEventArgs is StopPacketEventsArgs)
             {
-                progressHandler.SetStreamFinished(dataEventArgs.StreamID);
                 ProcessTriggerWindows(true);
                 return;
             }
