@@ -517,6 +517,7 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
             }
 
             SpikeAnalyzerOfflineOverviewDisplayViewModel.SetLayout(reinitialize, arrayIndex, meaLayout);
+            SpikeAnalyzerOfflineOverviewDisplayViewModel.SetParameters(analyzerParameters);
             SetOverviewXTimeResolutionInDisplays();
 
             // The zoom display keeps the previous channel only when the new layout has a trace at

@@ -47,6 +47,15 @@ namespace AlvaLio.SpikeSorterOfflineDisplay
         }
 
         /// <summary>
+        /// A click on a channel of the overview shows that channel in the zoom display.
+        /// </summary>
+        private void OverviewSurface_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (sender is SciChartSurface surface && surface.Tag is AlvaLio.Common.DisplayIdent displayIdent && DataContext is SpikeSorterOfflineDisplayViewModel viewModel)
+                viewModel.SpikeSorterOfflineOverviewDisplayViewModel.OnEvtChannelDisplaySelected(displayIdent);
+        }
+
+        /// <summary>
         /// Covers a DataContext that arrives after initialization, handing the surface to the zoom
         /// display view model instead.
         /// </summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using AlvaLio.SpikeSorterDisplay;
 using AlvaLio.SpikeSorterOfflineDisplay;
 using Branelor.MeaConfigurations;
@@ -36,6 +37,8 @@ namespace MellaNo.BranelorOfflineSpikeSorter
         {
             decimal sampleRate = SpikeSorter.GetSampleRate();
             SpikeSorterDisplayViewModel.GainValues = SpikeSorter.GetChannelGains();
+            // In nV per step: the cutout display divides by 1000 to show µV.
+            SpikeSorterOfflineDisplayViewModel.ElectrodeAdcStepFactor = (decimal)(SpikeSorterDisplayViewModel.GainValues.CalibrationData.Values.FirstOrDefault()?.ConversionFactor ?? 0) * 1000;
             if (sampleRate > 0)
             {
                 SpikeSorterDisplayViewModel.ElectrodeSampleRate = sampleRate;

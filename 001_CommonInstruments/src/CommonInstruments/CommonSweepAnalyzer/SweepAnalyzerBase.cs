@@ -243,8 +243,8 @@ namespace CommonInstruments.CommonSweepAnalyzer
                         : units != null ? (double)units.GetConversionFactor() / 1e6 : 1;
                     infos[source.Key] = new ChannelInfo
                     {
-                        PreTrigger = entity.PreInterval,
-                        PostTrigger = entity.PostInterval,
+                        PreTrigger = entity.PreInterval * 1000,
+                        PostTrigger = entity.PostInterval * 1000,
                         SampleRate = sampleRate,
                         ConversionFactor = factor,
                         Offset = channel?.Offset ?? 0

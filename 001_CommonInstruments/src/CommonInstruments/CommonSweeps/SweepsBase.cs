@@ -391,8 +391,9 @@ namespace CommonInstruments.CommonSweeps
                             GroupID = channel.GroupID,
                             Label = channel.Label,
                             SourceChannels = new Dictionary<int, InfoChannel> { { channel.ID, channel } },
-                            PreInterval = config.PreTriggerTimeMilliSec * 1000,
-                            PostInterval = config.PostTriggerTimeMilliSec * 1000
+                            // The sweep window in ms, as the sweep explorer reads it.
+                            PreInterval = config.PreTriggerTimeMilliSec,
+                            PostInterval = config.PostTriggerTimeMilliSec
                         });
                     }
                     map[channel.ID] = id++;
