@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Branelor.DataStream;
 using BranelorSDK.Core.Ports;
@@ -60,6 +61,37 @@ namespace Tests
             Assert.Equal(1500000, last.timestamp);
             Assert.Equal(1, last.number);
             Assert.Equal(2.0, last.frequency, 9);
+        }
+
+        [Fact]
+        public void ExporterWritesTheBinsOfEachChannelAsTabSeparatedLinesUnderAHeader()
+        {
+            var bins = new Dictionary<int, List<SpikeAnalyzerData>>
+            {
+                [12] = new List<SpikeAnalyzerData> { new SpikeAnalyzerData { timestamp = 500000, number = 1, frequency = 2.5 } },
+                [7] = new List<SpikeAnalyzerData>
+                {
+                    new SpikeAnalyzerData { timestamp = 0, number = 3, frequency = 3 },
+                    new SpikeAnalyzerData { timestamp = 1000000, number = 0, frequency = 0 }
+                }
+            };
+            string file = Path.GetTempFileName();
+            try
+            {
+                new SpikeBinResultsExporter().Export(file, bins);
+
+                Assert.Equal(new[]
+                {
+                    "Channel\tBin Start [µs]\tSpike Count\tRate [Hz]",
+                    "7\t0\t3\t3",
+                    "7\t1000000\t0\t0",
+                    "12\t500000\t1\t2.5"
+                }, File.ReadAllLines(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }

@@ -92,6 +92,7 @@ namespace MellaNo.BranelorOfflineSpikeAnalyzer
             {
                 if (timeStampIdToHwId.TryGetValue(evtHisto.ID, out int hWId))
                 {
+                    KeepBins(hWId, evtHisto.AnalyzerData);
                     spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.AddParameterData(hWId, evtHisto.AnalyzerData);
                 }
             }
@@ -113,6 +114,7 @@ namespace MellaNo.BranelorOfflineSpikeAnalyzer
             // upper bound. It is reset on every explorer run, so bounds from an earlier run do not
             // carry over.
             upperValueOfTimeInterval = long.MinValue;
+            ClearBinResults();
             spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.ClearAllData();
             spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.ClearAllData();
 

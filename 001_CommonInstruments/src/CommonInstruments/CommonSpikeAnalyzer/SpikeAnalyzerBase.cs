@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Branelor.DataStream;
@@ -9,6 +11,7 @@ using BranelorSDK.Core.Ports;
 using CaldaNor;
 using GalteLio.Parameter;
 using WelraTra.Helper;
+using WpfTools;
 
 namespace CommonInstruments.CommonSpikeAnalyzer
 {
@@ -37,10 +40,16 @@ namespace CommonInstruments.CommonSpikeAnalyzer
         /// </summary>
         protected long upperValueOfTimeInterval = long.MinValue;
 
+        /// <summary>
+        /// The completed bins of the running analysis by hardware ID, for the export.
+        /// </summary>
+        protected readonly Dictionary<int, List<SpikeAnalyzerData>> binResults = new Dictionary<int, List<SpikeAnalyzerData>>();
+
         protected SpikeAnalyzerBase()
         {
             Settings = new SpikeAnalyzerSettings();
             spikeAnalyzerViewModel = new AnalyzerViewModel(this);
+            spikeAnalyzerViewModel.EvtExportResults += SpikeAnalyzerViewModelOnEvtExportResults;
         }
 
         public SpikeAnalyzerSettings SpikeAnalyzerSettings
@@ -78,6 +87,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             analyzer.Reset();
             analyzer.SetStartTimeForFirstBin(args.StartTimeStamp);
             upperValueOfTimeInterval = long.MinValue;
+            ClearBinResults();
             UIAction.Invoke(() =>
             {
                 spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.ClearAllData();
@@ -114,6 +124,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
                 }
                 if (timeStampIdToHwId.TryGetValue(result.ID, out int hardwareID))
                 {
+                    KeepBins(hardwareID, bins.AnalyzerData);
                     UIAction.BeginInvoke(() =>
                     {
                         spikeAnalyzerViewModel.SpikeAnalyzerOfflineDisplayViewModel.AddParameterData(hardwareID, result.AnalyzerData);
@@ -136,8 +147,58 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             {
                 if (pair.Value.Count > 0 && timeStampIdToHwId.TryGetValue(pair.Key, out int hardwareID))
                 {
+                    KeepBins(hardwareID, pair.Value);
                     UIAction.BeginInvoke(() => spikeAnalyzerViewModel.SpikeAnalyzerOfflineBinDisplayViewModel.AddParameterData(hardwareID, pair.Value));
                 }
+            }
+        }
+
+        protected void ClearBinResults()
+        {
+            lock (binResults)
+            {
+                binResults.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Keeps completed bins of a channel for the export.
+        /// </summary>
+        protected void KeepBins(int hardwareID, List<SpikeAnalyzerData> bins)
+        {
+            lock (binResults)
+            {
+                if (!binResults.TryGetValue(hardwareID, out List<SpikeAnalyzerData> kept))
+                {
+                    kept = new List<SpikeAnalyzerData>();
+                    binResults[hardwareID] = kept;
+                }
+                kept.AddRange(bins);
+            }
+        }
+
+        /// <summary>
+        /// Asks for a file name and writes the bins of every channel there.
+        /// </summary>
+        protected void SpikeAnalyzerViewModelOnEvtExportResults()
+        {
+            var fileDialog = new Microsoft.Win32.SaveFileDialog { Filter = "Text files (*.txt)|*.txt", FileName = "SpikeBins.txt" };
+            if (fileDialog.ShowDialog() != true)
+            {
+                return;
+            }
+            Dictionary<int, List<SpikeAnalyzerData>> bins;
+            lock (binResults)
+            {
+                bins = binResults.ToDictionary(p => p.Key, p => p.Value.ToList());
+            }
+            try
+            {
+                new SpikeBinResultsExporter().Export(fileDialog.FileName, bins);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                StandardMessageBoxes.DisplayStandardErrorMessage("The spike bins could not be written: " + ex.Message);
             }
         }
 
