@@ -937,6 +937,8 @@ namespace AnalyzerMain {
                 fileNameFromDialog.fileName, ApplicationSettings.ConfigurationFilePath, applicationSettings.PathToCustomLayouts);
             if (erg.LoadFailed)
             {
+                Mouse.OverrideCursor = null;
+                LoadingExperimentVisible = false;
                 WpfTools.StandardMessageBoxes.DisplayStandardErrorMessage("Loading of Experiment Setup failed: " + erg.FailReason);
                 return;
             }
@@ -1196,16 +1198,12 @@ namespace AnalyzerMain {
                 DockingManager.SetState((FrameworkElement)element, DockState.Dock);
             }
 
-            // The wait cursor from ExecuteLoadExperiment is reset here only when no instrument
-            // window is open; otherwise it is left as set.
+            // The wait cursor from ExecuteLoadExperiment is reset here.
             if (openInstrument != null)
             {
                 diagramNodeHandler!.GetNodeForInstrument(openInstrument.Item2.ID);
             }
-            else
-            {
-                Mouse.OverrideCursor = null;
-            }
+            Mouse.OverrideCursor = null;
         }
 
         /// <summary>

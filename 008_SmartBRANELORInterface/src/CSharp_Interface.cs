@@ -619,6 +619,12 @@ namespace SmartBRANELORInterface
 
         private void ProcessReportFile(string reportPath)
         {
+            // Each report is read on its own: the events, names and report type of a file read
+            // before are dropped, so trials and events are those of this file only.
+            eventsDS = new DataSet();
+            differentEventsList.Clear();
+            reportTypeColIndex = -1;
+            reportTypeColValue = String.Empty;
             try
             {
                 Header fileHeader = new Header();

@@ -649,7 +649,7 @@ namespace ExplorerPlugins.EvraNo
         {
             var dlg = new DlgOpenFile();
 
-            var vmDlgOpen = new SpikeExplorerDlgOpenFileViewModel(this.dataExplorerSettings.PathToDataFiles, dataExplorerSettings.PathToConfigFiles, dlg, dataExplorer.GlobalEnvironment.ThirdPartyVendor.IsCampden(), isPanlabEnabled) {ForceOpenPanlabSmartEventsFileDialog = IsPanlabEnabled};
+            var vmDlgOpen = new SpikeExplorerDlgOpenFileViewModel(this.dataExplorerSettings.PathToDataFiles, dataExplorerSettings.PathToConfigFiles, dlg, dataExplorer.GlobalEnvironment.ThirdPartyVendor.IsCampden(), isPanlabEnabled) {ForceOpenPanlabSmartEventsFileDialog = isPanlabEnabled};
 
             var oldCursor = Mouse.OverrideCursor;
 

@@ -640,7 +640,7 @@ namespace ExplorerPlugins.ValreMex
             var dlgOpenFileViewModel = new RawDataDlgOpenFileViewModel(dataExplorerSettings.PathToDataFiles, dataExplorerSettings.PathToConfigFiles,
                 fileOpenDlg, dataExplorer.GlobalEnvironment.ThirdPartyVendor.IsCampden(), isPanlabEnabled)
             {
-                ForceOpenPanlabSmartEventsFileDialog = IsPanlabEnabled
+                ForceOpenPanlabSmartEventsFileDialog = isPanlabEnabled
             };
 
             // The caller's cursor is saved and restored in finally, so a failing load never leaves
