@@ -151,6 +151,7 @@ namespace AlvaLio.EventExplorerDisplay
         {
             this.eventsExplorer = eventsExplorer;
             Construct();
+            eventsExplorer.DataContext = this;
         }
 
         private void Construct()

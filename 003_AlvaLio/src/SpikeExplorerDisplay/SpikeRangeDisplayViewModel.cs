@@ -169,9 +169,10 @@ namespace AlvaLio.SpikeExplorerDisplay
                 {
                     this.colorMax = value;
                     // The palette is updated before UpdateSeriesData rebuilds the series, so the
-                    // redrawn heat map uses the new bound. ColorMap must already be set; it is
-                    // only assigned in SetLinearGradientBrush.
-                    this.ColorMap.Maximum = value;
+                    // redrawn heat map uses the new bound. ColorMap is null until
+                    // SetLinearGradientBrush assigns one, which then takes the current bounds.
+                    if (this.ColorMap != null)
+                        this.ColorMap.Maximum = value;
                     this.OnChanged("ColorMax");
                     this.UpdateSeriesData();
                 }
@@ -195,9 +196,10 @@ namespace AlvaLio.SpikeExplorerDisplay
                 {
                     this.colorMin = value;
                     // The palette is updated before UpdateSeriesData rebuilds the series, so the
-                    // redrawn heat map uses the new bound. ColorMap must already be set; it is
-                    // only assigned in SetLinearGradientBrush.
-                    this.ColorMap.Minimum = value;
+                    // redrawn heat map uses the new bound. ColorMap is null until
+                    // SetLinearGradientBrush assigns one, which then takes the current bounds.
+                    if (this.ColorMap != null)
+                        this.ColorMap.Minimum = value;
                     this.OnChanged("ColorMin");
                     this.UpdateSeriesData();
                 }
@@ -433,9 +435,8 @@ namespace AlvaLio.SpikeExplorerDisplay
             this.timeAxisLabelFormatter.SecondsPerStep = secondsPerStep;
             this.SetXAxisRange(annotationLeft, annotationRight);
 
-            // PostDataPushedCommand must be set before data is pushed; it is invoked without a
-            // null check.
-            this.PostDataPushedCommand.Execute(null);
+            // PostDataPushedCommand is only set once the view picks a colour map; until then none runs.
+            this.PostDataPushedCommand?.Execute(null);
         }
 
         private void UpdateSeriesData()

@@ -216,7 +216,8 @@ namespace MellaNo.BranelorOfflineFilterInstrument
                     // the stored packet.
                     SetDspFilter();
                     DataPacketEventArgs filteredArgs = GetFilteredData(rawDataPacket);
-                    UpdateFilteredData(filteredArgs.DataPacket);
+                    // The caller has rebuilt the display layout, so the raw trace and time range are drawn again too.
+                    UpdateRawAndFilteredData(rawDataPacket, filteredArgs.DataPacket);
                     break;
             }
         }
@@ -230,7 +231,11 @@ namespace MellaNo.BranelorOfflineFilterInstrument
                 OfflineFilterInstrumentUI view = this.UI as OfflineFilterInstrumentUI;
                 // BeginInvoke queues the update on the UI thread and returns immediately. The
                 // lambda captures the two packets passed in.
-                UIAction.BeginInvoke(() => { ((OfflineFilterInstrumentViewModel)view.DataContext).FilterOfflineDisplayViewModel.AddElectrodeData(dataPacket, filteredDataPacket); });
+                UIAction.BeginInvoke(() =>
+                {
+                    ((OfflineFilterInstrumentViewModel)view.DataContext).FilterOfflineDisplayViewModel.SetXAxisRange(dataPacket.From / 1e6, dataPacket.To / 1e6);
+                    ((OfflineFilterInstrumentViewModel)view.DataContext).FilterOfflineDisplayViewModel.AddElectrodeData(dataPacket, filteredDataPacket);
+                });
             }
         }
 

@@ -142,6 +142,8 @@ namespace MellaNo.QualeVio
             // written into DetectorParameter.
             SpikeTsDisplayViewModel.SpikeTsZoomDisplayViewModel.EvtRisingThresholdChanged += ZoomDisplay_RisingThresholdChanged;
             SpikeTsDisplayViewModel.SpikeTsZoomDisplayViewModel.EvtFallingThresholdChanged += ZoomDisplay_FallingThresholdChanged;
+            // A channel clicked in the overview becomes the focused channel whose absolute thresholds the text boxes show.
+            SpikeTsDisplayViewModel.SpikeTsOverviewDisplayViewModel.EvtChannelDisplaySelected += d => { OnChanged(nameof(RisingAbsoluteThreshold)); OnChanged(nameof(FallingAbsoluteThreshold)); };
             AvailableDetectionTypes = new List<DetectionType>()
             {
                 DetectionType.Both,

@@ -129,6 +129,14 @@ namespace CommonInstruments.CommonFilterInstrument
                 : new PhysicalUnitInfoHandler { SampleRate = input.GetSampleRate() / factor, ConversionFactor = input.GetConversionFactor() };
         }
 
+        protected override void HandleUserDefinedInstrumentNameChanged()
+        {
+            if (filterInstrumentViewModel != null)
+            {
+                filterInstrumentViewModel.UserDefinedInstrumentName = UserDefinedInstrumentName;
+            }
+        }
+
         /// <summary>
         /// The electrode panel shows the channels that are filtered.
         /// </summary>
