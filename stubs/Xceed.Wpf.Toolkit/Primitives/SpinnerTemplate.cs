@@ -16,26 +16,21 @@ namespace Xceed.Wpf.Toolkit.Primitives
 
         public static ControlTemplate Create()
         {
-            var grid = new FrameworkElementFactory(typeof(Grid));
-            var contentColumn = new FrameworkElementFactory(typeof(ColumnDefinition));
-            contentColumn.SetValue(ColumnDefinition.WidthProperty, new GridLength(1, GridUnitType.Star));
-            var buttonColumn = new FrameworkElementFactory(typeof(ColumnDefinition));
-            buttonColumn.SetValue(ColumnDefinition.WidthProperty, GridLength.Auto);
-            grid.AppendChild(contentColumn);
-            grid.AppendChild(buttonColumn);
-
-            var content = new FrameworkElementFactory(typeof(ContentPresenter));
-            content.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
-            grid.AppendChild(content);
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
 
             var buttons = new FrameworkElementFactory(typeof(UniformGrid));
             buttons.SetValue(UniformGrid.ColumnsProperty, 1);
-            buttons.SetValue(Grid.ColumnProperty, 1);
+            buttons.SetValue(DockPanel.DockProperty, Dock.Right);
             buttons.AppendChild(CreateButton(IncreaseButtonName, "\u25B2"));
             buttons.AppendChild(CreateButton(DecreaseButtonName, "\u25BC"));
-            grid.AppendChild(buttons);
+            panel.AppendChild(buttons);
 
-            var template = new ControlTemplate(typeof(ButtonSpinner)) { VisualTree = grid };
+            // The last child fills the rest of the panel.
+            var content = new FrameworkElementFactory(typeof(ContentPresenter));
+            content.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            panel.AppendChild(content);
+
+            var template = new ControlTemplate(typeof(ButtonSpinner)) { VisualTree = panel };
             template.Seal();
             return template;
         }
