@@ -51,17 +51,21 @@ namespace Tests
         }
 
         [Fact]
-        public void CutsTheSpikesAroundEachEventOnceTheyHaveAllCome()
+        public void CutsTheSpikesAroundEachEventOnceTheStreamHasPassedItsEnd()
         {
             var windows = new PsthTriggerWindows(100000, 200000);
             windows.AddEvent(5000000);
-            windows.AddSpikes(1, Stamps(4800000, 4900000, 5050000), 5100000);
+            windows.AddSpikes(1, Stamps(4800000, 4900000, 5050000));
+            windows.SetSpikesReachedTo(5100000);
 
             Assert.Empty(windows.TakeCompleteWindows());
 
+            // Each entity's spikes come in a message of its own, the progress after all of them.
             // The window start is kept, the window end is not.
-            windows.AddSpikes(1, Stamps(5200000, 6000000, 6350000), 6500000);
-            windows.AddSpikes(2, Stamps(5150000), 6500000);
+            windows.AddSpikes(1, Stamps(5200000, 6000000, 6350000));
+            Assert.Empty(windows.TakeCompleteWindows());
+            windows.AddSpikes(2, Stamps(5150000));
+            windows.SetSpikesReachedTo(6500000);
             windows.AddEvent(6400000);
             var complete = Assert.Single(windows.TakeCompleteWindows());
 

@@ -59,6 +59,7 @@ namespace CommonInstruments.CommonPSTH
             Settings = new PsthInstrumentSettings();
             spikeInPort = Ports.AddDataInPort(this, EnPortMultiplicity.Single, EnStreamType.Timestamp);
             spikeInPort.EvtDataReceived += HandleSpikesReceived;
+            spikeInPort.EvtProgress += HandleSpikesProgress;
             triggerInPort = Ports.AddTriggerInPort(this, EnPortMultiplicity.Single, EnStreamType.Events);
             UpdateTriggerSetups(null);
             psthInstrumentViewModel = new PsthInstrumentViewModel(this);
@@ -239,8 +240,7 @@ namespace CommonInstruments.CommonPSTH
         }
 
         /// <summary>
-        /// Spikes go into the trigger windows of every trigger; each window whose spikes have all
-        /// come is shown. The stop packet shows the rest.
+        /// Spikes go into the trigger windows of every trigger. The stop packet shows the rest.
         /// </summary>
         private void HandleSpikesReceived(DataInPort inPort, DataEventArgs dataEventArgs)
         {
@@ -257,10 +257,26 @@ namespace CommonInstruments.CommonPSTH
             {
                 for (int i = 0; i < triggerSetups.Count; i++)
                 {
-                    GetTriggerWindows(i).AddSpikes(spikes.Timestamp.ID, spikes.Timestamp.TimeStamps, spikes.Timestamp.To);
+                    GetTriggerWindows(i).AddSpikes(spikes.Timestamp.ID, spikes.Timestamp.TimeStamps);
                 }
-                ProcessTriggerWindows(false);
             }
+        }
+
+        /// <summary>
+        /// The spike stream's progress comes after the spikes of all its entities up to that time:
+        /// each window that ends there is shown.
+        /// </summary>
+        private void HandleSpikesProgress(DataInPort inPort, ProgressEventArgs progress)
+        {
+            if (!IsDataProcessingRunning || IsDataProcessingSuspended || IsDataAcquisitionCanceled)
+            {
+                return;
+            }
+            for (int i = 0; i < triggerSetups.Count; i++)
+            {
+                GetTriggerWindows(i).SetSpikesReachedTo(progress.TimeStamp);
+            }
+            ProcessTriggerWindows(false);
         }
 
         /// <summary>
@@ -415,6 +431,7 @@ namespace CommonInstruments.CommonPSTH
                 (int)(config.PreTriggerTimeMilliSec + config.PostTriggerTimeMilliSec), new AlvaLio.VoltageResolutionInterval());
             psthInstrumentViewModel.PsthDisplayViewModel.SetLayout(arrayIndex, displayLayout, rois ?? new Dictionary<int, List<Roi>>());
             psthInstrumentViewModel.PsthAnalyzerDisplayViewModel.SetLayout(true, arrayIndex, meaLayout);
+            psthInstrumentViewModel.PsthAnalyzerDisplayViewModel.SetDisplaySettings(PsthSettings.PsthAnalyzerSettings.PsthAnalyzerDisplaySettings);
             psthInstrumentViewModel.ApplyTriggerTimesToDisplays();
         }
     }

@@ -7,9 +7,9 @@ namespace CommonInstruments.CommonPSTH
     /// <summary>
     /// Collects spike timestamps (per timestamp entity) and trigger events as they are dispatched,
     /// and cuts the spikes of each trigger event's window (pre-trigger time before it to
-    /// post-trigger time after it, µs; start included, end not) once the spikes have reached the
-    /// window's end. Events come in time order; spikes before the window of the last event cut
-    /// are dropped.
+    /// post-trigger time after it, µs; start included, end not) once the spike stream's progress,
+    /// which comes after the spikes of all entities, has reached the window's end. Events come in
+    /// time order; spikes before the window of the last event cut are dropped.
     /// </summary>
     public class PsthTriggerWindows
     {
@@ -28,7 +28,7 @@ namespace CommonInstruments.CommonPSTH
 
         public long PostTrigger { get; }
 
-        public void AddSpikes(int timeStampID, IEnumerable<TimeStamp> timestamps, long to)
+        public void AddSpikes(int timeStampID, IEnumerable<TimeStamp> timestamps)
         {
             if (!spikes.TryGetValue(timeStampID, out List<TimeStamp> list))
             {
@@ -36,6 +36,10 @@ namespace CommonInstruments.CommonPSTH
                 spikes.Add(timeStampID, list);
             }
             list.AddRange(timestamps);
+        }
+
+        public void SetSpikesReachedTo(long to)
+        {
             spikesReachedTo = System.Math.Max(spikesReachedTo, to);
         }
 
