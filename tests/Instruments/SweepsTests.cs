@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Branelor.DataStream;
+using BranelorSDK.Core.Instruments.TriggerHandling;
 using CommonInstruments.CommonSweeps;
 using Xunit;
 
@@ -73,6 +74,22 @@ namespace Tests
             Assert.Equal(2000000, movingAverage.From);
 
             Assert.Null(new Averager(AverageType.None, 1).Add(7, 0, sweeps[0]));
+        }
+
+        [Fact]
+        public void TriggersTakeAnEntityOfTheConnectedEventStream()
+        {
+            var settings = new SweepsSettings();
+            settings.TriggerSetups.Add(new TriggerSetup());
+            settings.TriggerSetups[1].TriggerConfig1.EventEntityIDStart = 2;
+            var events = new InfoStreamEvent();
+            events.Entities.Add(new InfoEvent { ID = 1, Label = "Bit 0" });
+            events.Entities.Add(new InfoEvent { ID = 2, Label = "Bit 1" });
+
+            settings.SetEventEntities(events);
+
+            // The default entity 0 is not in the stream: the first one is taken; entity 2 stays.
+            Assert.Equal(new[] { 1, 2 }, settings.TriggerSetups.Select(s => s.TriggerConfig1.EventEntityIDStart));
         }
     }
 }

@@ -520,6 +520,7 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
             SweepAnalyzerParameterOverviewDisplayViewModel.EvtChannelDisplaySelected += OnEvtChannelDisplayDisplaySelected;
 
             overviewXTimeResolution = displaySettings.OverviewXTimeResolution;
+            SweepAnalyzerParameterOverviewDisplayViewModel.TimeResolutionInterval = overviewXTimeResolution;
             overviewVoltageResolution = displaySettings.OverviewVoltageResolution;
             overviewTimeResolution = displaySettings.OverviewTimeResolution;
             overviewVoltagePerTimeResolution = displaySettings.OverviewVoltagePerTimeResolution;

@@ -81,8 +81,6 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
     /// </summary>
     private void ScaleXAxis()
     {
-      // Requires TimeResolutionInterval to be set before MaxTimestamp; otherwise this dereferences
-      // null.
       double end = Math.Max((MaxTimestamp) / 1000000.0, this.timeResolutionInterval.ActualValueInSecondsD);
       double begin = end > this.timeResolutionInterval.ActualValueInSecondsD ? end - this.timeResolutionInterval.ActualValueInSecondsD : 0;
 

@@ -152,7 +152,9 @@ namespace CommonInstruments.CommonSweeps
                 else if (changedAction == EnStreamSettingsChangedAction.StreamRemoved)
                 {
                     progressHandler.RemoveStream(args.StreamSettings.StreamID);
+                    return;
                 }
+                SweepsSettings.SetEventEntities(args.StreamSettings.InfoStream as InfoStreamEvent);
                 return;
             }
 

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using Branelor.DataStream;
 using AlvaLio.SweepsDisplay;
 using BranelorSDK.Core.Instruments.Accessories;
 using BranelorSDK.Core.Instruments.TriggerHandling;
@@ -32,6 +34,22 @@ namespace CommonInstruments.CommonSweeps
         public SweepsDisplaySettings SweepsDisplaySettings { get; set; } = new SweepsDisplaySettings();
 
         public SweepsDisplaySettings AverageDisplaySettings { get; set; } = new SweepsDisplaySettings();
+
+        /// <summary>
+        /// A trigger waiting for an event entity the trigger stream does not have takes its first one.
+        /// </summary>
+        public void SetEventEntities(InfoStreamEvent events)
+        {
+            List<int> entityIDs = events?.Entities.Select(e => e.ID).ToList() ?? new List<int>();
+            if (entityIDs.Count == 0)
+            {
+                return;
+            }
+            foreach (TriggerSetup setup in TriggerSetups.Where(s => !entityIDs.Contains(s.TriggerConfig1.EventEntityIDStart)))
+            {
+                setup.TriggerConfig1.EventEntityIDStart = entityIDs[0];
+            }
+        }
 
         public static ResultTuple FromXmlString(string xmlString, out SweepsSettings settings)
         {
