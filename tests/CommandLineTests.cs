@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using AnalyzerMain;
+using BranelorSDK.Core;
+using BranelorSDK.Core.Ports;
 using Xunit;
 using static AnalyzerMain.AnalyzerCommandLineOptions;
 
@@ -34,9 +36,13 @@ namespace Tests
         }
 
         [Fact]
-        public void VendorMappedToNull()
+        public void CampdenVendorSwitchesCampdenModeOn()
         {
-            Assert.Null(new AnalyzerCommandLineOptions(new[] { "-tpv", "Campden" }).GetThirdPartyVendor());
+            // As the main window builds the environment the explorers and the options dialog read.
+            var options = new AnalyzerCommandLineOptions(new[] { "-tpv", "Campden" });
+            var environment = new GlobalEnvironment(null, new ThirdPartyVendor(options.GetThirdPartyVendor()), false, false);
+
+            Assert.True(environment.ThirdPartyVendor.IsCampden());
         }
 
         [Theory]

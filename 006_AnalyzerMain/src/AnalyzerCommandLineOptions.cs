@@ -66,12 +66,7 @@ namespace AnalyzerMain
         {
             if (thirdPartyVendor.IsMatched)
             {
-                // The vendor value equal to the fixed name below is reported as null, the same as
-                // when -tpv is absent. Any other value is returned as given.
-                if ((string) thirdPartyVendor.Value == "Campden")
-                    return null;
-                else
-                    return (string)thirdPartyVendor.Value;
+                return (string)thirdPartyVendor.Value;
             }
 
             return null;

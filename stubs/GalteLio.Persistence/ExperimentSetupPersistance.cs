@@ -265,7 +265,9 @@ namespace GalteLio.Persistence
                 string userDefinedName = (string)element.Attribute("UserDefinedName");
                 if (reason == null && string.IsNullOrEmpty(instrument.UserDefinedInstrumentName) && !string.IsNullOrEmpty(userDefinedName))
                 {
-                    instrument.SetUserDefinedName(userDefinedName);
+                    // Only the name, as the instruments' own settings readers do: the program adds and
+                    // initializes the instrument later, and the node reads the name when it is made.
+                    instrument.UserDefinedInstrumentName = userDefinedName;
                 }
             }
 

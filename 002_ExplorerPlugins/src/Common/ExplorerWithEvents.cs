@@ -184,10 +184,9 @@ namespace ExplorerPlugins.Common
         public void SetEventPlotInfosToViewModel()
         {
             long maxTime = getMaxEventTimeFromEventPlotInfos();
-            // maxTime is computed but the range is set from the header duration alone.
             maxTime = Math.Max(reader.RecordingHdr[0].Duration, maxTime);
             explorerWithEventsViewModel.ExplorerEventsViewModel.SetEventPlotItems(eventPlotInfos);
-            explorerWithEventsViewModel.ExplorerEventsViewModel.SetToMaxRange(0, reader.RecordingHdr[0].Duration);
+            explorerWithEventsViewModel.ExplorerEventsViewModel.SetToMaxRange(0, maxTime);
         }
 
         public bool HasEventsToDisplay()
