@@ -10,14 +10,14 @@ namespace Tests
         public void IniFileReadsIncludesAndRoundTrips()
         {
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ini");
-            File.WriteAllText(file, "; comment\n[Base]\nA=1\nB=2\n\n[Config]\n*Include=Base\nB=3\nPath = C:\\data\n");
+            File.WriteAllText(file, "; comment\n[Base]\nA=1\nB=2\n\n[Config]\n*Include=Base\nB=3\nPath = data\\recordings\n");
 
             var ini = new IniFileHandler(file);
 
             Assert.Equal(new[] { "Base", "Config" }, ini.SectionNames);
             Assert.Equal("1", ini["Config"]["A"]);
             Assert.Equal(3, ini["config"].GetInt("b", 0));
-            Assert.Equal("C:\\data", ini["Config"].GetString("Path", null));
+            Assert.Equal("data\\recordings", ini["Config"].GetString("Path", null));
             Assert.Equal(7, ini["Missing"].GetInt("X", 7));
 
             ini["New"].SetInt("Count", 5);

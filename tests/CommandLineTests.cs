@@ -26,11 +26,11 @@ namespace Tests
         [Fact]
         public void EverySwitchIsRead()
         {
-            var options = new AnalyzerCommandLineOptions(new[] { "-d", "-t", "-f", @"C:\data\rec.msrs", "-tpv", "Panlab", "-exp", "setup.msa", "-unknown" });
+            var options = new AnalyzerCommandLineOptions(new[] { "-d", "-t", "-f", @"data\rec.msrs", "-tpv", "Panlab", "-exp", "setup.msa", "-unknown" });
 
             Assert.True(options.IsDebugMode);
             Assert.True(options.IsTestMode);
-            Assert.Equal(@"C:\data\rec.msrs", options.GetFileToOpen());
+            Assert.Equal(@"data\rec.msrs", options.GetFileToOpen());
             Assert.Equal("Panlab", options.GetThirdPartyVendor());
             Assert.Equal("setup.msa", options.ExperimentSetupOption.Value);
         }

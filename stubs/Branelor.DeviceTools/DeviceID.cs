@@ -5,8 +5,8 @@ namespace Branelor.DeviceTools
 {
     /// <summary>
     /// Identity of one data source or stimulator: USB IDs, names, serial number and its configuration.
-    /// The device family queries read the device and product names (for example "ME2100", "W2100",
-    /// "MEA2100-256", "MEA2100-LP"), so an ID built from a stored recording answers them too.
+    /// The device family queries read the device and product names, so an ID built from a stored
+    /// recording answers them too.
     /// </summary>
     public class DeviceID
     {

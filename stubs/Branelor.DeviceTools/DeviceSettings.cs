@@ -47,7 +47,7 @@ namespace Branelor.DeviceTools
     }
 
     /// <summary>
-    /// Settings of an ME2100/SCU system: multi-instance mode, suspend mode and its headstages by serial number.
+    /// Settings of an SCU system: multi-instance mode, suspend mode and its headstages by serial number.
     /// </summary>
     public class Me2100Settings
     {
@@ -63,7 +63,7 @@ namespace Branelor.DeviceTools
     }
 
     /// <summary>
-    /// One headstage of an ME2100 system.
+    /// One headstage of an SCU system.
     /// </summary>
     public class Me2100HeadstageSetting
     {

@@ -12,7 +12,8 @@ namespace Branelor.WebUpdate
     /// Checks the feed of the settings for a version of the product newer than the running one and,
     /// if there is one, offers it in a dialog; "Download" copies the listed file into the user's
     /// Downloads folder. The feed looks like
-    /// &lt;WebUpdateFeed&gt;&lt;Product Name="MultiChannelAnalyzer" Version="2.1.0.0" File="C:\updates\setup.exe" /&gt;&lt;/WebUpdateFeed&gt;.
+    /// &lt;WebUpdateFeed&gt;&lt;Product Name="SomeProduct" Version="2.1.0.0" File="updates/setup.exe" /&gt;&lt;/WebUpdateFeed&gt;,
+    /// Name being the product name of the settings.
     /// </summary>
     public class WebUpdate
     {

@@ -47,7 +47,7 @@ namespace GalteLio.InstrumentManagement
         /// <summary>
         /// The name of an instrument as the palette and the nodes show it: the instrument name alone
         /// without a device, otherwise followed by the device name (<paramref name="deviceName"/> or the
-        /// device's own) and its serial number, e.g. "DataAcquisition (MEA2100 1234)".
+        /// device's own) and its serial number, e.g. "DataAcquisition (Amplifier 1234)".
         /// </summary>
         public static string GetInstrumentNameWithDeviceID(DeviceID deviceID, string instrumentName, string deviceName)
         {

@@ -10,7 +10,7 @@ namespace GalteLio.PluginManagement
     /// <summary>
     /// The devices a data source plug-in supports. A device list is a text of entries separated by
     /// ';', each "VendorID:ProductID" in hexadecimal (with or without "0x"), optionally followed by
-    /// ":Name", e.g. "0x0650:0x0040:MEA2100;0650:0041". Deserialize adds devices given besides the
+    /// ":Name", e.g. "0x0650:0x0040:Amplifier;0650:0041". Deserialize adds devices given besides the
     /// plug-in's own (from the program's settings).
     /// </summary>
     public class SupportedPluginDevices

@@ -12,7 +12,7 @@ namespace GalteLio
         public Dictionary<int, ChannelCalibrationData> CalibrationData { get; } = new Dictionary<int, ChannelCalibrationData>();
 
         /// <summary>
-        /// True when the offset of each channel is to be subtracted before scaling (ME2100/GE2100 data).
+        /// True when the offset of each channel is to be subtracted before scaling.
         /// </summary>
         public bool Ge2100OffsetCorrection { get; set; }
 

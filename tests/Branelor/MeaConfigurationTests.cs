@@ -23,12 +23,12 @@ namespace Tests
             File.WriteAllText(Path.Combine(dir, "BranelorDeviceConfiguration.xml"),
                 "<BranelorDeviceConfiguration><Header><Version>1</Version><FileDate>2020-01-01</FileDate></Header><Devices>"
                 + "<Device><VendorID>0650</VendorID><ProductID>0100</ProductID><MaxParallelMEAConnectors>1</MaxParallelMEAConnectors>"
-                + "<MEAConnectors><MEAConnector><Name>W2100_HS4</Name><MaxParallelChips>3</MaxParallelChips><NumberOfChannels>4</NumberOfChannels>"
+                + "<MEAConnectors><MEAConnector><Name>HS4</Name><MaxParallelChips>3</MaxParallelChips><NumberOfChannels>4</NumberOfChannels>"
                 + "<MeaIDs><MeaID>4MEA</MeaID><MeaID LayoutUsage=\"TestMode\">4MEA_T</MeaID></MeaIDs></MEAConnector></MEAConnectors></Device>"
                 + "</Devices></BranelorDeviceConfiguration>");
             File.WriteAllText(Path.Combine(dir, "4MEA.xml"), TestLayouts.Layout("4MEA", "Four", 0));
             File.WriteAllText(Path.Combine(dir, "4MEA_T.xml"), TestLayouts.Layout("4MEA_T", "Four test", 0));
-            var device = new DeviceID { VendorID = 0x650, ProductID = 0x100, DeviceName = "W2100" };
+            var device = new DeviceID { VendorID = 0x650, ProductID = 0x100, DeviceName = "Amplifier-4" };
 
             var config = new DataSourceMeaConfiguration();
             Assert.True(config.Load(device, dir).IsOK());
@@ -36,7 +36,7 @@ namespace Tests
             Assert.True(config.Load(device, dir).IsOK());
 
             Assert.Equal(3, config.MaxParallelChips);
-            Assert.Equal(new[] { ("4MEA", "Four", "W2100_HS4", 4) }, config.GetAvailableMeaIDs(DataSourceMeaConfiguration.EnLayoutUsage.Release));
+            Assert.Equal(new[] { ("4MEA", "Four", "HS4", 4) }, config.GetAvailableMeaIDs(DataSourceMeaConfiguration.EnLayoutUsage.Release));
             Assert.Equal(2, config.GetAvailableMeaIDs(DataSourceMeaConfiguration.EnLayoutUsage.TestMode).Count);
             Assert.Equal("4MEA", config.GetDefaultMeaLayout().MeaID);
 
@@ -67,7 +67,7 @@ namespace Tests
 
         private static string Custom(string connector, int channels)
         {
-            return "<Custom Version=\"1\"><DeviceName>MEA2100-256</DeviceName><VendorID>0650</VendorID><ProductID>0200</ProductID>"
+            return "<Custom Version=\"1\"><DeviceName>Any name</DeviceName><VendorID>0650</VendorID><ProductID>0200</ProductID>"
                 + "<BCDDevice>1</BCDDevice><AdapterType>MEA21_W252_4ENC</AdapterType><MaxParallelMEAConnectors>1</MaxParallelMEAConnectors>"
                 + "<Connector>" + connector + "</Connector><ConnectorNumberOfChannels>" + channels + "</ConnectorNumberOfChannels>"
                 + "<Comment>test</Comment></Custom>";
@@ -78,7 +78,7 @@ namespace Tests
         {
             string dir = NewDir();
             File.WriteAllText(Path.Combine(dir, "fits.xml"), TestLayouts.Layout("C1", "Fits", 0, Custom("BRANELOR_MEA2100-256", 256)));
-            File.WriteAllText(Path.Combine(dir, "otherConnector.xml"), TestLayouts.Layout("C2", "Other connector", 0, Custom("BRANELOR_MEA2100-2_252_2", 256)));
+            File.WriteAllText(Path.Combine(dir, "otherConnector.xml"), TestLayouts.Layout("C2", "Other connector", 0, Custom("OtherConnector", 256)));
             File.WriteAllText(Path.Combine(dir, "channels.xml"), TestLayouts.Layout("C3", "Channel count", 0, Custom("BRANELOR_MEA2100-256", 252)));
             File.WriteAllText(Path.Combine(dir, "plain.xml"), TestLayouts.Layout("C4", "No custom info", 0));
             File.WriteAllText(Path.Combine(dir, "broken.xml"), "<MeaLayout>");

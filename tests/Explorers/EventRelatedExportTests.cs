@@ -244,8 +244,8 @@ namespace Tests
             }, 1);
 
             var layout = new MeaLayout();
-            layout.Header.MeaID = "60MEA";
-            layout.Header.MeaName = "60MEA200/30iR-Ti";
+            layout.Header.MeaID = "4E";
+            layout.Header.MeaName = "4-electrode test array";
             layout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos.Add(new ElectrodeArrayInfo(0, "A", "A", 2, 2));
 
             electrodes = new SampledDataStreamSettings(EnStreamType.Analog, EnStreamSpecificType.ElectrodeData, "Electrode Raw Data")
@@ -266,7 +266,7 @@ namespace Tests
             electrodes.StreamID.SetSourceInstrument(source);
 
             var settings = new StreamSettingsPersistent(new List<StreamSettings> { electrodes },
-                new DataFileInfo { SoftwareVersion = "2.0.1", DataSource = "MEA2100", DateTimeRecorderStart = new DateTime(2021, 3, 4, 9, 15, 0) });
+                new DataFileInfo { SoftwareVersion = "2.0.1", DataSource = "Test amplifier", DateTimeRecorderStart = new DateTime(2021, 3, 4, 9, 15, 0) });
             var writer = new Writer();
             string baseName = Path.Combine(folder, name);
             Assert.True(writer.FileOpen(baseName, settings, new ExperimentSettingsInfo()).IsOK());

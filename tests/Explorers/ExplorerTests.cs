@@ -213,8 +213,8 @@ namespace Tests
             }, 1);
 
             var layout = new MeaLayout();
-            layout.Header.MeaID = "60MEA";
-            layout.Header.MeaName = "60MEA200/30iR-Ti";
+            layout.Header.MeaID = "4E";
+            layout.Header.MeaName = "4-electrode test array";
             layout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos.Add(new ElectrodeArrayInfo(0, "A", "A", 2, 2));
             for (int i = 0; i < 4; i++)
             {
@@ -245,7 +245,7 @@ namespace Tests
                 stream.StreamID.SetSourceInstrument(source);
             }
 
-            var fileSettings = new DataFileInfo { SoftwareVersion = "2.0.1", DataSource = "MEA2100", DateTimeRecorderStart = new DateTime(2021, 3, 4, 9, 15, 0) };
+            var fileSettings = new DataFileInfo { SoftwareVersion = "2.0.1", DataSource = "Test amplifier", DateTimeRecorderStart = new DateTime(2021, 3, 4, 9, 15, 0) };
             var settings = new StreamSettingsPersistent(new List<StreamSettings> { timestampSettings, cutoutSettings }, fileSettings);
             var spikes = new Dictionary<int, long[][]>
             {

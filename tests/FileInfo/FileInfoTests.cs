@@ -19,26 +19,36 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The file-info reader of FileInfoIO on recordings the recording-file writer makes.
+    /// The file-info reader of FileInfoIO on recordings the recording-file writer makes. The tests
+    /// change the current directory, so they run alone.
     /// </summary>
+    [Collection(nameof(FileInfoTests))]
     public class FileInfoTests : IDisposable
     {
         // InfoOpener insists on this folder; on Linux the Windows path is one folder name below the
-        // current directory.
+        // current directory, here a temporary one.
         private const string ConfigDir = @"c:\Program Files\Multi Channel Analyzer\ConfigFiles\";
 
         private readonly string folder;
+        private readonly string configRoot;
+        private readonly string workingDirectory;
 
         public FileInfoTests()
         {
             folder = Path.Combine(Path.GetTempPath(), "fileinfo_" + Path.GetRandomFileName());
+            configRoot = Path.Combine(Path.GetTempPath(), "fileinfo_cfg_" + Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(configRoot);
+            workingDirectory = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(configRoot);
             Directory.CreateDirectory(ConfigDir);
         }
 
         public void Dispose()
         {
+            Directory.SetCurrentDirectory(workingDirectory);
             Directory.Delete(folder, true);
+            Directory.Delete(configRoot, true);
         }
 
         [Fact]
@@ -65,14 +75,14 @@ namespace Tests
 
             Dictionary<string, string> values = Split(lines);
             Assert.Equal("2.0.1", values["SoftwareVersion: "]);
-            Assert.Equal("MEA2100", values["DataSource: "]);
-            Assert.Equal("60MEA200/30iR-Ti", values["MeaName: "]);
-            Assert.Equal("60MEA", values["MeaID: "]);
+            Assert.Equal("Test amplifier", values["DataSource: "]);
+            Assert.Equal("4-electrode test array", values["MeaName: "]);
+            Assert.Equal("4E", values["MeaID: "]);
             Assert.Equal("00:00:02", values["Duration: "]);
             Assert.Equal("4", values["TotalElectrodeChannels: "]);
             Assert.Equal("3", values["SelectedElectrodeChannels: "]);
             Assert.Equal("2021-03-04T09:15:00", values["FileDate: "]);
-            Assert.Equal("MEA2100-Mini", values["DeviceId.DeviceName: "]);
+            Assert.Equal("Amplifier-4", values["DeviceId.DeviceName: "]);
             Assert.Equal("SN1234", values["DeviceId.SerialNumber: "]);
             Assert.Equal("B", values["DeviceId.HwVersion: "]);
             Assert.Equal("rec01", values["BaseFileName: "]);
@@ -155,14 +165,14 @@ namespace Tests
             Assert.Equal("10000", values["*ElectrodeDataSampleRate: "]);
             Assert.Equal("4", values["*TotalElectrodeChannels: "]);
             Assert.Equal("True", values["Separator*HasTriggerEvents: "]);
-            Assert.Equal("60MEA200/30iR-Ti", values["MeaName: "]);
+            Assert.Equal("4-electrode test array", values["MeaName: "]);
             Assert.Equal("00:00:02", values["Duration: "]);
 
             (ResultTuple multiwell, (List<string> header, SettingsFileInfo mwInfo)) = opener.OpenMw_C2DFile(options, "rec02", ".msrd");
             Assert.True(multiwell.IsOK(), multiwell.Message);
             Assert.Contains("FileID: " + InfoReader.sep + "MULTI_CHANNEL_SUITE", header);
             Assert.Equal(new[] { "Electrode Raw Data", "Event Data" }, mwInfo.StreamIDs.Select(s => s.Name));
-            Assert.Equal("60MEA", mwInfo.MeaID);
+            Assert.Equal("4E", mwInfo.MeaID);
         }
 
         private static Dictionary<string, string> Split(IEnumerable<string> lines)
@@ -193,8 +203,8 @@ namespace Tests
             }, 1);
 
             var layout = new MeaLayout();
-            layout.Header.MeaID = "60MEA";
-            layout.Header.MeaName = "60MEA200/30iR-Ti";
+            layout.Header.MeaID = "4E";
+            layout.Header.MeaName = "4-electrode test array";
             layout.Header.ArrayTypeName = "MEA";
             layout.Header.FileDate = "2020-01-01";
             layout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos.Add(new ElectrodeArrayInfo(0, "A", "A", 2, 2));
@@ -227,9 +237,9 @@ namespace Tests
             var fileSettings = new DataFileInfo
             {
                 SoftwareVersion = "2.0.1",
-                DataSource = "MEA2100",
+                DataSource = "Test amplifier",
                 DateTimeRecorderStart = new DateTime(2021, 3, 4, 9, 15, 0),
-                DeviceID = new DeviceID { DeviceName = "MEA2100-Mini", SerialNumber = "SN1234", HwVersion = "B" }
+                DeviceID = new DeviceID { DeviceName = "Amplifier-4", SerialNumber = "SN1234", HwVersion = "B" }
             };
             var settings = new StreamSettingsPersistent(new List<StreamSettings> { electrodes, trigger }, fileSettings);
 
@@ -250,5 +260,10 @@ namespace Tests
             Assert.True(closed.IsOK(), closed.Message);
             return settings.RecorderDataFileSettings.FileGuid;
         }
+    }
+
+    [CollectionDefinition(nameof(FileInfoTests), DisableParallelization = true)]
+    public class FileInfoTestsCollection
+    {
     }
 }

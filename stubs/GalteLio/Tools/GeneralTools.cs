@@ -35,11 +35,11 @@ namespace GalteLio.Tools
             switch (edition)
             {
                 case EnEdition.Light:
-                    return "Multi Channel " + program + " Light";
+                    return program + " Light";
                 case EnEdition.BetaScreen:
-                    return "Beta-Screen " + program;
+                    return program + " Screen";
                 default:
-                    return "Multi Channel " + program;
+                    return program;
             }
         }
     }
