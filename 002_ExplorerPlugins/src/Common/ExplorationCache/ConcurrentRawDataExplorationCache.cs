@@ -37,6 +37,10 @@ namespace ExplorerPlugins.Common.ExplorationCache
 
         private Dictionary<int, List<ResampleMinMaxPoint<int>>> observerDataPreview;
 
+        private readonly SemaphoreSlim previewLoadLock = new SemaphoreSlim(1, 1);
+
+        private bool previewComplete;
+
         private class PreviewObserver : IObserver<Dictionary<int, List<ResampleMinMaxPoint<int>>>>
         {
 
@@ -426,10 +430,13 @@ namespace ExplorerPlugins.Common.ExplorationCache
             //this differs from the whole loading process as a chunkwise loading of the data
             //causes problems for sampling the data. (see patterns in the plot)
             //the dataflow coordinated for the entire recording session are also simpler
-            if (observerDataPreview == null)
+            await previewLoadLock.WaitAsync();
+            try
             {
-                // Set before loading starts so a second call does not start another load; the
-                // preview is built only once per cache.
+            if (!previewComplete)
+            {
+                // Calls are serialized so a second call waits for the running load; the
+                // preview is built once per cache unless a load did not finish.
                 observerDataPreview = new Dictionary<int, List<ResampleMinMaxPoint<int>>>();
 
                 var syncBlock = CreateSyncBlock(cancellationToken);
@@ -447,13 +454,22 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 catch (OperationCanceledException)
                 {
                 }
+                finally
+                {
                 // The subscription ends once loading has finished or been cancelled, so no further
                 // UI updates arrive.
                 subscription.Dispose();
+                }
+                previewComplete = !cancellationToken.IsCancellationRequested;
+            }
+            }
+            finally
+            {
+                previewLoadLock.Release();
             }
 
             // A cancelled load returns null, as its preview would be incomplete.
-            return cancellationToken.IsCancellationRequested || observerDataPreview == null ? null : observerDataPreview;
+            return cancellationToken.IsCancellationRequested || !previewComplete ? null : observerDataPreview;
         }
 
     }
