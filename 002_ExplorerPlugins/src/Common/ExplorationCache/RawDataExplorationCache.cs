@@ -147,6 +147,8 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 // position of the shared reader.
                 Reader reader = new Reader();
                 reader.FileOpen(dataFilePath);
+                try
+                {
 
                 long duration = reader.RecordingHdr[recordingHeaderNumber].Duration;
 
@@ -276,6 +278,11 @@ namespace ExplorerPlugins.Common.ExplorationCache
                     }
                 }
                 return subsampledDataResult;
+                }
+                finally
+                {
+                    reader.FileClose();
+                }
             });
         }
 
