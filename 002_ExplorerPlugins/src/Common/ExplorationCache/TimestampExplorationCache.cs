@@ -65,8 +65,6 @@ namespace ExplorerPlugins.Common.ExplorationCache
             }
             else
             {
-                this.From = @from;
-                this.To = to;
                 // Built aside and swapped in, so channels from the old window never mix with the
                 // new one.
                 Dictionary<int, TimeStamp[]> freshTs = new();
@@ -80,6 +78,8 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 }
 
                 ts = freshTs;
+                this.From = @from;
+                this.To = to;
             }
 
             Dictionary<int, TimeStamp[]> result = new();
@@ -146,6 +146,10 @@ namespace ExplorerPlugins.Common.ExplorationCache
             {
                 Branelor.RawDataFileIO.Reader dataReader = new();
                 dataReader.FileOpen(dataFilePath);
+                Dictionary<int, TimeStamp[]> resultData = new();
+                Dictionary<int, Histogram> histograms = new();
+                try
+                {
                 if (!lowerBound.HasValue)
                 {
                     // With no lower bound the range starts at -1 instead of 0.
@@ -162,8 +166,6 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 // Completed channels are collected apart and removed after the loop, because
                 // removing from the set being enumerated would throw.
                 HashSet<int> completedChannels = new();
-                Dictionary<int, TimeStamp[]> resultData = new();
-                Dictionary<int, Histogram> histograms = new();
                 foreach (KeyValuePair<int, int> x in channelToTimestampEntityMap)
                 {
                     histograms[x.Key] = new Histogram(countBuckets, lowerBound.Value, upperBound.Value);
@@ -209,6 +211,12 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 }
 
                 dataReader.FileClose();
+                }
+                catch
+                {
+                    dataReader.FileClose();
+                    throw;
+                }
                 
                 foreach (var x in histograms)
                 {
