@@ -162,9 +162,9 @@ namespace ExplorerPlugins.Common.VideoSyncToTimeMapper
                 if (syncTimeStamps[syncTimeStamps.Length - 1] <= ts) // after or at the last signal
                 {
                     int idx = syncTimeStamps.Length - 1; // start with the last frame
-                    // Needs at least two stamps; the last interval's spacing is reused past the
-                    // end.
-                    long frameOffset = (syncTimeStamps[idx] - syncTimeStamps[idx - 1]) / 4;
+                    // With a single stamp there is no interval, so the offset is 0; otherwise the
+                    // last interval's spacing is reused past the end.
+                    long frameOffset = idx > 0 ? (syncTimeStamps[idx] - syncTimeStamps[idx - 1]) / 4 : 0;
                     int innerIdx = 2 * idx; // external index of the inner 2 time code of the current frame
 
                     if (ts < (syncTimeStamps[idx] + frameOffset))
@@ -216,7 +216,7 @@ namespace ExplorerPlugins.Common.VideoSyncToTimeMapper
                 return 0;
             }
 
-            if (syncTimeStamps == null)
+            if (syncTimeStamps == null || syncTimeStamps.Length == 0)
             {
                 //Campden synchronizing video is not possible
                 return 0;
