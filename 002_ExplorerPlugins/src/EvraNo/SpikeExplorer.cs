@@ -1772,9 +1772,9 @@ namespace ExplorerPlugins.EvraNo
             long timeStampMuSec;
 
             int timeCode = args.TimeCode;
-            // A nonzero time code takes priority over the relative time, which arrives in ms and
-            // becomes µs.
-            if (timeCode != 0)
+            // A time code other than 0 or the -1 sentinel takes priority over the relative time,
+            // which arrives in ms and becomes µs.
+            if (timeCode != 0 && timeCode != -1)
             {
                 timeStampMuSec = videoSyncNavigator.GetTimeStampForTCinMicroSecs(args.TimeCode);
             }
