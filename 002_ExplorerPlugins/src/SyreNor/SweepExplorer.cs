@@ -1185,20 +1185,21 @@ namespace ExplorerPlugins.SyreNor
         }
 
         /// <summary>
-        /// Requires a sweep selection, because only the sweep settings are used here. The index is
+        /// Uses the sweep settings, or the average settings when no sweeps are selected. The index is
         /// stored before OpenRows, because OpenRows and everything it calls read
         /// SelectedArrayIndex.
         /// </summary>
         public ResultTuple HandleSelectedArrayChanged(bool fromOpenFile, int arrayIndex)
         {
-            var streamID = this.selectedSweepsSettings.StreamID;
+            var arraySettings = this.selectedSweepsSettings ?? this.selectedAveragesSettings;
+            var streamID = arraySettings.StreamID;
             var selectedInstumentIdentifier = this.ID;
             streamID.SetSourceInstrument(selectedInstumentIdentifier);
 
             this.SweepExplorerSettings.SelectedArrayIndex = arrayIndex;
-            selectedSweepsSettings.SelectedArrayIndex = arrayIndex;
+            arraySettings.SelectedArrayIndex = arrayIndex;
 
-            var arrayName = selectedSweepsSettings.MeaLayout.GetArrayNameFromArrayIndex(arrayIndex);
+            var arrayName = arraySettings.MeaLayout.GetArrayNameFromArrayIndex(arrayIndex);
             // Builds the per-array data file name from the array's name.
             var fileName = streamSettingsPersistent.GetDataFileName(this.currentDataFileWithoutExtension, arrayName, null);
             var completeFileName = Path.Combine(this.SweepExplorerSettings.PathToDataFiles, fileName);
@@ -1207,21 +1208,21 @@ namespace ExplorerPlugins.SyreNor
                 return resultTuple;
 
             // For upper layers to subscribe
-            var port = Ports.GetDataOutPort(EnStreamType.MC_RawData);
-            // Tells subscribers of the sweep port that the allowed electrodes now belong to the
-            // new array.
+            var port = Ports.GetDataOutPort(this.selectedSweepsSettings != null ? EnStreamType.MC_RawData : EnStreamType.MC_RawDataAverager);
+            // Tells subscribers of the sweep port (or the averages port without sweeps) that the
+            // allowed electrodes now belong to the new array.
             var changeEvent = new StreamSettingsChangedEventArgs(port.OutPortStreamSettings, port,
                 EnStreamSettingsChangedAction.AllowedElectrodesChanged);
             changeEvent.StreamSettings.SelectedArrayIndex = arrayIndex;
             changeEvent.SourcePort.SendEvtStreamSettingsChanged(changeEvent);
 
             var multiwellLayoutSettings = new MultiwellLayoutSettings() { SelecteArrayColumn = 0, SelecteArrayRow = 0, SelectedArrayIndex = 0 };
-            MeaLayout multiwellLayout = MeaLayout.GetMeaLayoutForArray(arrayIndex, this.selectedSweepsSettings.MeaLayout);
+            MeaLayout multiwellLayout = MeaLayout.GetMeaLayoutForArray(arrayIndex, arraySettings.MeaLayout);
             multiwellLayoutSettings.InitButtonStates(multiwellLayout, null, ButtonPanelItem.EnMeaButtonState.ActiveSelected);
             this.sweepExplorerViewModel.MeaLayoutDisplayCtrlViewModel.InitializeLayout(multiwellLayout, true);
             var allowedHardwareIDs = multiwellLayout.GetHardwareIDsForArray(0);
-            ChannelStateMap channelStateMap = this.selectedSweepsSettings.ChannelStateMap.Copy();
-            channelStateMap.GenerateMapWithSelection(this.selectedSweepsSettings.ChannelStateMap);
+            ChannelStateMap channelStateMap = arraySettings.ChannelStateMap.Copy();
+            channelStateMap.GenerateMapWithSelection(arraySettings.ChannelStateMap);
 
             foreach (int hwid in allowedHardwareIDs)
             {
