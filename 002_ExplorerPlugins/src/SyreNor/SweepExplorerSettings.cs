@@ -49,7 +49,7 @@ namespace ExplorerPlugins.SyreNor
 		/// Older settings XML without average display settings still loads under the
 		/// ThrowWarningsAndErrors policy used by FromXmlString.
 		/// </summary>
-		[YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = false)]
+		[YAXErrorIfMissed(YAXExceptionTypes.Ignore)]
 		public SweepExplorerDisplaySettings SweepExplorerAverageDisplaySettings { get; set; }
 
 		public int SelectedArrayIndex { get; set; }
