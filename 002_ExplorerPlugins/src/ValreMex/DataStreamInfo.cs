@@ -17,6 +17,11 @@ namespace ExplorerPlugins.ValreMex
             return this.Guid == other.Guid;
         }
 
+        public override int GetHashCode()
+        {
+            return this.Guid.GetHashCode();
+        }
+
         public override string ToString()
         {
             return StreamName;
