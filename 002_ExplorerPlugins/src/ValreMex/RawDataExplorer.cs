@@ -533,10 +533,10 @@ namespace ExplorerPlugins.ValreMex
                 // only IDs that belong to an array, grouped in array order.
                 if (selectedSettings.ChannelStateMap.GetNumberOfChannels() == 60 && is6Well)
                 {
-                    var channelIDs = new List<int>(selectedSettings.ChannelStateMap.GetSelectedChannelIDs());
+                    var channelIDs = new List<int>(selectedSettings.ChannelStateMap.ChannelIDs.Keys);
 
                     var oldChannelStateMap = selectedSettings.ChannelStateMap.Copy();
-                    // The map is cleared after its selection and states are copied, so the states
+                    // The map is cleared after its channel IDs and states are copied, so the states
                     // can be restored from the copy.
                     selectedSettings.ChannelStateMap.ChannelIDs.Clear();
 
@@ -810,7 +810,7 @@ namespace ExplorerPlugins.ValreMex
         /// </summary>
         private async void ReloadData()
         {
-            if (reader != null)
+            if (reader != null && reader.RecordingHdr.Count > 0)
             {
                 ViewModel.ExplorerDataDisplayVm.RangeDataCompleted = false;
 
