@@ -323,7 +323,7 @@ namespace ExplorerPlugins.ValreMex
         public RawDataExplorerViewModel()
         {
             allowHeadstageSelection = true;
-            explorerDisplayVm = new ExplorerDataDisplayViewModel(new ExplorerDataDisplaySettings(dataExplorer.GlobalEnvironment.TestMode));
+            explorerDisplayVm = new ExplorerDataDisplayViewModel(new ExplorerDataDisplaySettings(dataExplorer?.GlobalEnvironment.TestMode ?? false));
             MeaLayoutDisplayCtrlViewModel = new BranelorUserControls.MeaLayoutDisplay.MeaLayoutDisplayCtrlViewModel();
             explorerEventsViewModel = new EventsExplorerCtrlViewModel();
             dlgExportSettings = new DlgExportSettings();
