@@ -525,10 +525,10 @@ namespace AlvaLio.Common.RangeSelector
             range = 1;
          }
 
-         // Maps a value to a pixel offset over the full track height, capped so the thumb never
-         // passes the bottom edge. For example, Minimum 0, Maximum 100 and track 200 give 50 ->
-         // 100. With thumb 10, 100 -> 200 is capped to 190.
-         return Math.Min(((num - this.Minimum) / range) * this.track.ActualHeight, this.track.ActualHeight - thumb.ActualHeight);
+         // Maps a value to a pixel offset over the usable height (track minus thumb), capped so
+         // the thumb never passes the bottom edge. For example, Minimum 0, Maximum 100, track 200
+         // and thumb 10 give 50 -> 95 and 100 -> 190.
+         return Math.Min(((num - this.Minimum) / range) * (this.track.ActualHeight - thumb.ActualHeight), this.track.ActualHeight - thumb.ActualHeight);
       }
 
       /// <inheritdoc />
@@ -597,7 +597,8 @@ namespace AlvaLio.Common.RangeSelector
                   // Scrolling up moves RangeEnd first. If RangeStart moved first, coercion would
                   // clamp it to the old RangeEnd and the range would shrink instead of shift. The
                   // extra 1 keeps the end offset strictly inside the track.
-                  if (this.ComputedEndOffset + this.MouseWheelStepSize + 1 < this.track.ActualHeight)
+                  if (this.ComputedEndOffset + this.MouseWheelStepSize + 1 < this.track.ActualHeight
+                      && this.RangeEnd + this.MouseWheelStepSize <= this.Maximum)
                   {
                      this.RangeEnd = this.RangeEnd + this.MouseWheelStepSize;
                      this.RangeStart = this.RangeStart + this.MouseWheelStepSize;
