@@ -145,9 +145,8 @@ namespace AlvaLio.DaqDisplay
 
         public void AddData(RawDataPacket<int> dataPacket)
         {
-            // Packets are skipped when offline or when they hold neither channel. If only one
-            // channel is present, the indexing below throws.
-            if (OfflineMode || !new[] { channelIDs.Item1, channelIDs.Item2 }.Any(ch => dataPacket.Data.ContainsKey(ch)))
+            // Packets are skipped when offline or when they lack either channel.
+            if (OfflineMode || !new[] { channelIDs.Item1, channelIDs.Item2 }.All(ch => dataPacket.Data.ContainsKey(ch)))
             {
                 return;
             }
