@@ -361,9 +361,9 @@ namespace AlvaLio
                     // value is 1000150 before the division.
                     feedbackTime[numberOfActuallyBufferedFeedbacks] = (double)(from + numberOfActuallyBufferedFeedbacks * samplingPeriodInMicroSeconds) / timeBase;
                     // Extracts bit number bit of each sample, giving 0 or 1. Example: sample 10
-                    // (binary 1010) with bit 3 gives (10 & 8) >> 3 = 1. Samples always come from
-                    // the first entry of feedbackData, whatever its key.
-                    feedbackValue[numberOfActuallyBufferedFeedbacks] = (double)((feedbackData.First().Value[numberOfActuallyBufferedFeedbacks] & (1 << bit)) >> bit);
+                    // (binary 1010) with bit 3 gives (10 & 8) >> 3 = 1. Samples come from the
+                    // focused channel's entry of feedbackData.
+                    feedbackValue[numberOfActuallyBufferedFeedbacks] = (double)((feedbackData[FocusedChannel.Value][numberOfActuallyBufferedFeedbacks] & (1 << bit)) >> bit);
                 }
             }
             else
