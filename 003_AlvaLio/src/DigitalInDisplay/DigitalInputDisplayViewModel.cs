@@ -19,7 +19,7 @@ namespace AlvaLio.DigitalInDisplay
         private IDataSeries<double, double>[] eventData;
         private int samplePeriodInMicroSeconds;
         /// <summary>
-        /// Starts at 10 seconds; together with the sample rate it sets how many points each bit
+        /// Taken from the loaded time resolution; together with the sample rate it sets how many points each bit
         /// series keeps.
         /// </summary>
         private decimal xAxisRange = 10;    // the size of the x-Axis in seconds.
@@ -89,6 +89,7 @@ namespace AlvaLio.DigitalInDisplay
         {
             digitalInDisplaySettings.SetDefaultValuesIfNull();
             this.timeResolutionInterval = digitalInDisplaySettings.TimeResolutionInterval;
+            xAxisRange = timeResolutionInterval.ActualValueInSeconds;
             this.numDigitalBits = numDigitalBits;
             BitData = new IDataSeries<double, double>[numDigitalBits];
             for (var i = 0; i < numDigitalBits; ++i)
