@@ -16,7 +16,7 @@ namespace AlvaLio.DigitalOutGeneratorDisplay
   public class DigitalOutGeneratorDisplayViewModel : ViewModelBase
   {
     private readonly DigitalOutGeneratorDisplaySettings digitalOutGeneratorDisplaySettings;
-    private readonly bool outputMode;
+    private bool outputMode;
     private readonly List<StimulusInfo> stimulusInfos;
     private readonly int virtualVirtualDevice;
     private List<BitInfo> bitInfos;
@@ -98,6 +98,7 @@ namespace AlvaLio.DigitalOutGeneratorDisplay
 
     public void SetOutputMode(bool outputMode)
     {
+      this.outputMode = outputMode;
       foreach (var sciChartVM in SciChartVMs)
         sciChartVM.SetOutputMode(outputMode);
     }
@@ -150,15 +151,12 @@ namespace AlvaLio.DigitalOutGeneratorDisplay
     private void UpdateData(StimulusInfo stimulusInfo)
     {
       SyncData = new XyDataSeries<double, double>();
-
+      // pos runs on across all top-level lines, so lines and groups are drawn one after another.
+      var pos = 0d;
 
       for (var line = 0; line < stimulusInfo.DigitalOutPulseLines.Count; line++)
         if (bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.Digital && bitInfo.VirtualVirtualDevice == selectedVirtualVirtualDevice)
         {
-          // pos restarts at zero for every top-level line, so each line or group is drawn from
-          // time zero.
-          var pos = 0d;
-
           // A group starting at this line replays lines Begin..End inclusive, Repeat times; with
           // no End it covers two lines.
           var groups = stimulusInfo.Groups.Where(g => g.Begin == line).ToList();
