@@ -37,6 +37,7 @@ namespace AlvaLio.EventExplorerDisplay
         private EventCursorUIElement positionIndicatorUiElement;
         private int positionCursorIndex;
         private int moveableCursorIndex;
+        private bool eventCoordinatesChanged;
 
         static EventRenderPanel()
         {
@@ -67,6 +68,7 @@ namespace AlvaLio.EventExplorerDisplay
 
         private void OnEventCoordinatesChanged()
         {
+            eventCoordinatesChanged = true;
         }
 
         public Visibility CursorVisibility
@@ -297,17 +299,14 @@ namespace AlvaLio.EventExplorerDisplay
         }
 
         /// <summary>
-        /// Several events closer than a pixel share one marker, so this returns the first marker at
-        /// or right of the event's drawn X1.
+        /// Several events closer than a pixel share one marker, so this returns the last marker
+        /// whose event index is at or before the given one.
         /// </summary>
         private EventUIElement GetUiElement(int adornerIndex)
         {
-            var eventCoordinate = EventCoordinates[adornerIndex];
-
-            var drawCoordinate = xDrawCoordinates[adornerIndex];
-            for (var i = 0; i < uiElements.Count; i++)
+            for (var i = uiElements.Count - 1; i >= 0; i--)
             {
-                if (!(uiElements[i].OffsetX < drawCoordinate.X1))
+                if (uiElements[i].CoordinateIndex <= adornerIndex)
                 {
                     return uiElements[i];
                 }
@@ -369,14 +368,16 @@ namespace AlvaLio.EventExplorerDisplay
         protected override Size MeasureOverride(Size availableSize)
         {
             const double Tolerance = 0.01;
-            // Draw coordinates and markers are rebuilt only when the width changes. Other
-            // remeasures, such as a border or cursor change, reuse the old pixel positions.
+            // Draw coordinates and markers are rebuilt only when the width or the event list (a new
+            // list, or a changed length) changes. Other remeasures, such as a border or cursor
+            // change, reuse the old pixel positions.
             var sizeChanged = Math.Abs(availableSize.Width - ActualWidth) > Tolerance;
             if (EventCoordinates == null)
                 return base.MeasureOverride(availableSize);
 
-            if (sizeChanged)
+            if (sizeChanged || eventCoordinatesChanged || xDrawCoordinates.Count != EventCoordinates.Count)
             {
+                eventCoordinatesChanged = false;
                 // Rearanged draw coordinates
                 xDrawCoordinates.Clear();
                 foreach (EventCoordinate eventCoordinate in EventCoordinates)
@@ -398,12 +399,12 @@ namespace AlvaLio.EventExplorerDisplay
                     SetAdorner(adornerIndex);
 
                 // Force refresh of graphics elements
-                if (HasPositionIndicator && positionCursorIndex != -1)
-                    InternalChildren.RemoveAt(positionCursorIndex);
-                // Stored child indexes assume nothing shifted InternalChildren since they were
-                // added. The cursor is then re-added below as a new instance.
-                if (HasMoveableCursor && moveableCursorIndex != -1)
-                    InternalChildren.RemoveAt(moveableCursorIndex);
+                if (positionCursorIndex != -1)
+                    InternalChildren.Remove(positionIndicatorUiElement);
+                // Children are removed by instance, so shifted indexes do not matter. The cursor is
+                // then re-added below as a new instance.
+                if (moveableCursorIndex != -1)
+                    InternalChildren.Remove(cursorUiElement);
             }
 
             var newCursorPosX = (CursorPosition - LeftBorderTime) / xRealWidth * availableSize.Width;
@@ -541,6 +542,7 @@ namespace AlvaLio.EventExplorerDisplay
                 if (e.Source is EventUIElement eventUIElement)
                 {
                     layer.Add(new EventHiliteAdorner(e.Source as UIElement));
+                    eventUIElement.AdornerIndex = eventUIElement.CoordinateIndex;
                     eventUIElement.HasAdorner = true;
                 }
                 e.Handled = true;
