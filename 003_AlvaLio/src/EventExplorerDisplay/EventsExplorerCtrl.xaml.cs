@@ -49,8 +49,8 @@ namespace AlvaLio.EventExplorerDisplay
                 if (ec != null)
                 {
                     ScrollTo(ec);
-                    // The index returned by the panel is used for both the adorner and the
-                    // selection event, unlike the next and previous cases.
+                    // GetLastEventCoordinate returns the index of the returned event itself, so it
+                    // is used unchanged for the adorner and the selection event.
                     erp.SetAdorner(lastIndex);
                     UpdateSelectedEventOnDataContext(panelIndex, lastIndex, ec);
                 }
@@ -93,10 +93,10 @@ namespace AlvaLio.EventExplorerDisplay
                 if (ec != null)
                 {
                     ScrollTo(ec);
-                    // The adorner is set one past the index returned by the panel, while the
-                    // selection event reports the returned index unchanged.
+                    // The panel returns the highlighted index; the returned event is the one after
+                    // it, so the adorner and the selection event both take that index.
                     erp.SetAdorner(currentIndex + 1);
-                    UpdateSelectedEventOnDataContext(panelIndex, currentIndex, ec);
+                    UpdateSelectedEventOnDataContext(panelIndex, currentIndex + 1, ec);
                 }
             }
         }
@@ -111,10 +111,10 @@ namespace AlvaLio.EventExplorerDisplay
                 if (ec != null)
                 {
                     ScrollTo(ec);
-                    // Mirrors the next-event case: the adorner is set one before the returned
-                    // index, while the selection event reports the returned index.
+                    // Mirrors the next-event case: the returned event is the one before the
+                    // highlighted index, used for both the adorner and the selection event.
                     erp.SetAdorner(currentIndex - 1);
-                    UpdateSelectedEventOnDataContext(panelIndex, currentIndex, ec);
+                    UpdateSelectedEventOnDataContext(panelIndex, currentIndex - 1, ec);
                 }
             }
         }
