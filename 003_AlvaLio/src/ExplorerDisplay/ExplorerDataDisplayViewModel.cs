@@ -486,6 +486,8 @@ namespace AlvaLio.ExplorerDisplay
             // range start 0, offset 3000 ms, half window 5000 ms gives max(0, -2000) = 0.
             long from = Math.Max((long)(xAxisRangeFromInSec * 1000), TimeOffsetInMilliSec - halfDisplayIntervalInMilliSec);
             NavigateToOffset(displayIntervalInMilliSec, from);
+            // Moves the range display markers to the new start, in seconds.
+            SetRangeDisplaysXPos((from) / 1000.0);
         }
 
         private void NavigateToOffset(long displayIntervalInMilliSec, long from)
