@@ -30,8 +30,8 @@ namespace AlvaLio.ExplorerDisplay
         {
             electrodeRawData = new XyDataSeries<double, double>();
             xAxisRange = new DoubleRange(0, 1000);
-            // Min is larger than max here, so the initial range runs from 100 down to -100.
-            voltageRange = new DoubleRange(100, -100);
+            // The initial range runs from -100 up to 100.
+            voltageRange = new DoubleRange(-100, 100);
             plotSurface = null;
             Events = new XyDataSeries<double, double>();
         }
