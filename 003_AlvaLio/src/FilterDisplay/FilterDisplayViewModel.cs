@@ -233,7 +233,8 @@ namespace AlvaLio.FilterDisplay
                 {
                     int electrodeId = FocusedChannel.Value;
                     AddChannelDataToZoomView(electrodeId, rawDataPacket);
-                    AddFilteredRawData(electrodeId, filteredDataPacket);
+                    if (filteredDataPacket != null)
+                        AddFilteredRawData(electrodeId, filteredDataPacket);
                 }
             }
 
