@@ -280,8 +280,9 @@ namespace AlvaLio
         if (!value)
         {
           Clear();
-          inertialValueRange.SetMinMax((double) -inertialValueResolution.ActualValueBaseUnit,
-            (double) inertialValueResolution.ActualValueBaseUnit);
+          if (inertialValueResolution != null)
+            inertialValueRange.SetMinMax((double) -inertialValueResolution.ActualValueBaseUnit,
+              (double) inertialValueResolution.ActualValueBaseUnit);
 
           OnChanged(nameof(InertialValueRange));
         }
