@@ -377,6 +377,7 @@ namespace AlvaLio.LongtermDisplayDisplay
 
             // Overview and zoom both point to the OverviewTimeResolution of the new settings, so
             // they stay linked just as they are in Initialize.
+            LongtermDisplayOverviewDisplayViewModel.TimeResolutionInterval = displaySettings.OverviewTimeResolution;
             SetOverviewTimeResolution(displaySettings.OverviewTimeResolution);            
             LongtermDisplayOverviewDisplayViewModel.TimeResolutionInterval = overviewTimeResolution;
 
