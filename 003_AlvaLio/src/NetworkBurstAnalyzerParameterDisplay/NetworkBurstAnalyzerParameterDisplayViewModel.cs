@@ -403,6 +403,12 @@ namespace AlvaLio.NetworkBurstAnalyzerParameterDisplay
             UpdateFrequencyResolution();
             timeIbiResolution = displaySettings.TimeIbiResolution;
             UpdateTimeIbiResolution();
+            OnChanged(nameof(XTimeResolution));
+            OnChanged(nameof(XTimeResolutionList));
+            OnChanged(nameof(TimeResolution));
+            OnChanged(nameof(NumberResolution));
+            OnChanged(nameof(FrequencyResolution));
+            OnChanged(nameof(TimeIbiResolution));
 
             foreach (var networkBurstAnalyzerParameterZoomDisplayViewModel in NetworkBurstAnalyzerParameterZoomDisplayViewModelItems)
             {
