@@ -783,6 +783,16 @@ namespace AlvaLio
 
         protected OverviewZoomDisplayViewModel()
         {
+            RenderableSeriesViewModels = new ObservableCollection<IRenderableSeriesViewModel>
+            {
+                new LineRenderableSeriesViewModel
+                {
+                    ResamplingMode = ResamplingMode.MinMax,
+                    StrokeThickness = 1,
+                    YAxisId = "YAxis1",
+                    XAxisId = "XAxis1"
+                }
+            };
             OverviewZoomDisplaySettings settings = new DaqDisplaySettings();
             settings.SetDefaultValuesIfNull(TestMode);
 
@@ -933,8 +943,11 @@ namespace AlvaLio
                 {
                     lock (syncRootZoom)
                     {
-                        var focussedChannel = (int) focusedChannel;
-                        AddChannelDataToZoomView(focussedChannel, rawDataPacket);
+                        // Read once under the lock; ResetFocusedChannel may null the field from
+                        // another thread after the check above.
+                        int? focussedChannel = focusedChannel;
+                        if (focussedChannel != null)
+                            AddChannelDataToZoomView((int) focussedChannel, rawDataPacket);
                     }
                 }
             }
