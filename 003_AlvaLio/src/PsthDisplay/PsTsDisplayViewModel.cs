@@ -172,9 +172,12 @@ namespace AlvaLio.PsthDisplay
     /// <param name="max">Maximum range value.</param>
     public void SetXAxisRange(double min, double max)
     {
-      foreach (var spikeDisplayVm in SpikeDisplayItems)
+      lock (this.testLock)
       {
-        spikeDisplayVm.XAxisRange = new DoubleRange(min, max);
+        foreach (var spikeDisplayVm in SpikeDisplayItems)
+        {
+          spikeDisplayVm.XAxisRange = new DoubleRange(min, max);
+        }
       }
     }
 
