@@ -564,6 +564,7 @@ namespace AlvaLio.PsthDisplay
             SetZoomNumberDefaultRange();
             PsthAnalyzerZoomDisplayViewModel.TimeAxisLabelFormatter = new SpikeAnalyzerDisplay.TimeAxisLabelFormatter(zoomTimeResolution);
             PsthAnalyzerZoomDisplayViewModel.FrequencyAxisLabelFormatter = new FrequencyAxisLabelFormatter(zoomFrequencyResolution);
+            PsthAnalyzerZoomDisplayViewModel.NumberAxisLabelFormatter = new NumberAxisLabelFormatter(zoomNumberResolution);
         }
 
         public void SetLayout(bool reinitialize, int arrayIndex, MeaLayout meaLayout)
