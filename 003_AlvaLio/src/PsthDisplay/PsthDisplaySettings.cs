@@ -36,14 +36,16 @@ namespace AlvaLio.PsthDisplay
         }
 
         /// <summary>
-        /// Both values are ints and cannot be null, so they are always put back to their defaults
-        /// here.
+        /// Both values are ints and cannot be null, so an unset (zero) value is put back to its
+        /// default here.
         /// </summary>
         public override void SetDefaultValuesIfNull()
         {
             base.SetDefaultValuesIfNull();
-            this.HistoryDepth = DefaultHistoryDepth;
-            this.TimeIntervalOfBinsInMs = DefaultTimeIntervalOfBinsInMs;
+            if (this.HistoryDepth == 0)
+                this.HistoryDepth = DefaultHistoryDepth;
+            if (this.TimeIntervalOfBinsInMs == 0)
+                this.TimeIntervalOfBinsInMs = DefaultTimeIntervalOfBinsInMs;
         }
 
         public override void SetSettingsFromGivenSettings(AnalyzerOverviewZoomDisplaySettings analyzerOverviewZoomDisplaySettings)
