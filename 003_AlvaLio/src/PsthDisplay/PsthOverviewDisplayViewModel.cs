@@ -203,46 +203,49 @@ namespace AlvaLio.PsthDisplay
     {
       Rows = displayLayout.DisplayLayoutRows;
       Columns = displayLayout.DisplayLayoutColumns;
-      // The collection and the hardware-ID map are both emptied before the rebuild, so neither
-      // keeps displays from the previous layout.
-      SpikeDisplayItems.Clear();
-      this.idxChannelIdToDisplayVM.Clear();
-
-      var names = displayLayout.GetChannelDisplayNames(false);
-      for (int i = 0; i < displayLayout.DisplayLayoutRows; i++)
+      lock (this.lockDrawing)
       {
-        for (int j = 0; j < displayLayout.DisplayLayoutColumns; j++)
-        {
-          // -1 marks a cell with no electrode. It still gets a display, so SpikeDisplayItems
-          // always holds Rows × Columns items in row-major order; for example, 3 × 4 gives 12.
-          var hw = displayLayout.GetHwIDFromRowColumn(i, j);
+        // The collection and the hardware-ID map are both emptied before the rebuild, so neither
+        // keeps displays from the previous layout.
+        SpikeDisplayItems.Clear();
+        this.idxChannelIdToDisplayVM.Clear();
 
-          var traceVm = new MultiRowSpikeTsDisplayViewModel();
-          if (hw != -1)
+        var names = displayLayout.GetChannelDisplayNames(false);
+        for (int i = 0; i < displayLayout.DisplayLayoutRows; i++)
+        {
+          for (int j = 0; j < displayLayout.DisplayLayoutColumns; j++)
           {
-            DisplayIdent displayIdent = new DisplayIdent(i, j, hw);
-            traceVm.DisplayIdent = displayIdent;
-            traceVm.Visibility = hw == -1 ? Visibility.Hidden : Visibility.Visible;
-            traceVm.DisplayName = names.ContainsKey(hw) ? names[hw] : string.Empty;
-            SpikeDisplayItems.Add(traceVm);
-            // The same hardware ID may occupy several cells, so each map entry is a list.
-            if (this.idxChannelIdToDisplayVM.ContainsKey(hw))
+            // -1 marks a cell with no electrode. It still gets a display, so SpikeDisplayItems
+            // always holds Rows × Columns items in row-major order; for example, 3 × 4 gives 12.
+            var hw = displayLayout.GetHwIDFromRowColumn(i, j);
+
+            var traceVm = new MultiRowSpikeTsDisplayViewModel();
+            if (hw != -1)
             {
-              this.idxChannelIdToDisplayVM[hw].Add(traceVm);
+              DisplayIdent displayIdent = new DisplayIdent(i, j, hw);
+              traceVm.DisplayIdent = displayIdent;
+              traceVm.Visibility = hw == -1 ? Visibility.Hidden : Visibility.Visible;
+              traceVm.DisplayName = names.ContainsKey(hw) ? names[hw] : string.Empty;
+              SpikeDisplayItems.Add(traceVm);
+              // The same hardware ID may occupy several cells, so each map entry is a list.
+              if (this.idxChannelIdToDisplayVM.ContainsKey(hw))
+              {
+                this.idxChannelIdToDisplayVM[hw].Add(traceVm);
+              }
+              else
+              {
+                this.idxChannelIdToDisplayVM[hw] = new List<MultiRowSpikeTsDisplayViewModel>() { traceVm };
+              }
             }
             else
             {
-              this.idxChannelIdToDisplayVM[hw] = new List<MultiRowSpikeTsDisplayViewModel>() { traceVm };
+              traceVm.DisplayIdent = null;
+              SpikeDisplayItems.Add(traceVm);
             }
+            // WithAnalyzer is copied only here. Setting it later affects only the displays built by
+            // the next SetLayout.
+            traceVm.WithAnalyzer = this.withAnalyzer;
           }
-          else
-          {
-            traceVm.DisplayIdent = null;
-            SpikeDisplayItems.Add(traceVm);
-          }
-          // WithAnalyzer is copied only here. Setting it later affects only the displays built by
-          // the next SetLayout.
-          traceVm.WithAnalyzer = this.withAnalyzer;
         }
       }
     }
