@@ -76,6 +76,11 @@ namespace AlvaLio
 
             currentXAxisRange = new DoubleRange(0, 1);
             timeAxisLabelFormatter = new WpfHelper.ChartCustomization.TimeAxisLabelFormatter();
+            OnChanged("TimeResolutionList");
+            OnChanged("TimeResolution");
+            OnChanged("TimeResolutionInterval");
+            OnChanged("TimeRangeInterval");
+            OnChanged("TimeAxisLabelFormatter");
         }
         private void GenerateTimeAndValueArray(int arrayLength)
         {
