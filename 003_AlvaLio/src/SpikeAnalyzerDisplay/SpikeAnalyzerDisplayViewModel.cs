@@ -300,6 +300,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
             OnChanged("OverviewXTimeResolution");
             overviewTimeResolution = displaySettings.OverviewTimeResolution;
             overviewFrequencyResolution = displaySettings.OverviewFrequencyResolution;
+            overviewNumberResolution = displaySettings.OverviewNumberResolution;
             zoomXTimeResolution = displaySettings.ZoomXTimeResolution;
             OnChanged("ZoomXTimeResolution");
             zoomTimeResolution = displaySettings.ZoomTimeResolution;
@@ -544,6 +545,7 @@ namespace AlvaLio.SpikeAnalyzerDisplay
             ZoomOutZoomedViewOnNumber();
             SpikeAnalyzerZoomDisplayViewModel.TimeAxisLabelFormatter = new TimeAxisLabelFormatter(zoomTimeResolution);
             SpikeAnalyzerZoomDisplayViewModel.FrequencyAxisLabelFormatter = new FrequencyAxisLabelFormatter(zoomFrequencyResolution);
+            SpikeAnalyzerZoomDisplayViewModel.NumberAxisLabelFormatter = new NumberAxisLabelFormatter(zoomNumberResolution);
         }
 
         /// <summary>
