@@ -478,7 +478,7 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
             // formatters are created with a fixed resolution in InitializeViewModel.
             SpikeAnalyzerZoomDisplayViewModel.TimeAxisLabelFormatter = new TimeAxisLabelFormatter(zoomTimeResolution);
             SpikeAnalyzerZoomDisplayViewModel.FrequencyAxisLabelFormatter = new FrequencyAxisLabelFormatter(zoomFrequencyResolution);
-
+            SpikeAnalyzerZoomDisplayViewModel.NumberAxisLabelFormatter = new NumberAxisLabelFormatter(zoomNumberResolution);
         }
 
         /// <summary>
