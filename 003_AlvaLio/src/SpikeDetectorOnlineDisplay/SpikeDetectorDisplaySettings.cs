@@ -75,12 +75,17 @@ namespace AlvaLio.SpikeDetectorOnlineDisplay
         /// <returns>A <see cref="CaldaNor.ResultTuple"/> indicating whether the operation was successful.</returns>
         public CaldaNor.ResultTuple LoadFromXmlString(string xmlString)
         {
-            // The out value is discarded, so this call only reports whether parsing succeeded and
-            // leaves this instance's settings unchanged.
+            // When parsing succeeds, the parsed child settings are copied onto this instance.
             SpikeDetectorDisplaySettings sfeSettings;
             // XElement.Parse throws on malformed XML rather than returning a failed result, and
             // FirstNode is null for an element with no children, which makes ToString throw.
-            return FromXmlString(XElement.Parse(xmlString).FirstNode.ToString(), out sfeSettings);
+            CaldaNor.ResultTuple result = FromXmlString(XElement.Parse(xmlString).FirstNode.ToString(), out sfeSettings);
+            if (result.IsOK())
+            {
+                RawDataSpikeTsDisplaySetting = sfeSettings.RawDataSpikeTsDisplaySetting;
+                SpikeCutoutDisplaySettings = sfeSettings.SpikeCutoutDisplaySettings;
+            }
+            return result;
         }
 
         #endregion
