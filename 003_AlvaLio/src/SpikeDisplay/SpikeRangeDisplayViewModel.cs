@@ -249,7 +249,7 @@ namespace AlvaLio.SpikeDisplay
             valueTransformation = (val, min, max) =>
             {
                 if (val <= min) return 0;
-                if (val >= max) return max;
+                if (val >= max) return max - min;
                 return val - min;
             };
         }
@@ -399,7 +399,7 @@ namespace AlvaLio.SpikeDisplay
                 // With the default transformation, ColorMin becomes 0 and ColorMax becomes the
                 // largest value.
                 ColorMin = MapMin = valueTransformation(cachedMinTimestamp, cachedMinTimestamp, cachedMaxTimestamp);
-                ColorMax = MapMax = valueTransformation(cachedMaxTimestamp, cachedMinTimestamp, cachedMaxTimestamp);
+                ColorMax = MapMax = valueTransformation(cachedMaxTimestamp, 0, cachedMaxTimestamp);
 
                 YAxisTotalRange = new DoubleRange(0, rows);
                 // The X range is measured in column indices, not time; annotation positions are
