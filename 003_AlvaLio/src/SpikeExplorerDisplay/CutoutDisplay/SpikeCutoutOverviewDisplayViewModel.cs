@@ -31,16 +31,18 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
         }
 
         /// <summary>
-        /// Pushed to every cell only when the value changes; there is no getter.
+        /// Pushed to every cell when the value changes and to each cell a new layout creates; there is no getter.
         /// </summary>
         private int overlayNumber;
+        private bool overlayNumberSet;
         public int OverlayNumber
         {
             set
             {
-                if (overlayNumber != value)
+                if (!overlayNumberSet || overlayNumber != value)
                 {
                     overlayNumber = value;
+                    overlayNumberSet = true;
 
                     foreach (SpikeCutoutDisplayViewModel displayItem in SpikeCutoutDisplayItems)
                     {
@@ -208,6 +210,10 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
                 {
                     int hwID = displayLayout.GetHwIDFromRowColumn(i, j);
                     SpikeCutoutDisplayViewModel vm = new SpikeCutoutDisplayViewModel();
+                    if (overlayNumberSet)
+                    {
+                        vm.OverlayNumber = overlayNumber;
+                    }
                     // -1 marks an empty grid position; it still gets a cell with a null
                     // DisplayIdent so the grid keeps its shape.
                     if (hwID != -1)
