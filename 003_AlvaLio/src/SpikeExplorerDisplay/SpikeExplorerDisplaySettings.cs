@@ -44,11 +44,13 @@ namespace AlvaLio.SpikeExplorerDisplay
 
         public override void SetSettingsFromGivenSettings(AnalyzerOverviewZoomDisplaySettings analyzerOverviewZoomDisplaySettings)
         {
-            // Only ExplorerDataDisplaySettings supplies a time window; other settings leave the
-            // current one as it is.
+            // Only ExplorerDataDisplaySettings and SpikeExplorerDisplaySettings supply a time window;
+            // other settings leave the current one as it is.
             base.SetSettingsFromGivenSettings(analyzerOverviewZoomDisplaySettings);
             if (analyzerOverviewZoomDisplaySettings is ExplorerDataDisplaySettings settings)
                 this.ExplorerTimeRangeInterval = settings.ExplorerTimeRangeInterval;
+            else if (analyzerOverviewZoomDisplaySettings is SpikeExplorerDisplaySettings spikeSettings)
+                this.ExplorerTimeRangeInterval = spikeSettings.ExplorerTimeRangeInterval;
         }
 
         /// <summary>
