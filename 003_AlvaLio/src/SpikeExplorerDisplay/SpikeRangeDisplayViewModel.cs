@@ -92,8 +92,8 @@ namespace AlvaLio.SpikeExplorerDisplay
 
         /// <summary>
         /// Maps a raw value a into the range given by min and max: values at or below min become 0,
-        /// values at or above max become max itself, and values in between are shifted down by min.
-        /// For example, with min 10 and max 50, the value 30 gives 20, 5 gives 0 and 60 gives 50.
+        /// values at or above max become max minus min, and values in between are shifted down by min.
+        /// For example, with min 10 and max 50, the value 30 gives 20, 5 gives 0 and 60 gives 40.
         /// </summary>
         private Func<double, double, double, double> ValueTransformation { get; }
 
@@ -342,7 +342,7 @@ namespace AlvaLio.SpikeExplorerDisplay
 
                 if (a >= max)
                 {
-                    return max;
+                    return max - min;
                 }
 
                 return a - min;
@@ -502,10 +502,10 @@ namespace AlvaLio.SpikeExplorerDisplay
                 }
 
                 // This applies the transform to minTs with the bounds minTs and maxTs, so MapMin
-                // and ColorMin are always 0. MapMax and ColorMax come out as maxTs. Each ColorMin
-                // or ColorMax assignment also triggers UpdateSeriesData.
+                // and ColorMin are always 0. MapMax and ColorMax come out as maxTs, using the
+                // bounds 0 and maxTs. Each ColorMin or ColorMax assignment also triggers UpdateSeriesData.
                 this.ColorMin = this.MapMin = this.ValueTransformation(minTs, minTs, maxTs);
-                this.ColorMax = this.MapMax = this.ValueTransformation(maxTs, minTs, maxTs);
+                this.ColorMax = this.MapMax = this.ValueTransformation(maxTs, 0, maxTs);
                 // One unit of each axis is one heat map cell, matching the 0 start and step 1 used
                 // for the series.
                 this.YAxisTotalRange = new DoubleRange(0, nRows);
