@@ -215,10 +215,10 @@ namespace AlvaLio.SpikeOfflineDisplay.CutoutDisplay
                     {
                         var xyDataSeries = new XyDataSeries<double, double>();
 
-                        // This takes the last OverlayNumber traces of the batch, newest first. For
-                        // example, 150 traces with a limit of 100 keeps indices 149 down to 50, so
-                        // the display order is reversed.
-                        xyDataSeries.Append(xValues, yTraces[yTraces.Count - 1 - i]);
+                        // This takes the last OverlayNumber traces of the batch, oldest first. For
+                        // example, 150 traces with a limit of 100 keeps indices 50 up to 149, so
+                        // the display order is kept.
+                        xyDataSeries.Append(xValues, yTraces[yTraces.Count - OverlayNumber + i]);
 
                         FastLineRenderableSeries lineRenderableSeries = new FastLineRenderableSeries()
                         {
@@ -267,10 +267,10 @@ namespace AlvaLio.SpikeOfflineDisplay.CutoutDisplay
 
                     using (plotSurface.SuspendUpdates())
                     {
-                        // One old series is removed per new trace. Removal stops when the
-                        // collection is empty, so 30 existing plus 80 new with a limit of 100
-                        // removes all 30 and ends with 80.
-                        for (int i = 0; i < yTraces.Count; i++)
+                        // Only the excess over the limit is removed, oldest first, so 30 existing
+                        // plus 80 new with a limit of 100 removes 10 and ends with 100.
+                        int removeTimes = collection.Count + yTraces.Count - OverlayNumber;
+                        for (int i = 0; i < removeTimes; i++)
                         {
                             if (!collection.IsEmpty())
                             {
@@ -327,8 +327,11 @@ namespace AlvaLio.SpikeOfflineDisplay.CutoutDisplay
             if (cachedData != null)
             {
                 // This goes back through AddSegments, so the overlay limit applies to cached data
-                // too. The cache is not cleared here.
-                AddSegments(cachedData.Item1, cachedData.Item2);
+                // too. The cache is cleared first, and AddSegments caches it again if there is
+                // still no plot surface.
+                var data = cachedData;
+                cachedData = null;
+                AddSegments(data.Item1, data.Item2);
             }
         }
 
