@@ -35,9 +35,15 @@ namespace AlvaLio.SpikeOfflineDisplay
         {
             SpikeOfflineDisplaySettings loadedSettings = null;
             // Parses the outer element and deserializes only its first child node; the loaded
-            // result goes to a local and is not applied to this instance, only the result tuple is
+            // result is applied to this instance and the result tuple is
             // returned.
-            return FromXmlString(XElement.Parse(xmlString).FirstNode.ToString(), out loadedSettings);
+            ResultTuple result = FromXmlString(XElement.Parse(xmlString).FirstNode.ToString(), out loadedSettings);
+            if (loadedSettings != null)
+            {
+                SpikeTsDisplaySettings = loadedSettings.SpikeTsDisplaySettings;
+                SpikeCutoutDisplaySettings = loadedSettings.SpikeCutoutDisplaySettings;
+            }
+            return result;
         }
     }
 }
