@@ -60,16 +60,16 @@ namespace AlvaLio.SpikeOfflineDisplay
         /// <value> The minimum x axis value of both series. </value>
         public double XMin
         {
-            // Both series are read, so XMin and XMax assume spike events exist too; with channel
-            // data but no spike events the empty series' bounds take part in the Min and Max.
-            get { return Math.Min((double)this.chartData.XMin, (double)this.spikeEventData.XMin); }
+            // The spike event series is only read when it holds points; with channel data but no
+            // spike events only the channel data bounds take part in the Min and Max.
+            get { return this.spikeEventData.Count > 0 ? Math.Min((double)this.chartData.XMin, (double)this.spikeEventData.XMin) : (double)this.chartData.XMin; }
         }
 
 		/// <summary> Gets the maximum x axis value of both series.</summary>
         /// <value> The maximum x axis value of both series.  </value>
         public double XMax
         {
-            get { return Math.Max((double)this.chartData.XMax, (double)this.spikeEventData.XMax); }
+            get { return this.spikeEventData.Count > 0 ? Math.Max((double)this.chartData.XMax, (double)this.spikeEventData.XMax) : (double)this.chartData.XMax; }
         }
 
         /// <summary> defines the x scale of the chart. The chart will auto scale the x axis to the data, 
