@@ -57,23 +57,22 @@ namespace AlvaLio.SpikeOfflineDisplay.TimestampDisplay
         }
 
         /// <summary>
-        /// Both series must have points; XMin of an empty series is not a usable number for the
-        /// cast.
+        /// ChartData must have points and SpikeEventData is read only when it has points; XMin of
+        /// an empty series is not a usable number for the cast.
         /// </summary>
         private double XMin
         {
-            get { return Math.Min((double)ChartData.XMin, (double)SpikeEventData.XMin); }
+            get { return SpikeEventData.Count == 0 ? (double)ChartData.XMin : Math.Min((double)ChartData.XMin, (double)SpikeEventData.XMin); }
         }
 
         private double XMax
         {
-            get { return Math.Max((double)ChartData.XMax, (double)SpikeEventData.XMax); }
+            get { return SpikeEventData.Count == 0 ? (double)ChartData.XMax : Math.Max((double)ChartData.XMax, (double)SpikeEventData.XMax); }
         }
 
         public void XScaleToFit()
         {
-            // Only ChartData is checked, yet XMin and XMax also read SpikeEventData, so a trace
-            // with no spike markers still reaches that path.
+            // Only ChartData must hold points; XMin and XMax skip SpikeEventData while it is empty.
             if (ChartData.Count > 0)
             {
                 SetXAxisRange((double)XMin, (double)XMax);
