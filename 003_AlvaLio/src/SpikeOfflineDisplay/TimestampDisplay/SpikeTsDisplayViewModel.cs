@@ -165,8 +165,8 @@ namespace AlvaLio.SpikeOfflineDisplay.TimestampDisplay
                     SpikeTsZoomDisplayViewModel.ClearAllData();
                     CopyTraceDataToZoomView(newTsTraceData);
 
-                    // The ident is set after the copy, so AddElectrodeData and AppendSpikeData
-                    // keep feeding the zoom view with the old ident until the copy is done.
+                    // The ident is set after the copy, inside the lock, so AddElectrodeData and
+                    // AppendSpikeData wait for the switch and then feed the new channel.
                     SpikeTsZoomDisplayViewModel.DisplayIdent = newTsTraceData.DisplayIdent;
                     SpikeTsZoomDisplayViewModel.DisplayName = newTsTraceData.DisplayName;
                     SpikeTsZoomDisplayViewModel.HideRisingThreshold = newTsTraceData.HideRisingThreshold;
@@ -231,14 +231,17 @@ namespace AlvaLio.SpikeOfflineDisplay.TimestampDisplay
         public void AddElectrodeData(RawDataPacket<int> rawDataPacket, Dictionary<int, List<long>> spikes)
         {
             SpikeTsOverviewDisplayViewModel.AddElectrodeData(rawDataPacket, spikes, ElectrodeSampleRate, ElectrodeAdcStepFactor, GainValues);
-            if (SpikeTsZoomDisplayViewModel.DisplayIdent != null)
+            lock (testLock)
             {
-                var hardwareId = SpikeTsZoomDisplayViewModel.DisplayIdent.HardwareID;
-                if (rawDataPacket.Data.ContainsKey(hardwareId))
+                if (SpikeTsZoomDisplayViewModel.DisplayIdent != null)
                 {
-                    SpikeTsZoomDisplayViewModel.AddElectrodeData(rawDataPacket.Data[hardwareId],
-                        spikes.ContainsKey(hardwareId) ? spikes[hardwareId] : new List<long>(), ElectrodeSampleRate,
-                        GainValues.CalibrationData[hardwareId]);
+                    var hardwareId = SpikeTsZoomDisplayViewModel.DisplayIdent.HardwareID;
+                    if (rawDataPacket.Data.ContainsKey(hardwareId))
+                    {
+                        SpikeTsZoomDisplayViewModel.AddElectrodeData(rawDataPacket.Data[hardwareId],
+                            spikes.ContainsKey(hardwareId) ? spikes[hardwareId] : new List<long>(), ElectrodeSampleRate,
+                            GainValues.CalibrationData[hardwareId]);
+                    }
                 }
             }
         }
@@ -252,9 +255,9 @@ namespace AlvaLio.SpikeOfflineDisplay.TimestampDisplay
         {
             SpikeTsOverviewDisplayViewModel.AppendSpikeData(spikes);
             // Spikes for other channels go only to the overview.
-            if (SpikeTsZoomDisplayViewModel.DisplayIdent != null && spikes.ContainsKey(SpikeTsZoomDisplayViewModel.DisplayIdent.HardwareID))
+            lock (testLock)
             {
-                lock (testLock)
+                if (SpikeTsZoomDisplayViewModel.DisplayIdent != null && spikes.ContainsKey(SpikeTsZoomDisplayViewModel.DisplayIdent.HardwareID))
                 {
                     SpikeTsZoomDisplayViewModel.AppendSpikeData(spikes[SpikeTsZoomDisplayViewModel.DisplayIdent.HardwareID]);
                 }
