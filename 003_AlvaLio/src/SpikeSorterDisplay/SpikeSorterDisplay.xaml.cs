@@ -19,6 +19,7 @@ namespace AlvaLio.SpikeSorterDisplay
         #region Fields and Properties
 
         private EllipseInfo ellipseInfo;
+        private bool ellipseResized;
         private HitTestResult hitTestResult;
         private bool press;
         private Line line;
@@ -110,10 +111,12 @@ namespace AlvaLio.SpikeSorterDisplay
 
         private void ClusterZoom_OnMouseDown(object sender, MouseButtonEventArgs e)
         {
-            // A mouse down while a handle is held ends that resize instead of starting a new line.
+            // A mouse down while a handle is held ends that resize instead of starting a new line;
+            // the right press that grabbed the handle (its MouseRightButtonDown runs first) keeps it.
             if (ellipseInfo != null)
             {
-                ellipseInfo = null;
+                if (e.ChangedButton != MouseButton.Right)
+                    ellipseInfo = null;
                 return;
             }
 
@@ -134,7 +137,7 @@ namespace AlvaLio.SpikeSorterDisplay
         {
             if (ellipseInfo != null)
             {
-                if (e.LeftButton != MouseButtonState.Pressed)
+                if (e.RightButton != MouseButtonState.Pressed)
                 {
                     ellipseInfo = null;
                     return;
@@ -170,6 +173,7 @@ namespace AlvaLio.SpikeSorterDisplay
 
                 ellipseInfo.SetHeight(widthNew);
                 DrawThreshold(ellipseInfo);
+                ellipseResized = true;
             }
             else if (this.press)
             {
@@ -433,6 +437,8 @@ namespace AlvaLio.SpikeSorterDisplay
 
         private void ClusterZoom_OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
+            this.hitTestResult = null;
+            this.ellipseResized = false;
             var point = e.GetPosition((IInputElement) this.Canvas);
             var geometryToTest = (Geometry) new EllipseGeometry(point, 1.0, 1.0);
             VisualTreeHelper.HitTest(this.Canvas, null, OnHitTestResult,
@@ -449,6 +455,15 @@ namespace AlvaLio.SpikeSorterDisplay
 
         private void ClusterZoom_OnMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
+            this.hitTestResult = null;
+            // Releasing the right button after dragging a handle ends that resize and keeps the
+            // ellipse; a right click without a drag still removes the ellipse under the pointer.
+            if (this.ellipseInfo != null && this.ellipseResized)
+            {
+                this.ellipseInfo = null;
+                this.ellipseResized = false;
+                return;
+            }
             var point = e.GetPosition((IInputElement) this.Canvas);
             var geometryToTest = (Geometry) new EllipseGeometry(point, 1.0, 1.0);
             VisualTreeHelper.HitTest(this.Canvas, null, OnHitTestResult,
