@@ -20,9 +20,9 @@ namespace AlvaLio.SpikeSorterDisplay
         public override void SetDefaultValuesIfNull()
         {
             base.SetDefaultValuesIfNull();
-            // Always replaces the interval, even if one is already set, because this is called
-            // after the base defaults are applied.
-            TimeRangeInterval = new TimeRangeInterval();
+            // Only creates an interval when none is set, after the base defaults are applied.
+            if (TimeRangeInterval == null)
+                TimeRangeInterval = new TimeRangeInterval();
         }
 
         public override void SetSettingsFromGivenSettings(AnalyzerOverviewZoomDisplaySettings analyzerOverviewZoomDisplaySettings)
