@@ -177,7 +177,7 @@ namespace AlvaLio.SpikeSorterDisplay
             var spikesOfClustering = SpikeSorterTraceDisplayViewModel.showOnlySpikesOfClustering ? clusterPoints : clusterPoints.Where(p => p.Spike.Timestamp >= timestamp - this.overlayDuration).ToList();
             if (!spikesOfClustering.Any())
             {
-                // The axes are still refitted so that the flushed points no longer widen them.
+                // The axes are refitted to the points that remain; with none left they keep their range.
                 this.UpdateAxis();
                 return;
             }
@@ -234,8 +234,13 @@ namespace AlvaLio.SpikeSorterDisplay
 
         private void UpdateAxis()
         {
-            var xyScatterSeriesViewModels = this.renderableSeriesViewModels.Where(s => s is XyScatterRenderableSeriesViewModel).ToList();
-            // The range spans every scatter series, the empty ones included.
+            var xyScatterSeriesViewModels = this.renderableSeriesViewModels.Where(s => s is XyScatterRenderableSeriesViewModel && s.DataSeries != null && s.DataSeries.Count > 0).ToList();
+            if (!xyScatterSeriesViewModels.Any())
+            {
+                return;
+            }
+
+            // The range spans every scatter series that holds at least one point.
             this.XAxisRange = new DoubleRange(xyScatterSeriesViewModels.Min(s => s.DataSeries.XMin).ToDouble(), xyScatterSeriesViewModels.Max(s => s.DataSeries.XMax).ToDouble());
             this.YAxisRange = new DoubleRange(xyScatterSeriesViewModels.Min(s => s.DataSeries.YMin).ToDouble(), xyScatterSeriesViewModels.Max(s => s.DataSeries.YMax).ToDouble());
         }
