@@ -159,8 +159,8 @@ namespace AlvaLio.SpikeSorterOfflineDisplay
         }
 
         /// <summary>
-        /// Rebuilds all displays from scratch; earlier displays, their data and their overlay
-        /// settings are discarded.
+        /// Rebuilds all displays from scratch; earlier displays and their data are discarded, and
+        /// the new displays take the stored overlay count.
         /// </summary>
         public void SetLayout(DisplayElectrodeArrayLayout displayLayout)
         {
@@ -176,6 +176,12 @@ namespace AlvaLio.SpikeSorterOfflineDisplay
                 {
                     int hwID = displayLayout.GetHwIDFromRowColumn(row, col);
                     SpikeSorterTraceDisplayViewModel traceDisplay = new SpikeSorterTraceDisplayViewModel();
+                    // New displays take the overlay count the overview holds; 0 means none was set
+                    // yet, and the display keeps its own default.
+                    if (overlayNumber > 0)
+                    {
+                        traceDisplay.OverlayNumber = overlayNumber;
+                    }
                     // A hardware ID of -1 marks a grid cell with no electrode.
                     if (hwID !=  -1)
                     {
