@@ -300,6 +300,10 @@ namespace AlvaLio.SweepAnalyzerDisplay
                 overviewVoltageResolution.ActualValueInMicroVolt);
             zoomVoltageResolution = displaySettings.ZoomVoltageResolutionInterval;
             voltageAxisLabelFormatter = new VoltageAxisLabelFormatter(zoomVoltageResolution);
+            OnChanged(nameof(OverviewVoltageResolution));
+            OnChanged(nameof(ZoomVoltageResolution));
+            OnChanged(nameof(ZoomVoltageAxisDescription));
+            OnChanged(nameof(VoltageAxisLabelFormatter));
             SweepAnalyzerZoomDisplayViewModel.SetVoltageRange(-zoomVoltageResolution.ActualValueInMicroVolt, zoomVoltageResolution.ActualValueInMicroVolt);
             SweepAnalyzerOverviewDisplayViewModel.SetPreTrigger(preTrigger);
             SweepAnalyzerOverviewDisplayViewModel.SetXAxisRange(preTrigger, postTrigger);
