@@ -131,8 +131,8 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
         ZoomXTimeResolution = new LongTimeResolutionInterval();
     }
     /// <summary>
-    /// Copies only the voltage and X-time scales, and copies them by reference, so both settings
-    /// objects then share the same interval objects. The other scales keep their current values.
+    /// Copies all scales, and copies them by reference, so both settings
+    /// objects then share the same interval objects.
     /// </summary>
     public virtual void SetSettingsFromGivenSettings(SweepAnalyzerParameterDisplaySettings sweepAnalyzerParameterDisplaySettings)
     {
@@ -140,6 +140,14 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
       ZoomVoltageResolution = sweepAnalyzerParameterDisplaySettings.ZoomVoltageResolution;
       OverviewXTimeResolution = sweepAnalyzerParameterDisplaySettings.OverviewXTimeResolution ;
       ZoomXTimeResolution = sweepAnalyzerParameterDisplaySettings.ZoomXTimeResolution;
+      OverviewTimeResolution = sweepAnalyzerParameterDisplaySettings.OverviewTimeResolution;
+      ZoomTimeResolution = sweepAnalyzerParameterDisplaySettings.ZoomTimeResolution;
+      OverviewVoltagePerTimeResolution = sweepAnalyzerParameterDisplaySettings.OverviewVoltagePerTimeResolution;
+      ZoomVoltagePerTimeResolution = sweepAnalyzerParameterDisplaySettings.ZoomVoltagePerTimeResolution;
+      OverviewVoltageMultipleTimeResolution = sweepAnalyzerParameterDisplaySettings.OverviewVoltageMultipleTimeResolution;
+      ZoomVoltageMultipleTimeResolution = sweepAnalyzerParameterDisplaySettings.ZoomVoltageMultipleTimeResolution;
+      OverviewDimensionlessResolution = sweepAnalyzerParameterDisplaySettings.OverviewDimensionlessResolution;
+      ZoomDimensionlessResolution = sweepAnalyzerParameterDisplaySettings.ZoomDimensionlessResolution;
     }
 
     #endregion
