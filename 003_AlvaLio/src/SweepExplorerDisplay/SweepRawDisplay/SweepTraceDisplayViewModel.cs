@@ -65,6 +65,8 @@ namespace AlvaLio.SweepExplorerDisplay.SweepRawDisplay
                     plotSurface.RenderableSeries.Clear();
                 }
             }
+
+            cachedData = null;
         }
 
         /// <summary>
