@@ -242,6 +242,7 @@ namespace AlvaLio.SweepsDisplay
                         selectedSeriesViewModel.Timestamp = timestamp;
                         selectedSeriesViewModel.DataSeries = new XyDataSeries<double, double>(xValues, yValues);
                         selectedSeriesViewModel.AverageSampleCount = averageSampleCount;
+                        selectedSeriesViewModel.IsVisible = seriesType == ExtendedLineRenderableSeriesViewModel.EnSeriesType.Mean ? showMean : showMeanPlusMinusStdDev;
                     }
                     break;
             }
