@@ -64,7 +64,7 @@ namespace CaldaNor
 
             for (int i = 0; i < drives.Length; i++)
             {
-                if (drives[i].Name == drive)
+                if (string.Equals(drives[i].Name, drive, System.StringComparison.OrdinalIgnoreCase))
                 {
                     return drives[i].AvailableFreeSpace;
                 }
