@@ -170,7 +170,8 @@ namespace CaldaNor
             // Returns an existing section unchanged, so repeated calls are harmless.
             if (!this.data.ContainsKey(section))
             {
-                this.data.Add(section, new IniFileSection(section, this));
+                this.data.Add(section, this.tmp_data.ContainsKey(section) ? this.tmp_data[section] : new IniFileSection(section, this));
+                this.tmp_data.Remove(section);
             }
 
             return this.data[section];
@@ -263,7 +264,7 @@ namespace CaldaNor
 
             // Disposing the writer also closes the stream passed in, so the caller cannot use it
             // after Save.
-            using (var streamWriter = new StreamWriter(stream, new UTF8Encoding(false)))
+            using (var streamWriter = new StreamWriter(stream, encoding is UTF8Encoding ? new UTF8Encoding(false) : encoding))
             {
                 bool first = true;
 
@@ -442,7 +443,7 @@ namespace CaldaNor
                                 // check for key
                                 foreach (string key in incSec.AllKeys)
                                 {
-                                    if (!sec.AllKeys.Contains(key))
+                                    if (!sec.HasKey(key))
                                     {
                                         // The entry object is shared with the included section and
                                         // keeps that section's hierarchy label.
