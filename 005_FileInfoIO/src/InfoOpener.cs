@@ -195,10 +195,14 @@ namespace FileInfoIO
                             {
                                 Console.WriteLine("FileExtension: " + pCmdOptions.FileExtension);
                             }
-                            // This tests the requested extension, not the file. A known extension
-                            // adds every file found. An unknown one adds one fail entry per file.
+                            // This tests the requested extension. A known extension adds each file
+                            // ending with it. An unknown one adds one fail entry per file.
                             if (pCmdOptions.FileExtension.EndsWith("mcd") || pCmdOptions.FileExtension.EndsWith("c2d") || pCmdOptions.FileExtension.EndsWith("mwd") || pCmdOptions.FileExtension.EndsWith("mwc") || pCmdOptions.FileExtension.EndsWith("msrs"))
                             {
+                                if (!file.EndsWith(pCmdOptions.FileExtension))
+                                {
+                                    continue;
+                                }
                                 var fileExtFilename = GetFileExtAndName(file);
                                 
                                 var resultTuple = ResultTuple.CreateOkTuple();
@@ -239,7 +243,7 @@ namespace FileInfoIO
                     var resultTuple = ResultTuple.CreateOkTuple();
                     // A count above 2 means at least one more option was set. A file name alone
                     // gives [name, "-i", value], a count of 3.
-                    if (argsDummy.Count > 2 || pCmdOptions.DataPath == null)
+                    if ((argsDummy.Count > 2 || pCmdOptions.DataPath == null) && pCmdOptions.FileName != null)
                     {
                         if (pCmdOptions.OutputType != null)
                         {
@@ -271,8 +275,8 @@ namespace FileInfoIO
                     }
                     else
                     {
-                        // Reached when no file name, extension, output type, flag or path was set
-                        // beyond "-i", and DataPath is not null.
+                        // Reached when no file name was given, or when nothing was set beyond
+                        // "-i" and DataPath is not null.
                         var fileTupleFail = ResultTuple.CreateFailTuple("Print help msg in InfoOpener at l.372");
                         resultList.Add((fileTupleFail, (null, null, null)));
                     }
@@ -320,6 +324,10 @@ namespace FileInfoIO
             // Splits on every dot of the full path. "C:\d\rec.01.msrs" gives ["C:\d\rec", "01",
             // "msrs"], so the name is "C:\d\rec.01" and the extension ".msrs".
             List<string> fileExtCheck = file.Split('.').ToList();
+            if (fileExtCheck.Count < 2)
+            {
+                return (string.Empty, file);
+            }
             string realFileExt = "." + fileExtCheck[fileExtCheck.Count - 1];
             fileExtCheck.RemoveAt(fileExtCheck.Count - 1);
             string filename = "";
@@ -335,8 +343,8 @@ namespace FileInfoIO
             }
             else
             {
-                // A single remaining piece is the whole name. A path with no dot at all leaves the
-                // list empty after the removal, and this index throws.
+                // A single remaining piece is the whole name. A path with no dot at all was
+                // returned above with an empty extension.
                 filename = fileExtCheck[0];
             }
             return (realFileExt, filename);
