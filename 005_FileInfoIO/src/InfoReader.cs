@@ -431,7 +431,7 @@ namespace FileInfoIO
                         strings.Add(MakeString(" -HasAnalogRawData", info.HasAnalogRawData.ToString()));
                         strings.Add(MakeString(" -IsAnalogRawDataSelected", info.IsAnalogRawDataSelected.ToString()));
                     }
-                    else if (strid.Name == "DigitalData")
+                    else if (strid.Name == "Digital Data")
                     {
                         strings.Add(MakeString("StreamName", strid.Name));
                         strings.Add(MakeString(" -HasDigitalRawData", info.HasDigitalRawData.ToString()));
@@ -443,7 +443,7 @@ namespace FileInfoIO
                         strings.Add(MakeString(" -HasSpikeCutouts", info.HasSpikeCutouts.ToString()));
                         strings.Add(MakeString(" -IsSpikeCutoutsSelected", info.IsSpikeCutoutsSelected.ToString()));
                     }
-                    else if (info.IsSweepsSelected)
+                    else if (strid.Name == "Sweep Data")
                     {
                         strings.Add(MakeString("StreamName", strid.Name));
                         strings.Add(MakeString(" -HasSweeps", info.HasSweeps.ToString()));
@@ -538,7 +538,7 @@ namespace FileInfoIO
 
                         }
                     }
-                    else if (strid.Name == "DigitalData")
+                    else if (strid.Name == "Digital Data")
                     {
                         strings.Add(MakeString("StreamName", strid.Name));
                         strings.Add(MakeString(" -HasDigitalRawData", info.HasDigitalRawData.ToString()));
@@ -576,7 +576,7 @@ namespace FileInfoIO
 
                         }
                     }
-                    else if (info.IsSweepsSelected)
+                    else if (strid.Name == "Sweep Data")
                     {
                         strings.Add(MakeString("StreamName", strid.Name));
                         strings.Add(MakeString(" -HasSweeps", info.HasSweeps.ToString()));
@@ -845,12 +845,12 @@ namespace FileInfoIO
                             strings.Add(MakeString("BcdDevice", info.DeviceID.BcdDevice.ToString()));
                             strings.Add(MakeString("BusType", info.DeviceID.BusType.ToString()));
                             strings.Add(MakeString("DevicePath", info.DeviceID.DevicePath));
-                            strings.Add(MakeString("DeviceUsbInfo", info.DeviceID.DeviceUsbInfo.ToString()));
+                            strings.Add(MakeString("DeviceUsbInfo", info.DeviceID.DeviceUsbInfo?.ToString()));
                             strings.Add(MakeString("Ident", info.DeviceID.Ident));
-                            strings.Add(MakeString("Me2100Settings", info.DeviceID.Me2100Settings.ToString()));
+                            strings.Add(MakeString("Me2100Settings", info.DeviceID.Me2100Settings?.ToString()));
                             strings.Add(MakeString("ProductID", info.DeviceID.ProductID.ToString()));
                             strings.Add(MakeString("ProductName", info.DeviceID.ProductName));
-                            strings.Add(MakeString("PropDeviceConfig", info.DeviceID.PropDeviceConfig.ToString()));
+                            strings.Add(MakeString("PropDeviceConfig", info.DeviceID.PropDeviceConfig?.ToString()));
                             strings.Add(MakeString("SerialNumber", info.DeviceID.SerialNumber));
                             strings.Add(MakeString("VendorID", info.DeviceID.VendorID.ToString()));
                             strings.Add(MakeString("Version", info.DeviceID.Version.ToString()));
@@ -902,7 +902,7 @@ namespace FileInfoIO
                                 strings.Add(MakeString(string.Format("StreamName {0}",count), streamID.Name));
                                 strings.Add(MakeString("SpecificType", streamID.SpecificType.ToString()));
                                 strings.Add(MakeString("StreamType", streamID.StreamType.ToString()));
-                                strings.Add(MakeString("SourceInstrumentID", streamID.SourceInstrumentID.ToString()));
+                                strings.Add(MakeString("SourceInstrumentID", streamID.SourceInstrumentID?.ToString()));
                             }
                         }
                         strings.Add(MakeString("W2100MultiWell", info.W2100MultiWell.ToString()));
