@@ -273,6 +273,8 @@ namespace AnalyzerMain
         {
             iniFileHandler[ConfigSection].SetString("PathToCampdenAbetFiles", PathToCampdenAbetFiles);
             iniFileHandler[ConfigSection].SetString("PathToCampdenVideoFiles", PathToCampdenVideoFiles);
+
+            iniFileHandler.Save();
         }
 
         public void SavePanlabPathsToIni()
@@ -280,6 +282,8 @@ namespace AnalyzerMain
             iniFileHandler[ConfigSection].SetString("PathToPanlabSmartEventFiles", PathToPanlabSmartEventFiles);
             iniFileHandler[ConfigSection].SetString("PathToPanlabVideoFiles", PathToPanlabVideoFiles);
             iniFileHandler[ConfigSection].SetBool("IsPanlabEnabled", IsPanlabEnabled);
+
+            iniFileHandler.Save();
         }
 
         #endregion
