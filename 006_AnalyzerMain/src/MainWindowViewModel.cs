@@ -299,11 +299,11 @@ namespace AnalyzerMain {
         {
             if (applicationSettings?.AnalyzerEdition == GeneralTools.EnEdition.BetaScreen)
             {
-                System.Diagnostics.Process.Start("http://docs.vendor.example/manuals/beta-screen-system-manual.pdf");
+                System.Diagnostics.Process.Start(new ProcessStartInfo("http://docs.vendor.example/manuals/beta-screen-system-manual.pdf") { UseShellExecute = true });
             }
             else
             {
-                System.Diagnostics.Process.Start("http://docs.vendor.example/manuals/analyzer-manual.pdf");
+                System.Diagnostics.Process.Start(new ProcessStartInfo("http://docs.vendor.example/manuals/analyzer-manual.pdf") { UseShellExecute = true });
             }
         }
 
