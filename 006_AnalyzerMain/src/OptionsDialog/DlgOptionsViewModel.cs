@@ -175,11 +175,13 @@ namespace AnalyzerMain.OptionsDialog {
                 CmdChangeCampdenAbetPath = new ActionCommand(CmdChangeCampdenAbetPathDoWork, CmdChangeCampdenAbetPathCanWork);
                 CmdChangeCampdenVideoPath = new ActionCommand(CmdChangeCampdenVideoPathDoWork, CmdChangeCampdenVideoPathCanWork);
             }
-            // Panlab paths and commands are always set up. Only the group's visibility follows
-            // IsPanlab.
-            PathToPanlabSmartEventFiles = appSettings.PathToPanlabSmartEventFiles;
-            PathToPanlabVideoFiles = appSettings.PathToPanlabVideoFiles;
-            IsPanlab = appSettings.IsPanlabEnabled;
+            // Panlab commands are always set up; the paths come from the settings when there are
+            // any. Only the group's visibility follows IsPanlab.
+            if (appSettings != null) {
+                PathToPanlabSmartEventFiles = appSettings.PathToPanlabSmartEventFiles;
+                PathToPanlabVideoFiles = appSettings.PathToPanlabVideoFiles;
+                IsPanlab = appSettings.IsPanlabEnabled;
+            }
             CmdChangePanlabSmartEventPath = new ActionCommand(CmdChangePanlabSmartEventPathDoWork, CmdChangePanlabSmartEventPathCanWork);
             CmdChangePanlabVideoPath = new ActionCommand(CmdChangePanlabVideoPathDoWork, CmdChangePanlabVideoPathCanWork);
 
