@@ -238,7 +238,7 @@ namespace MellaNo.BravaNor
             {
                 oldHardwareIDs = SweepAnalyzerSettings.RoiDictionary.First().Value.RoisPerChannel.Keys.ToList();
 
-                if (hardwareIDsOfMEA.Count == oldHardwareIDs.Count)
+                if (hardwareIDsOfMEA.Count == oldHardwareIDs.Count && hardwareIDsOfMEA.Count > 0)
                 {
                     // Both lists are sorted so the IDs pair up by rank; the order of dictionary
                     // keys is not defined.
