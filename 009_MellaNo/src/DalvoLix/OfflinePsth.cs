@@ -352,7 +352,7 @@ namespace MellaNo.DalvoLix
                         // constant offset. Old IDs 0..59 and new IDs 60..119 give an offset of 60,
                         // so the ROIs of electrode 5 move to 65. Any other mismatch rebuilds the
                         // ROIs with NumberOfRois.
-                        int hardwareIdDiff = hardwareIDs.First() - currentRoiHardwareIds.First();
+                        int hardwareIdDiff = hardwareIDs.Any() ? hardwareIDs.First() - currentRoiHardwareIds.First() : 0;
                         for (int idx = 0; idx < hardwareIDs.Count; idx++)
                         {
                             if (hardwareIDs[idx] - currentRoiHardwareIds[idx] != hardwareIdDiff)
