@@ -130,8 +130,7 @@ namespace MellaNo.QualeVio
 
 
         /// <summary>
-        /// The parameterless constructor passes null here, but spikeDetector is dereferenced below,
-        /// so a detector must be supplied.
+        /// The parameterless constructor passes null here; the multiwell layout is then not created.
         /// </summary>
         public OfflineSpikeDetectorViewModel(OfflineSpikeDetector spikeDetector)
         {
@@ -158,8 +157,11 @@ namespace MellaNo.QualeVio
 
             // The layout reads its settings from the detector, and button toggles are passed on to
             // the detector's channel selection.
-            this.MultiwellLayoutViewModel = new MultiwellLayoutViewModel(spikeDetector.SpikeDetectorSettings.MultiwellLayoutSettings);
-            this.MultiwellLayoutViewModel.EvtChannelButtonChanged += MultiwellLayoutViewModel_EvtChannelButtonChanged;
+            if (spikeDetector != null)
+            {
+                this.MultiwellLayoutViewModel = new MultiwellLayoutViewModel(spikeDetector.SpikeDetectorSettings.MultiwellLayoutSettings);
+                this.MultiwellLayoutViewModel.EvtChannelButtonChanged += MultiwellLayoutViewModel_EvtChannelButtonChanged;
+            }
         }
 
         private void MultiwellLayoutViewModel_EvtChannelButtonChanged(ButtonChangedEventArgs obj)
