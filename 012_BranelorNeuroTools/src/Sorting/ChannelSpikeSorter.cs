@@ -104,12 +104,14 @@ namespace Branelor.NeuroTools.Sorting
 
             for (int i = 0; i < unit_by_clusterID.Count; i++)
             {
-                // The first spike of a cluster creates its unit, its running statistics for each
-                // sample and its template storage.
+                // The first spike of a cluster creates its unit; its first spike in this call also
+                // creates the running statistics for each sample and its template storage.
                 if (!units.ContainsKey(unit_by_clusterID[i]))
                 {
                     units[unit_by_clusterID[i]] = new List<Spike>();
-
+                }
+                if (!meanWaveformStatisticPerUnit.ContainsKey(unit_by_clusterID[i]))
+                {
                     meanWaveformStatisticPerUnit[unit_by_clusterID[i]] =
                         new MathNet.Numerics.Statistics.RunningStatistics[spikeCutouts[i].Cutout.Length];
                     for (int j = 0; j < meanWaveformStatisticPerUnit[unit_by_clusterID[i]].Length; j++)
@@ -130,7 +132,7 @@ namespace Branelor.NeuroTools.Sorting
             }
 
             // Each template is the mean cutout of its unit, sample by sample.
-            foreach (int unit in unitTemplates.Keys)
+            foreach (int unit in meanWaveformStatisticPerUnit.Keys)
             {
                 for (int j = 0; j < unitTemplates[unit].Length; j++)
                 {
