@@ -105,6 +105,7 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
                 using (plotSurface.SuspendUpdates())
                     plotSurface.RenderableSeries.Clear();
             }
+            cachedData = null;
         }
 
         /// <summary>

@@ -64,6 +64,7 @@ namespace AlvaLio.SweepExplorerDisplay.SweepRawDisplay
 					plotSurface.RenderableSeries.Clear();
 				}
 			}
+			cachedData = null;
 		}
 
 		public override Tuple<List<double>, List<List<double>>> GetAllTraces()
