@@ -231,10 +231,14 @@ namespace AlvaLio.FilterDisplay
                 // view cannot run between the two appends.
                 lock (SyncRootZoom)
                 {
-                    int electrodeId = FocusedChannel.Value;
-                    AddChannelDataToZoomView(electrodeId, rawDataPacket);
-                    if (filteredDataPacket != null)
-                        AddFilteredRawData(electrodeId, filteredDataPacket);
+                    int? focusedChannel = FocusedChannel;
+                    if (focusedChannel != null)
+                    {
+                        int electrodeId = focusedChannel.Value;
+                        AddChannelDataToZoomView(electrodeId, rawDataPacket);
+                        if (filteredDataPacket != null)
+                            AddFilteredRawData(electrodeId, filteredDataPacket);
+                    }
                 }
             }
 

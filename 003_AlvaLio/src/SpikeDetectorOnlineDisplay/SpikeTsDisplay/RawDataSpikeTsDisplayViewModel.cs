@@ -300,15 +300,19 @@ namespace AlvaLio.SpikeDetectorOnlineDisplay.SpikeTsDisplay
                 {
                     lock (SyncRootZoom)
                     {
-                        rawDataPacketChannelId = FocusedChannel.Value;
-                        AddChannelDataToZoomView(rawDataPacketChannelId, rawDataPacket);
-                        // Spike marks are trimmed to the x minimum of the zoom trace after the new
-                        // samples are appended, so the marks never extend past the visible raw
-                        // data.
-                        RemoveOldEventsFromZoomView((double)ZoomChannelData.XMin);
-                        if (spikeTimestamps != null)
+                        int? focusedChannel = FocusedChannel;
+                        if (focusedChannel != null)
                         {
-                            SetSpikeData(spikeTimestamps[rawDataPacketChannelId]);
+                            rawDataPacketChannelId = focusedChannel.Value;
+                            AddChannelDataToZoomView(rawDataPacketChannelId, rawDataPacket);
+                            // Spike marks are trimmed to the x minimum of the zoom trace after the new
+                            // samples are appended, so the marks never extend past the visible raw
+                            // data.
+                            RemoveOldEventsFromZoomView((double)ZoomChannelData.XMin);
+                            if (spikeTimestamps != null)
+                            {
+                                SetSpikeData(spikeTimestamps[rawDataPacketChannelId]);
+                            }
                         }
                     }
                 }
