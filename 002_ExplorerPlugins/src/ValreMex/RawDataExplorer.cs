@@ -1603,10 +1603,10 @@ namespace ExplorerPlugins.ValreMex
         public override void HandleSyncInportMessage(SyncMessageEventArgs args)
         {
             long timeRelative;
-            // A nonzero time code is mapped to microseconds through the video sync mapper.
-            // Otherwise TimeRelative is taken as milliseconds and multiplied by 1000 to get
-            // microseconds.
-            if (args.TimeCode != 0)
+            // A time code other than 0 or the -1 sentinel is mapped to microseconds through the video
+            // sync mapper. Otherwise TimeRelative is taken as milliseconds and multiplied by 1000 to
+            // get microseconds.
+            if (args.TimeCode != 0 && args.TimeCode != -1)
             {
                 // RecordedEvents also need to be transformed; therefore longer conversion from TC-TR-time to raw-data-file-time
                 timeRelative = videoSyncNavigator.GetTimeStampForTCinMicroSecs(args.TimeCode);
