@@ -15,7 +15,7 @@ namespace AlvaLio
         {
             this.electrodeRawData = new SciChart.Charting.Model.DataSeries.XyDataSeries<double, double>();
             this.xAxisRange = new DoubleRange(0, 1000);
-            this.voltageRange = new DoubleRange(100, -100);
+            this.voltageRange = new DoubleRange(-100, 100);
             this.plotSurface = null;
         }
 

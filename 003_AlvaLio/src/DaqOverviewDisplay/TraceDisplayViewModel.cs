@@ -23,9 +23,7 @@ namespace AlvaLio.DaqOverviewDisplay
         {
             electrodeRawData = new XyDataSeries<double, double>();
             xAxisRange = new SciChart.Data.Model.DoubleRange(0, 1000);
-            // Min and max are given here as 100 and -100; SetVoltageRange later writes min -100
-            // and max +100.
-            voltageRange = new SciChart.Data.Model.DoubleRange(100, -100);
+            voltageRange = new SciChart.Data.Model.DoubleRange(-100, 100);
             plotSurface = null;
         }
 

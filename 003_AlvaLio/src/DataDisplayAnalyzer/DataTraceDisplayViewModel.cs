@@ -78,8 +78,8 @@ namespace AlvaLio.DataDisplayAnalyzer
         {
             data = new XyDataSeries<double, double>();
             xAxisRange = new DoubleRange(0, 1000);
-            // Min 100 and Max -100 as written; SetVoltageRange replaces it with ordered bounds.
-            voltageRange = new DoubleRange(100, -100);
+            // SetVoltageRange replaces it later.
+            voltageRange = new DoubleRange(-100, 100);
             plotSurface = null;
         }
 

@@ -147,9 +147,8 @@ namespace AlvaLio.FilterAnalyzerDisplay
             RawData = new XyDataSeries<double, double>();
             FilteredData = new XyDataSeries<double, double>();
             XAxisRange = new DoubleRange(0, 1);
-            // Min 100 and max -100 are given in reverse order; callers overwrite this through
-            // SetVoltageRange before display.
-            VoltageRange = new DoubleRange(100, -100);
+            // Callers overwrite this through SetVoltageRange before display.
+            VoltageRange = new DoubleRange(-100, 100);
             // Stays null until the view's Initialized handler assigns a surface; all update paths
             // handle the null case.
             plotSurface = null;

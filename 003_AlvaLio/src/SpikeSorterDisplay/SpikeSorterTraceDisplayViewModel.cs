@@ -109,8 +109,8 @@ namespace AlvaLio.SpikeSorterDisplay
             plotSurface = null;
             RenderableSeriesViewModels = new ObservableCollection<ExtendedLineRenderableSeriesViewModel>();
             xAxisRange = new DoubleRange(0, 100);
-            // Min above Max here; SetConstraints later replaces this range.
-            voltageRange = new DoubleRange(100, -100);
+            // SetConstraints later replaces this range.
+            voltageRange = new DoubleRange(-100, 100);
             TimeValues = new TimeValues();
 
             // Default window in timestamp units: a spike is kept while its timestamp is no older

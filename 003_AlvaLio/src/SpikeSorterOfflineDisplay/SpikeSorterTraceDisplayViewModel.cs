@@ -181,8 +181,7 @@ namespace AlvaLio.SpikeSorterOfflineDisplay
         public SpikeSorterTraceDisplayViewModel()
         {
             xAxisRange = new DoubleRange(0, 100);
-            // Minimum 100 and maximum -100, given as they stand.
-            voltageRange = new DoubleRange(100, -100);
+            voltageRange = new DoubleRange(-100, 100);
             plotSurface = null;
             // Up to five snippets overlaid by default.
             overlayNumber = 5;

@@ -295,9 +295,7 @@ namespace AlvaLio.SweepsDisplay
             RenderableSeriesViewModels = new ObservableCollection<ExtendedLineRenderableSeriesViewModel>();
 
             xAxisRange = new DoubleRange(-10, 10);
-            // The minimum is larger than the maximum here, so this range stays inverted until
-            // SetVoltageRange is called.
-            voltageRange = new DoubleRange(100000, -100000);
+            voltageRange = new DoubleRange(-100000, 100000);
             plotSurface = null;
             CurrentGuiTheme = Theme.Dark;
         }

@@ -232,8 +232,7 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
         public  SpikeCutoutDisplayViewModel()
         {
             xAxisRange = new DoubleRange(0.0, 100.0);
-            // Min above max is passed as given here.
-            voltageRange = new DoubleRange(100.0, -100.0);
+            voltageRange = new DoubleRange(-100.0, 100.0);
             plotSurface = null;
             overlayNumber = 100;
         }

@@ -133,9 +133,7 @@ namespace AlvaLio.SpikeOfflineDisplay.CutoutDisplay
         public SpikeCutoutTraceDisplayViewModel()
         {
             xAxisRange = new DoubleRange(0, 100);
-            // Min is above Max here, so the starting voltage range is inverted until
-            // SetVoltageRange is called.
-            voltageRange = new DoubleRange(+100, -100);
+            voltageRange = new DoubleRange(-100, 100);
             plotSurface = null;
             overlayNumber = 100;
             cachedData = null;

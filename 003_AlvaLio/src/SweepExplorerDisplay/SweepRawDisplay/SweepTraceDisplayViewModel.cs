@@ -40,9 +40,7 @@ namespace AlvaLio.SweepExplorerDisplay.SweepRawDisplay
             }
 
             xAxisRange = new DoubleRange(0.0, 100.0);
-            // Min and max are stored in reverse order here; SetVoltageRange takes them in (min,
-            // max) order.
-            voltageRange = new DoubleRange(100.0, -100.0);
+            voltageRange = new DoubleRange(-100.0, 100.0);
             plotSurface = null;
             cachedData = null;
         }
