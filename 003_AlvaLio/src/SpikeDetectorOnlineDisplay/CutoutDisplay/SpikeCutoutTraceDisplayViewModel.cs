@@ -242,7 +242,9 @@ namespace AlvaLio.SpikeDetectorOnlineDisplay.CutoutDisplay
         {
             if (cachedData != null)
             {
-                AddSegments(cachedData.Item1, cachedData.Item2);
+                var data = cachedData;
+                cachedData = null;
+                AddSegments(data.Item1, data.Item2);
             }
         }
         public void SetXAxisRange(double from, double to)

@@ -189,8 +189,8 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
                 }
 
                 var currentRenderableSeries = plotSurface.RenderableSeries;
-                // Example: 90 shown, 20 incoming, limit 100 removes 20 oldest then adds 20,
-                // leaving 90. Removal counts the incoming traces, not the overflow.
+                // Example: 90 shown, 20 incoming, limit 100 removes the 10 oldest then adds 20,
+                // leaving 100.
                 if(currentRenderableSeries.Count + yTraces.Count > OverlayNumber)
                 {
                     OverlayOverdrawn = true;
@@ -207,7 +207,8 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
                             return;
                         }
 
-                        for (int iRemove = 0; iRemove < yTraces.Count && currentRenderableSeries.Count > 0; ++iRemove) // remove oldest
+                        int nRemove = currentRenderableSeries.Count + yTraces.Count - OverlayNumber;
+                        for (int iRemove = 0; iRemove < nRemove && currentRenderableSeries.Count > 0; ++iRemove) // remove oldest
                             currentRenderableSeries.RemoveAt(0);
 
                         foreach (var renderableSeries in renderableSeriesList)  // add new traces
@@ -239,9 +240,14 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
 
         public void DrawCachedData()
         {
-            // Replays the cached batch; with no surface it just stores the same batch again.
+            // Replays the cached batch after clearing the cache; with no surface AddSegments
+            // caches it again.
             if (cachedData != null)
-                AddSegments(cachedData.Item1, cachedData.Item2, cachedData.Item3);
+            {
+                var data = cachedData;
+                cachedData = null;
+                AddSegments(data.Item1, data.Item2, data.Item3);
+            }
         }
 
         public void SetXAxisRange(double from, double to)
