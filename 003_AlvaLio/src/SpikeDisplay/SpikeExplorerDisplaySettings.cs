@@ -31,13 +31,17 @@ namespace AlvaLio.SpikeDisplay
             base.SetSettingsFromGivenSettings(analyzerOverviewZoomDisplaySettings);
 
             ExplorerDisplay.ExplorerDataDisplaySettings explorerDataDisplaySettings = analyzerOverviewZoomDisplaySettings as ExplorerDisplay.ExplorerDataDisplaySettings;
-            // Only explorer data settings carry an interval; for any other type the current value
-            // is kept.
+            // Explorer data settings and spike explorer settings carry an interval; for any other
+            // type the current value is kept.
             if(explorerDataDisplaySettings != null)
             {
                 // The same instance is assigned, not copied, so both settings objects share one
                 // interval and a later change through either shows in both.
                 ExplorerTimeRangeInterval = explorerDataDisplaySettings.ExplorerTimeRangeInterval;
+            }
+            else if (analyzerOverviewZoomDisplaySettings is SpikeExplorerDisplaySettings spikeExplorerDisplaySettings)
+            {
+                ExplorerTimeRangeInterval = spikeExplorerDisplaySettings.ExplorerTimeRangeInterval;
             }
         }
 
