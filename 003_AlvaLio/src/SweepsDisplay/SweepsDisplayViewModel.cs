@@ -566,9 +566,11 @@ namespace AlvaLio.SweepsDisplay
             overviewVoltageResolution = displaySettings.OverviewVoltageResolutionInterval;
             SetOverviewVoltageRange(-overviewVoltageResolution.ActualValueInMicroVolt, overviewVoltageResolution.ActualValueInMicroVolt);
             zoomVoltageResolution = displaySettings.ZoomVoltageResolutionInterval;
-            // A new formatter instance is created here without raising a change notification for
-            // VoltageAxisLabelFormatter.
             voltageAxisLabelFormatter = new VoltageAxisLabelFormatter(zoomVoltageResolution);
+            OnChanged("OverviewVoltageResolution");
+            OnChanged("ZoomVoltageResolution");
+            OnChanged("ZoomVoltageAxisDescription");
+            OnChanged("VoltageAxisLabelFormatter");
             SetZoomVoltageRange(-zoomVoltageResolution.ActualValueInMicroVolt, zoomVoltageResolution.ActualValueInMicroVolt);
         }
 
