@@ -101,6 +101,7 @@ namespace AlvaLio.SpikeDetectorOnlineDisplay.CutoutDisplay
                     plotSurface.RenderableSeries.Clear();
                 }
             }
+            cachedData = null;
         }
 
         private Color GetTracesColorFromResources ()
