@@ -71,6 +71,20 @@ namespace Tests
             Assert.True(SweepsDisplaySettings.FromXmlString(withoutOverlay, out var old).IsOK());
             Assert.Equal(1, old.OverlayNumber);
         }
+
+        [Fact]
+        public void LoadedSettingsKeepTheirPartsAndOlderOnesStillLoad()
+        {
+            var sorter = new AlvaLio.SpikeSorterDisplay.SpikeSorterDisplaySettings { TimeRangeInterval = new AlvaLio.SpikeSorterDisplay.TimeRangeInterval() };
+            var saved = sorter.TimeRangeInterval;
+            sorter.SetDefaultValuesIfNull();
+            Assert.Same(saved, sorter.TimeRangeInterval);
+
+            string older = System.Text.RegularExpressions.Regex.Replace(new ExplorerPlugins.SyreNor.SweepExplorerSettings().GetXmlString(),
+                "(?s)<SweepExplorerAverageDisplaySettings>.*</SweepExplorerAverageDisplaySettings>", "");
+            Assert.True(ExplorerPlugins.SyreNor.SweepExplorerSettings.FromXmlString(older, out var read).IsOK());
+            Assert.NotNull(read.SweepExplorerAverageDisplaySettings);
+        }
         [Fact]
         public void AddedResolutionKeepsOrderAndSelection()
         {

@@ -180,6 +180,13 @@ namespace Tests
             Assert.Equal(-1, mapper.ExperimentDuration);
             Assert.Equal(5, mapper.GetNearestTCForTimeStampInMicroSec(1850));
             Assert.Equal(0, new VideoSyncToTimeMapper().GetTimeStampForTCinMicroSecs(3));
+
+            var single = new VideoSyncToTimeMapper();
+            single.SetSyncSignal(new long[] { 1000 });
+            Assert.Equal(2, single.GetNearestTCForTimeStampInMicroSec(1500));
+            var empty = new VideoSyncToTimeMapper();
+            empty.SetSyncSignal(new long[0]);
+            Assert.Equal(0, empty.GetTimeStampForTCinMicroSecs(3));
         }
 
         private class EventDisplay : IEventDataWrapper

@@ -173,6 +173,12 @@ namespace Tests
             Assert.Contains("FileID: " + InfoReader.sep + "MULTI_CHANNEL_SUITE", header);
             Assert.Equal(new[] { "Electrode Raw Data", "Event Data" }, mwInfo.StreamIDs.Select(s => s.Name));
             Assert.Equal("4E", mwInfo.MeaID);
+
+            // With sweeps selected the event stream is still listed as events.
+            mwInfo.IsSweepsSelected = true;
+            (ResultTuple _, (List<string> mwLines, List<List<string>> _)) = new InfoReader(mwInfo, header).ReadAllMw_C2DInfo(new FileInfoReaderOptions { DataPath = folder, Information = 1 });
+            int eventLine = mwLines.FindIndex(l => l.EndsWith(InfoReader.sep + "Event Data"));
+            Assert.StartsWith(" -HasTriggerEvents", mwLines[eventLine + 1]);
         }
 
         private static Dictionary<string, string> Split(IEnumerable<string> lines)
