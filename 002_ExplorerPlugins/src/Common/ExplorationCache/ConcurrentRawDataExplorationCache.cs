@@ -274,6 +274,8 @@ namespace ExplorerPlugins.Common.ExplorationCache
             Reader reader = new Reader();
             
             reader.FileOpen(dataFile);
+            try
+            {
             
             // Duration is read as an end tick, so the span is end minus start; a negative result
             // falls back to using Duration as the span itself.
@@ -408,6 +410,11 @@ namespace ExplorerPlugins.Common.ExplorationCache
             catch(AggregateException)
             {
                 // nothting to do since cancellation wants to kill everything
+            }
+            }
+            finally
+            {
+                reader.FileClose();
             }
         }
 
