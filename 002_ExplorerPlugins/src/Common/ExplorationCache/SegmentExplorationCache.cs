@@ -239,6 +239,10 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 var typeSize = TypeHelper.SizeOf(typeof(T));
 
                 tempReader.FileOpen(dataFilePath);
+                var result = new Dictionary<int, TimeStamp[]>();
+                var histograms = new Dictionary<int, Histogram>();
+                try
+                {
 
                 // Lower bound -1 keeps a segment at time 0 inside the first bucket; the default
                 // upper bound is the recording duration.
@@ -249,8 +253,6 @@ namespace ExplorerPlugins.Common.ExplorationCache
 
                 var channels = new HashSet<int>();
                 var needData = new HashSet<int>();
-                var result = new Dictionary<int, TimeStamp[]>();
-                var histograms = new Dictionary<int, Histogram>();
 
                 // Make a new histogram for every entity
                 foreach (var entity in channelToEntityMap)
@@ -300,8 +302,13 @@ namespace ExplorerPlugins.Common.ExplorationCache
                         needData.Clear();
                     }
                 }
+                }
+                catch
+                {
+                    tempReader.FileClose();
+                    throw;
+                }
 
-                // An exception during reading skips this close and leaves the temporary file open.
                 tempReader.FileClose();
 
                 foreach (var entry in histograms)
