@@ -126,9 +126,9 @@ namespace ExplorerPlugins.Common.ExplorationCache
             if (From != from || To != to)
             {
                 //a new time range replaces all loaded data
+                this.data = Reader.GetChannelData<T>(RecordingHeaderNumber, StreamGuid, channels, from, to);
                 this.From = from;
                 this.To = to;
-                this.data = Reader.GetChannelData<T>(RecordingHeaderNumber, StreamGuid, channels, from, to);
             }
             else
             {

@@ -117,9 +117,9 @@ namespace ExplorerPlugins.Common.ExplorationCache
             // range reads only channels not yet cached.
             if (from != this.From || to != this.To)
             {
+                this.data = Reader.GetChannelData<T>(RecordingHeaderNumber, StreamGuid, channels, from, to);
                 this.From = from;
                 this.To = to;
-                this.data = Reader.GetChannelData<T>(RecordingHeaderNumber, StreamGuid, channels, from, to);
             }
             else
             {

@@ -39,9 +39,6 @@ namespace ExplorerPlugins.Common.ExplorationCache
         {
             if (from != this.From || to != this.To)
             {
-                this.From = from;
-                this.To = to;
-
                 var newChannelData = new Dictionary<int, List<DataSegment<T>>>();
 
                 var needFirstIndex = new HashSet<int>();
@@ -103,6 +100,8 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 // A new window replaces the whole cache, so channels cached for the old window are
                 // lost and only the requested ones remain.
                 this.segments = newChannelData;
+                this.From = from;
+                this.To = to;
             }
             else
             {
