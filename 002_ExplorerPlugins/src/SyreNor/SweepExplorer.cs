@@ -1235,8 +1235,8 @@ namespace ExplorerPlugins.SyreNor
 
         /// <summary>
         /// Selecting reads only the clicked channel and adds it to the display. Deselecting just
-        /// clears it. Only the sweep settings map records the new state, so sweep settings must
-        /// exist.
+        /// clears it. Only the sweep settings map (or the average settings map without sweeps)
+        /// records the new state.
         /// </summary>
         public void HandlePanelButtonClicked(int hwid, bool selected)
         {
@@ -1253,9 +1253,9 @@ namespace ExplorerPlugins.SyreNor
                     this.sweepExplorerViewModel.AveragerExplorerDisplayVm.ClearData(hwid);
             }
 
-            this.selectedSweepsSettings.ChannelStateMap.ChannelIDs[hwid] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.NotSelected;
+            (this.selectedSweepsSettings ?? this.selectedAveragesSettings).ChannelStateMap.ChannelIDs[hwid] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.NotSelected;
 
-            var port = this.Ports.GetDataOutPort(EnStreamType.MC_RawData);
+            var port = this.Ports.GetDataOutPort(this.selectedSweepsSettings != null ? EnStreamType.MC_RawData : EnStreamType.MC_RawDataAverager);
             var changeEvent = new StreamSettingsChangedEventArgs(port.OutPortStreamSettings, port,
                 EnStreamSettingsChangedAction.ChannelStateChanged);
             changeEvent.SourcePort.SendEvtStreamSettingsChanged(changeEvent);
