@@ -609,11 +609,10 @@ namespace AlvaLio.Common.RangeSelector
                   // Scrolling down moves RangeStart first, for the same reason in reverse:
                   // RangeEnd is clamped to be no less than RangeStart. The test compares a pixel
                   // offset with MouseWheelStepSize, which is a value step.
-                  if (this.ComputedStartOffset > this.MouseWheelStepSize)
+                  if (this.ComputedStartOffset > this.MouseWheelStepSize
+                      && this.RangeStart - this.MouseWheelStepSize >= this.Minimum)
                   {
                      this.RangeStart = this.RangeStart - this.MouseWheelStepSize;
-                     // If RangeStart was already held at Minimum, RangeEnd still drops by the full
-                     // step.
                      this.RangeEnd = this.RangeEnd - this.MouseWheelStepSize;
                   }
                }
