@@ -179,9 +179,8 @@ namespace AlvaLio
         public void AddData(RawDataPacket<int> dataPacket)
         {
             var channelIDArray = new[] { channelIDs.Item1, channelIDs.Item2 };
-            // The packet is dropped when it contains neither channel, or while acquisition is
-            // stopped.
-            if (!channelIDArray.Any(x => dataPacket.Data.ContainsKey(x)) ||
+            // The packet is dropped when it lacks either channel, or while acquisition is stopped.
+            if (!channelIDArray.All(x => dataPacket.Data.ContainsKey(x)) ||
                 (OfflineMode))
                 return;
 
@@ -196,8 +195,6 @@ namespace AlvaLio
                 // seconds on the x axis. For example, From = 2000000 with a 100 µs period puts i =
                 // 3 at 2.0003 s.
                 time[i] = (dataPacket.From + i * samplingPeriod) / TimeBase;
-                // Both channels are indexed directly, so a packet that contains only one of the
-                // two IDs fails at this lookup.
                 value_s1[i] = dataPacket.Data[channelIDs.Item1].Data[i] * adcStepFactorDbl;
                 value_s2[i] = dataPacket.Data[channelIDs.Item2].Data[i] * adcStepFactorDbl;
             }
