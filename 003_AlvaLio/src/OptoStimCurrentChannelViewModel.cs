@@ -311,7 +311,8 @@ namespace AlvaLio
                     // ones.
                     Clear();
 
-                    inertialValueRange.SetMinMax(0, (double)inertialValueResolution.ActualValueBaseUnit);
+                    if (inertialValueResolution != null)
+                        inertialValueRange.SetMinMax(0, (double)inertialValueResolution.ActualValueBaseUnit);
                     OnChanged(nameof(InertialValueRange));
                 }
 

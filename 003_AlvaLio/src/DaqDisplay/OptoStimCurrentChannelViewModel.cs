@@ -250,7 +250,8 @@ namespace AlvaLio.DaqDisplay
                     // going live
                     Clear();
 
-                    OptoStimCurrentRange.SetMinMax(0.0, (double)optoStimCurrentResolution.ActualValueBaseUnit);
+                    if (optoStimCurrentResolution != null)
+                        OptoStimCurrentRange.SetMinMax(0.0, (double)optoStimCurrentResolution.ActualValueBaseUnit);
                     OnChanged(nameof(OptoStimCurrentRange));
                 }
 
