@@ -595,7 +595,7 @@ namespace AlvaLio
 
         /// <summary>
         ///   Take raw data and make sure, the time axis of this data is indeed on a regular grid that matches the samplerate.
-        ///   Ref: Bug #1307, Raw data can sometimes not be on the regular grid defined by the samplerate, in particular the
+        ///   Raw data can sometimes not be on the regular grid defined by the samplerate, in particular the
         ///   sample at the FIFO now can have a strange timing is the fifo is not filled, so we have to calculate again the exact
         ///   x values.
         /// </summary>

@@ -263,7 +263,7 @@ namespace AlvaLio.PsthDisplay
       // collapsed.
       foreach (var spikeDisplayVm in SpikeDisplayItems)
       {
-        //ticket #22746: check if this display is valid
+        // check if this display is valid
         if (spikeDisplayVm.DisplayIdent != null && rois.ContainsKey(spikeDisplayVm.DisplayIdent.HardwareID))
         {
           //each display has other rois => set it up here
