@@ -568,7 +568,7 @@ namespace ExplorerPlugins.SyreNor
                         var entityId = this.sweepExplorationCache.MapChannelIdToEntityId(channelId);
                         if (entityId.HasValue)
                         {
-                            List<DataSegment> lolo = null;
+                            List<DataSegment> segments = null;
                             if (this.reader.SetReaderPosition(0, this.selectedSweepsSettings.StreamID.Guid,
                                     entityId.Value, position.SweepPos, resetAverageMinMax))
                             {
@@ -576,7 +576,7 @@ namespace ExplorerPlugins.SyreNor
                                     this.selectedSweepsSettings.StreamID.SpecificType ==
                                     EnStreamSpecificType.MC_RawData_Sweep)
                                 {
-                                    lolo = this.reader.ReadSegments<int>(this.selectedSweepsSettings.StreamID.Guid,
+                                    segments = this.reader.ReadSegments<int>(this.selectedSweepsSettings.StreamID.Guid,
                                         entityId.Value, TypeHelper.SizeOf(typeof(int)), count, resetAverageMinMax);
 
                                     // A read with the flag false can return fewer items than the
@@ -584,14 +584,14 @@ namespace ExplorerPlugins.SyreNor
                                     // with the flag true and only the shortfall is read. For
                                     // example, count 10 with 7 returned reads 3 more, so the
                                     // overlay still holds 10 sweeps.
-                                    if (!resetAverageMinMax && lolo.Count < count)
+                                    if (!resetAverageMinMax && segments.Count < count)
                                     {
                                         if (this.reader.SetReaderPosition(0, this.selectedSweepsSettings.StreamID.Guid,
                                             entityId.Value, position.SweepPos, true))
                                         {
-                                            List<DataSegment> loloTemp = this.reader.ReadSegments<int>(this.selectedSweepsSettings.StreamID.Guid,
-                                                        entityId.Value, TypeHelper.SizeOf(typeof(int)), count - lolo.Count, true);
-                                            lolo.AddRange(loloTemp);
+                                            List<DataSegment> missingSegments = this.reader.ReadSegments<int>(this.selectedSweepsSettings.StreamID.Guid,
+                                                        entityId.Value, TypeHelper.SizeOf(typeof(int)), count - segments.Count, true);
+                                            segments.AddRange(missingSegments);
                                         }
                                     }
                                 }
@@ -602,12 +602,12 @@ namespace ExplorerPlugins.SyreNor
                                 // entity, exactly one segment is read from wherever the reader
                                 // stands, so the channel still gets something to show.
                                 if (reader.RecordingHdr[0].GetSize(this.selectedSweepsSettings.StreamID.Guid, entityId.Value) > 0)
-                                    lolo = this.reader.ReadSegments<int>(this.selectedSweepsSettings.StreamID.Guid,
+                                    segments = this.reader.ReadSegments<int>(this.selectedSweepsSettings.StreamID.Guid,
                                         entityId.Value, TypeHelper.SizeOf(typeof(int)), 1, false);
                             }
 
-                            if (lolo != null)
-                                sweepSegments.Add(channelId, lolo);
+                            if (segments != null)
+                                sweepSegments.Add(channelId, segments);
                         }
                     }
 
