@@ -65,10 +65,10 @@ namespace FileInfoIO
             {
                 Console.WriteLine("Beginning of ReadAllMsrsInfo");
             }
-            var trios = this.InfoMsrs(pCmdOptions);
-            var trios1 = this.SspMsrs(pCmdOptions);
+            var infoResult = this.InfoMsrs(pCmdOptions);
+            var streamSettingsResult = this.SspMsrs(pCmdOptions);
 
-            if (trios1.Item1.IsOK() && trios.Item1.IsOK())
+            if (streamSettingsResult.Item1.IsOK() && infoResult.Item1.IsOK())
             {
                 if (pCmdOptions.Debug)
                 {
@@ -76,31 +76,31 @@ namespace FileInfoIO
                 }
             }
             var strings = new List<string>();
-            strings.AddRange(trios.Item2.Item1);
+            strings.AddRange(infoResult.Item2.Item1);
             // SspMsrs returns null lists when no StreamSettingsPersistent was given, so both
             // merges are guarded. InfoMsrs always returns non-null lists.
-            if(trios1.Item2.Item1 != null)
+            if(streamSettingsResult.Item2.Item1 != null)
             {
-                strings.AddRange(trios1.Item2.Item1);
+                strings.AddRange(streamSettingsResult.Item2.Item1);
             }
 
             // Each inner list is copied, so the caller gets lists that are not shared with the
             // sub-results.
-            var strioA = new List<List<string>>();
-                foreach (var trio1 in trios.Item2.Item2)
+            var blocks = new List<List<string>>();
+                foreach (var block in infoResult.Item2.Item2)
                 {
                     var x = new List<string>();
-                    x.AddRange(trio1);
-                    strioA.Add(x);
+                    x.AddRange(block);
+                    blocks.Add(x);
                 }
 
-            if (trios1.Item2.Item2 != null)
+            if (streamSettingsResult.Item2.Item2 != null)
             {
-                foreach (var trio1 in trios1.Item2.Item2)
+                foreach (var block in streamSettingsResult.Item2.Item2)
                 {
                     var x = new List<string>();
-                    x.AddRange(trio1);
-                    strioA.Add(x);
+                    x.AddRange(block);
+                    blocks.Add(x);
                 }
             }
 
@@ -109,7 +109,7 @@ namespace FileInfoIO
                 Console.WriteLine("Added infos to infosL & arrInfosL");
             }
             
-            return (ResultTuple.CreateOkTuple(),  (strings, strioA));
+            return (ResultTuple.CreateOkTuple(),  (strings, blocks));
         }
         /// <summary>
         /// Levels 1 to 4 are recognised here, each adding more fields. Any other value gives two
@@ -118,7 +118,7 @@ namespace FileInfoIO
         private (ResultTuple, (List<string>, List<List<string>>)) InfoMsrs(FileInfoReaderOptions pCmdOptions)
         {
 
-            var strioA = new List<List<string>>();
+            var blocks = new List<List<string>>();
             var strings = new List<string>();
             if (pCmdOptions.Debug)
             {
@@ -160,10 +160,10 @@ namespace FileInfoIO
             }
             else if (pCmdOptions.Information == 3 || pCmdOptions.Information == 4)
             {
-                // Block 0 is created before anything is written to strioA[0] below. It holds the
+                // Block 0 is created before anything is written to blocks[0] below. It holds the
                 // array-name header followed by one line per name, and stays present even when
                 // ArrayNames is empty.
-                strioA.Add(new List<string>());
+                blocks.Add(new List<string>());
                 if (info.BaseFileName != null)
                 {
                     strings.Add(MakeString("BaseFileName", info.BaseFileName));
@@ -176,10 +176,10 @@ namespace FileInfoIO
                 strings.Add(MakeString("MeaName", info.MeaName));
                 strings.Add(MakeString("Duration", info.Duration));
                 strings.Add(MakeString("IsMultiFile", info.IsMultiFile.ToString()));
-                strioA[0].Add(MakeString("ArrayNames", " "));
+                blocks[0].Add(MakeString("ArrayNames", " "));
                 foreach (var name in info.ArrayNames)
                 {
-                    strioA[0].Add(MakeString(" -Arrayname", name));
+                    blocks[0].Add(MakeString(" -Arrayname", name));
                 }
                 strings.Add(MakeString("SelectedElectrodeChannels", info.SelectedElectrodeChannels.ToString()));
                 strings.Add(MakeString("TotalElectrodeChannels", info.TotalElectrodeChannels.ToString()));
@@ -204,7 +204,7 @@ namespace FileInfoIO
             {
                 Console.WriteLine("Infos added");
             }
-            return (ResultTuple.CreateOkTuple(), (strings, strioA));
+            return (ResultTuple.CreateOkTuple(), (strings, blocks));
         }
         /// <summary>
         /// Returns (null, null) instead of empty lists when no stream settings were given, and
@@ -217,7 +217,7 @@ namespace FileInfoIO
             {
                 var strings = new List<string>();
 
-                var strioA = new List<List<string>>();
+                var blocks = new List<List<string>>();
 
                 if (pCmdOptions.Debug)
                 {
@@ -234,15 +234,15 @@ namespace FileInfoIO
                     int i = 0;
                     // Placeholder at index 0, so that after i++ each instrument's block sits at
                     // index i, starting at 1.
-                    strioA.Add(new List<string>());
+                    blocks.Add(new List<string>());
                     foreach (var stream in ssp.AllSettings)
                     {
-                        strioA.Add(new List<string>());
+                        blocks.Add(new List<string>());
                         i++;
                         // The numbering starts at 1 and matches the block index. The value is a
                         // single space, so the line acts as a heading.
-                        strioA[i].Add(MakeString(string.Format("Instrument {0}",i)," "));
-                        strioA[i].Add(MakeString(" *InstrumentName", stream.StreamID.SourceInstrumentID.UniqueName));
+                        blocks[i].Add(MakeString(string.Format("Instrument {0}",i)," "));
+                        blocks[i].Add(MakeString(" *InstrumentName", stream.StreamID.SourceInstrumentID.UniqueName));
                     }
                     for (int i2 = 0; i2 < ssp.AllSettings.Count; i2++)
                     {
@@ -257,53 +257,53 @@ namespace FileInfoIO
                     strings.Add(MakeString("DateTimeLastRecordedData",  ssp.RecorderDataFileSettings.DateTimeLastRecordedData.ToString("s")));
                     strings.Add(MakeString("FileGuid",                  ssp.RecorderDataFileSettings.FileGuid.ToString()));
                     int i = 0;
-                    strioA.Add(new List<string>());
+                    blocks.Add(new List<string>());
                     foreach (var stream in ssp.AllSettings)
                     {
-                        strioA.Add(new List<string>());
+                        blocks.Add(new List<string>());
                         i++;
-                        strioA[i].Add(MakeString(string.Format("Instrument {0}", i), " "));
-                        strioA[i].Add(MakeString(" *InstrumentName",        stream.StreamID.SourceInstrumentID.UniqueName));
-                        strioA[i].Add(MakeString(" *InfoStream Label",      stream.InfoStream.Label));
-                        strioA[i].Add(MakeString(" *StreamID Name",         stream.StreamID.Name));
-                        strioA[i].Add(MakeString(" *StreamID SpecificType", stream.StreamID.SpecificType.ToString()));
-                        strioA[i].Add(MakeString(" *StreamId StreamType",   stream.StreamID.StreamType.ToString()));
+                        blocks[i].Add(MakeString(string.Format("Instrument {0}", i), " "));
+                        blocks[i].Add(MakeString(" *InstrumentName",        stream.StreamID.SourceInstrumentID.UniqueName));
+                        blocks[i].Add(MakeString(" *InfoStream Label",      stream.InfoStream.Label));
+                        blocks[i].Add(MakeString(" *StreamID Name",         stream.StreamID.Name));
+                        blocks[i].Add(MakeString(" *StreamID SpecificType", stream.StreamID.SpecificType.ToString()));
+                        blocks[i].Add(MakeString(" *StreamId StreamType",   stream.StreamID.StreamType.ToString()));
                         // Only analog info streams expose Entities, so the entity count is written
                         // only for them.
                         if (stream.InfoStream is InfoStreamAnalog)
                         {
-                            strioA[i].Add(MakeString(" *Number of Entities", (stream.InfoStream as InfoStreamAnalog).Entities.Count.ToString()));
+                            blocks[i].Add(MakeString(" *Number of Entities", (stream.InfoStream as InfoStreamAnalog).Entities.Count.ToString()));
                         }
-                        strioA[i].Add(MakeString(" *InfoStream StreamType", stream.InfoStream.StreamType.ToString()));
-                        strioA[i].Add(MakeString(" *Electrodes",            stream.MeaLayout.electrodes.Count.ToString()));
-                        strioA[i].Add(MakeString(" *MeaLayout MeaID",       stream.MeaLayout.MeaID));
-                        strioA[i].Add(MakeString(" *MeaLayout MeaName",     stream.MeaLayout.MeaName));
+                        blocks[i].Add(MakeString(" *InfoStream StreamType", stream.InfoStream.StreamType.ToString()));
+                        blocks[i].Add(MakeString(" *Electrodes",            stream.MeaLayout.electrodes.Count.ToString()));
+                        blocks[i].Add(MakeString(" *MeaLayout MeaID",       stream.MeaLayout.MeaID));
+                        blocks[i].Add(MakeString(" *MeaLayout MeaName",     stream.MeaLayout.MeaName));
                         if (pCmdOptions.Information == 4)
                         {
-                            strioA[i].Add(MakeString(" *StreamID Guid", stream.StreamID.Guid.ToString()));
-                            strioA[i].Add(MakeString(" *CascadedMeaLayout", stream.CascadedMeaLayout.ToString()));
-                            strioA[i].Add(MakeString(" *ChannelIDs Count", stream.ChannelStateMap.ChannelIDs.Count.ToString()));
-                            strioA[i].Add(MakeString(" *InfoStream Name", stream.InfoStream.Name));
-                            strioA[i].Add(MakeString(" *InfoStream StreamType", stream.InfoStream.StreamType.ToString()));
-                            strioA[i].Add(MakeString(" *InfoStream Version", stream.InfoStream.Version.ToString()));
-                            strioA[i].Add(MakeString(" *MeaLayout ArrayTypeName", stream.MeaLayout.ArrayTypeName));
-                            strioA[i].Add(MakeString(" *MeaLayout FileDate", stream.MeaLayout.FileDate));
-                            strioA[i].Add(MakeString(" *MeaLayout HasValidMultiWellInfo", stream.MeaLayout.HasValidMultiWellInfo.ToString()));
-                            strioA[i].Add(MakeString(" *MeaLayout IsCustomLayout", stream.MeaLayout.IsCustomLayout.ToString()));
-                            strioA[i].Add(MakeString(" *MeaLayout IsSingleWellFromMultiWell", stream.MeaLayout.IsSingleWellFromMultiWell.ToString()));
-                            strioA[i].Add(MakeString(" *MeaLayout IsW2100Multiwell", stream.MeaLayout.IsW2100Multiwell.ToString()));
-                            strioA[i].Add(MakeString(" *MeaLayout.Version", stream.MeaLayout.Version.ToString()));
-                            strioA[i].Add(MakeString(" *OriginPortID StreamSpecificType", stream.OriginPortID.StreamSpecificType.ToString()));
-                            strioA[i].Add(MakeString(" *OriginPortID StreamType", stream.OriginPortID.StreamType.ToString()));
-                            strioA[i].Add(MakeString(" *SelectedArrayIndex", stream.SelectedArrayIndex.ToString()));
-                            strioA[i].Add(MakeString(" *DeviceCategory", stream.StreamID.SourceInstrumentID.DeviceCategory));
-                            strioA[i].Add(MakeString(" *DisplayName", stream.StreamID.SourceInstrumentID.DisplayName));
-                            strioA[i].Add(MakeString(" *Guid", stream.StreamID.SourceInstrumentID.Guid.ToString()));
-                            strioA[i].Add(MakeString(" *Instance", stream.StreamID.SourceInstrumentID.Instance.ToString()));
-                            strioA[i].Add(MakeString(" *PaletteCategory", stream.StreamID.SourceInstrumentID.PaletteCategory));
-                            strioA[i].Add(MakeString(" *UniqueName", stream.StreamID.SourceInstrumentID.UniqueName));
-                            strioA[i].Add(MakeString(" *Version", stream.StreamID.SourceInstrumentID.Version.ToString()));
-                            strioA[i].Add(MakeString(" *Combined Version", stream.StreamID.SourceInstrumentID.VersionMajor.ToString() + "." + stream.StreamID.SourceInstrumentID.VersionMinor + "." + stream.StreamID.SourceInstrumentID.VersionPatchLevel + "." + stream.StreamID.SourceInstrumentID.VersionBuild));
+                            blocks[i].Add(MakeString(" *StreamID Guid", stream.StreamID.Guid.ToString()));
+                            blocks[i].Add(MakeString(" *CascadedMeaLayout", stream.CascadedMeaLayout.ToString()));
+                            blocks[i].Add(MakeString(" *ChannelIDs Count", stream.ChannelStateMap.ChannelIDs.Count.ToString()));
+                            blocks[i].Add(MakeString(" *InfoStream Name", stream.InfoStream.Name));
+                            blocks[i].Add(MakeString(" *InfoStream StreamType", stream.InfoStream.StreamType.ToString()));
+                            blocks[i].Add(MakeString(" *InfoStream Version", stream.InfoStream.Version.ToString()));
+                            blocks[i].Add(MakeString(" *MeaLayout ArrayTypeName", stream.MeaLayout.ArrayTypeName));
+                            blocks[i].Add(MakeString(" *MeaLayout FileDate", stream.MeaLayout.FileDate));
+                            blocks[i].Add(MakeString(" *MeaLayout HasValidMultiWellInfo", stream.MeaLayout.HasValidMultiWellInfo.ToString()));
+                            blocks[i].Add(MakeString(" *MeaLayout IsCustomLayout", stream.MeaLayout.IsCustomLayout.ToString()));
+                            blocks[i].Add(MakeString(" *MeaLayout IsSingleWellFromMultiWell", stream.MeaLayout.IsSingleWellFromMultiWell.ToString()));
+                            blocks[i].Add(MakeString(" *MeaLayout IsW2100Multiwell", stream.MeaLayout.IsW2100Multiwell.ToString()));
+                            blocks[i].Add(MakeString(" *MeaLayout.Version", stream.MeaLayout.Version.ToString()));
+                            blocks[i].Add(MakeString(" *OriginPortID StreamSpecificType", stream.OriginPortID.StreamSpecificType.ToString()));
+                            blocks[i].Add(MakeString(" *OriginPortID StreamType", stream.OriginPortID.StreamType.ToString()));
+                            blocks[i].Add(MakeString(" *SelectedArrayIndex", stream.SelectedArrayIndex.ToString()));
+                            blocks[i].Add(MakeString(" *DeviceCategory", stream.StreamID.SourceInstrumentID.DeviceCategory));
+                            blocks[i].Add(MakeString(" *DisplayName", stream.StreamID.SourceInstrumentID.DisplayName));
+                            blocks[i].Add(MakeString(" *Guid", stream.StreamID.SourceInstrumentID.Guid.ToString()));
+                            blocks[i].Add(MakeString(" *Instance", stream.StreamID.SourceInstrumentID.Instance.ToString()));
+                            blocks[i].Add(MakeString(" *PaletteCategory", stream.StreamID.SourceInstrumentID.PaletteCategory));
+                            blocks[i].Add(MakeString(" *UniqueName", stream.StreamID.SourceInstrumentID.UniqueName));
+                            blocks[i].Add(MakeString(" *Version", stream.StreamID.SourceInstrumentID.Version.ToString()));
+                            blocks[i].Add(MakeString(" *Combined Version", stream.StreamID.SourceInstrumentID.VersionMajor.ToString() + "." + stream.StreamID.SourceInstrumentID.VersionMinor + "." + stream.StreamID.SourceInstrumentID.VersionPatchLevel + "." + stream.StreamID.SourceInstrumentID.VersionBuild));
                         }
                     }
                 }
@@ -311,7 +311,7 @@ namespace FileInfoIO
                 {
                     Console.WriteLine("Ssp added");
                 }
-                return (ResultTuple.CreateOkTuple(), (strings, strioA));
+                return (ResultTuple.CreateOkTuple(), (strings, blocks));
             }
             // No stream settings: the null lists tell ReadAllMsrsInfo to skip this part.
             return (ResultTuple.CreateOkTuple(), (null, null));
@@ -324,10 +324,10 @@ namespace FileInfoIO
         /// </summary>
         public (ResultTuple, (List<string>, List<List<string>>)) ReadAllMw_C2DInfo(FileInfoReaderOptions pCmdOptions)
         {
-            var trios = this.SspMw();
-            var trios1 = this.InfoMw(pCmdOptions);
+            var streamSettingsResult = this.SspMw();
+            var infoResult = this.InfoMw(pCmdOptions);
 
-            if (trios1.Item1.IsOK() && trios.Item1.IsOK())
+            if (infoResult.Item1.IsOK() && streamSettingsResult.Item1.IsOK())
             {
                 if (pCmdOptions.Debug)
                 {
@@ -336,28 +336,28 @@ namespace FileInfoIO
             }
             
             var strings = new List<string>();
-            strings.AddRange(trios.Item2.Item1);
-            strings.AddRange(trios1.Item2.Item1);
+            strings.AddRange(streamSettingsResult.Item2.Item1);
+            strings.AddRange(infoResult.Item2.Item1);
             
-            var strioA = new List<List<string>>();
+            var blocks = new List<List<string>>();
             // These inner lists are added as they are, not copied.
-            foreach (var trio1 in trios.Item2.Item2)
+            foreach (var block in streamSettingsResult.Item2.Item2)
             {
-                strioA.Add(trio1);
+                blocks.Add(block);
             }
 
-            foreach (var trio1 in trios1.Item2.Item2)
+            foreach (var block in infoResult.Item2.Item2)
             {
                 var x = new List<string>();
-                x.AddRange(trio1);
-                strioA.Add(x);
+                x.AddRange(block);
+                blocks.Add(x);
             }
 
             if (pCmdOptions.Debug)
             {
                 Console.WriteLine("infos added");
             }
-            return (ResultTuple.CreateOkTuple(), (strings,strioA));
+            return (ResultTuple.CreateOkTuple(), (strings,blocks));
 
         }
         /// <summary>
@@ -367,7 +367,7 @@ namespace FileInfoIO
         private (ResultTuple, (List<string>, List<List<string>>)) SspMw()
         {
             
-            var strioA = new List<List<string>>();
+            var blocks = new List<List<string>>();
             var strings = new List<string>();
             try
             {
@@ -376,7 +376,7 @@ namespace FileInfoIO
                     strings.Add(trio);
                 }
 
-                return (ResultTuple.CreateOkTuple(), (strings, strioA));
+                return (ResultTuple.CreateOkTuple(), (strings, blocks));
             }
             catch (Exception e)
             {
@@ -391,7 +391,7 @@ namespace FileInfoIO
         private (ResultTuple, (List<string>, List<List<string>>)) InfoMw(FileInfoReaderOptions pCmdOptions)
         {
 
-            var strioA = new List<List<string>>();
+            var blocks = new List<List<string>>();
             var strings = new List<string>();
             if (pCmdOptions.Debug)
             {
@@ -461,7 +461,7 @@ namespace FileInfoIO
             {
                 // Block 0 exists only at levels 2 and 3. The array-name code at the end of this
                 // branch depends on it.
-                strioA.Add(new List<string>());
+                blocks.Add(new List<string>());
                 strings.Add(MakeString("BaseFileName", info.BaseFileName));
                 strings.Add(MakeString("PathToDataFiles", info.PathToDataFiles));
                 strings.Add(MakeString("IsMultiwellLayout", info.IsMultiwellLayout.ToString()));
@@ -619,10 +619,10 @@ namespace FileInfoIO
                 // reader, which always writes it.
                 if (info.ArrayNames.Count != 0)
                 {
-                    strioA[0].Add(MakeString("ArrayNames", " "));
+                    blocks[0].Add(MakeString("ArrayNames", " "));
                     foreach (var name in info.ArrayNames)
                     {
-                        strioA[0].Add(MakeString(" -Arrayname", name));
+                        blocks[0].Add(MakeString(" -Arrayname", name));
                     }
                 }
             }
@@ -630,7 +630,7 @@ namespace FileInfoIO
             {
                 Console.WriteLine("infos read");
             }
-            return (ResultTuple.CreateOkTuple(), (strings, strioA));
+            return (ResultTuple.CreateOkTuple(), (strings, blocks));
         }
         /// <summary>
         /// The Mcd path fails only when the info part fails. In that case the single flat line is
@@ -639,54 +639,54 @@ namespace FileInfoIO
         /// </summary>
         public (ResultTuple, (List<string>, List<List<string>>)) ReadAllMcdInfo(FileInfoReaderOptions pCmdOptions)
         {
-            var trios = this.SspMcd();
-            var trios1 = this.InfoMcd(pCmdOptions);
+            var streamSettingsResult = this.SspMcd();
+            var infoResult = this.InfoMcd(pCmdOptions);
 
-            if (trios1.Item1.IsOK() && trios.Item1.IsOK())
+            if (infoResult.Item1.IsOK() && streamSettingsResult.Item1.IsOK())
             {
                 if (pCmdOptions.Debug)
                 {
                     Console.WriteLine("results are ok");
                 }
             }
-            if (trios1.Item1.IsOK())
+            if (infoResult.Item1.IsOK())
             {
                 var strings = new List<string>();
-                strings.AddRange(trios.Item2.Item1);
-                strings.AddRange(trios1.Item2.Item1);
+                strings.AddRange(streamSettingsResult.Item2.Item1);
+                strings.AddRange(infoResult.Item2.Item1);
 
-                var strioA = new List<List<string>>();
-                foreach (var trio1 in trios.Item2.Item2)
+                var blocks = new List<List<string>>();
+                foreach (var block in streamSettingsResult.Item2.Item2)
                 {
                     var x = new List<string>();
-                    x.AddRange(trio1);
-                    strioA.Add(x);
+                    x.AddRange(block);
+                    blocks.Add(x);
                 }
 
-                foreach (var trio1 in trios1.Item2.Item2)
+                foreach (var block in infoResult.Item2.Item2)
                 {
                     var x = new List<string>();
-                    x.AddRange(trio1);
-                    strioA.Add(x);
+                    x.AddRange(block);
+                    blocks.Add(x);
                 }
                 if (pCmdOptions.Debug)
                 {
                     Console.WriteLine("Infos added");
                 }
-                return (ResultTuple.CreateOkTuple(), (strings, strioA));
+                return (ResultTuple.CreateOkTuple(), (strings, blocks));
             }
             else
             {
                 var rl = new List<string>();
-                rl.Add(trios1.Item1.Message);
+                rl.Add(infoResult.Item1.Message);
                 // The first line is appended to the message only when it carries the BaseFileName
                 // label, so the error names the file it came from.
-                if (trios.Item2.Item1.Count > 0 && trios.Item2.Item1[0].Contains("BaseFileName"))
+                if (streamSettingsResult.Item2.Item1.Count > 0 && streamSettingsResult.Item2.Item1[0].Contains("BaseFileName"))
                 {
-                    return (ResultTuple.CreateFailTuple("Error: \"" + trios1.Item1.Message + "\" occured in : " + trios.Item2.Item1[0]), (rl, null));
+                    return (ResultTuple.CreateFailTuple("Error: \"" + infoResult.Item1.Message + "\" occured in : " + streamSettingsResult.Item2.Item1[0]), (rl, null));
                 }
                
-                return (ResultTuple.CreateFailTuple("Error: \"" + trios1.Item1.Message + "\""), (rl, null));
+                return (ResultTuple.CreateFailTuple("Error: \"" + infoResult.Item1.Message + "\""), (rl, null));
             }
         }
         /// <summary>
@@ -695,21 +695,21 @@ namespace FileInfoIO
         /// </summary>
         private (ResultTuple, (List<string>, List<List<string>>)) SspMcd()
         {
-            var strioA = new List<List<string>>();
+            var blocks = new List<List<string>>();
             var strings = new List<string>();
-            return (ResultTuple.CreateOkTuple(), (strings, strioA));
+            return (ResultTuple.CreateOkTuple(), (strings, blocks));
 
         }
         /// <summary>
-        /// Block 0 is created before the info check, so strioA[0] exists at every level. A null
+        /// Block 0 is created before the info check, so blocks[0] exists at every level. A null
         /// info gives a fail status with null lists.
         /// </summary>
         private (ResultTuple, (List<string>, List<List<string>>)) InfoMcd(FileInfoReaderOptions pCmdOptions)
         {
             
-            var strioA = new List<List<string>>();
+            var blocks = new List<List<string>>();
             var strings = new List<string>();
-            strioA.Add(new List<string>());
+            blocks.Add(new List<string>());
 
             if (info != null)
             {
@@ -1046,10 +1046,10 @@ namespace FileInfoIO
                     // 4.
                     if (info.ArrayNames.Count != 0)
                     {
-                        strioA[0].Add(MakeString("ArrayNames", " "));
+                        blocks[0].Add(MakeString("ArrayNames", " "));
                         foreach (var name in info.ArrayNames)
                         {
-                            strioA[0].Add(MakeString(" -Arrayname", name));
+                            blocks[0].Add(MakeString(" -Arrayname", name));
                         }
                     }
                 }
@@ -1063,7 +1063,7 @@ namespace FileInfoIO
                 return (ResultTuple.CreateFailTuple("Failed to open Mcd File"), (null, null));
             }
 
-            return (ResultTuple.CreateOkTuple(), (strings, strioA));
+            return (ResultTuple.CreateOkTuple(), (strings, blocks));
         }
         /// <summary>
         /// Builds "label: " + sep + value. For example, "Duration" and "00:05:00" become "Duration:
