@@ -29,20 +29,20 @@ namespace FileInfoIO
         /// For files read with stream settings. The ssp field is what makes SspMsrs produce output;
         /// sspL stays null here.
         /// </summary>
-        public InfoReader(SettingsFileInfo info, StreamSettingsPersistent sssp)
+        public InfoReader(SettingsFileInfo info, StreamSettingsPersistent streamSettings)
         {
             this.info = info;
-            this.ssp = sssp;
+            this.ssp = streamSettings;
         }
 
         /// <summary>
         /// For the multiwell path. ReadAllMw_C2DInfo copies these ready-made lines, unchanged,
         /// ahead of the file info; ssp stays null.
         /// </summary>
-        public InfoReader(SettingsFileInfo info, List<string> sssp)
+        public InfoReader(SettingsFileInfo info, List<string> lines)
         {
             this.info = info;
-            this.sspL = sssp;
+            this.sspL = lines;
         }
 
         /// <summary>
