@@ -17,17 +17,17 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
     }
     public override string FormatLabel(IComparable dataValue)
     {
-      double dtoub = (double)Convert.ChangeType(dataValue, typeof(double));
+      double value = (double)Convert.ChangeType(dataValue, typeof(double));
       // Example: a data value of 2500 divided by 1000 is shown as 2.5.
-      dtoub /= currentDimensionlessResolutionInterval.ActualUnitFactor;
-      return dtoub.ToString("G4");
+      value /= currentDimensionlessResolutionInterval.ActualUnitFactor;
+      return value.ToString("G4");
     }
 
     public override string FormatCursorLabel(IComparable dataValue)
     {
-      double dtoub = (double)Convert.ChangeType(dataValue, typeof(double));
-      dtoub /= currentDimensionlessResolutionInterval.ActualUnitFactor;
-      return dtoub.ToString("G4");
+      double value = (double)Convert.ChangeType(dataValue, typeof(double));
+      value /= currentDimensionlessResolutionInterval.ActualUnitFactor;
+      return value.ToString("G4");
     }
 
     private readonly DimensionlessResolutionInterval currentDimensionlessResolutionInterval;

@@ -26,19 +26,19 @@ namespace AlvaLio.SweepAnalyzerParameterDisplay
     #region > Interface < -----------------------------------------------------------------------
     public override string FormatLabel(IComparable dataValue)
     {
-      double dtoub = (double)Convert.ChangeType(dataValue, typeof(double));
+      double value = (double)Convert.ChangeType(dataValue, typeof(double));
       // Example: at the "5 mV*ms" step the factor is 1000, so a data value of 2500 is shown as
       // 2.5.
-      dtoub /= currentVoltageMultipleTimeResolutionInterval.ActualUnitFactor;
+      value /= currentVoltageMultipleTimeResolutionInterval.ActualUnitFactor;
       // G4 keeps at most four significant digits, so 12345 is shown as 1.235E+04.
-      return dtoub.ToString("G4");
+      return value.ToString("G4");
     }
 
     public override string FormatCursorLabel(IComparable dataValue)
     {
-      double dtoub = (double)Convert.ChangeType(dataValue, typeof(double));
-      dtoub /= currentVoltageMultipleTimeResolutionInterval.ActualUnitFactor;
-      return dtoub.ToString("G4");
+      double value = (double)Convert.ChangeType(dataValue, typeof(double));
+      value /= currentVoltageMultipleTimeResolutionInterval.ActualUnitFactor;
+      return value.ToString("G4");
     }
     #endregion ----------------------------------------------------------------------------------
 
