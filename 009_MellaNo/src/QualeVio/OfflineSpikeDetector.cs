@@ -1014,11 +1014,11 @@ namespace MellaNo.QualeVio
             if (channelStateMap == null)
                 return;
 
-            var phui = inportStreamSettings.InfoStream as InfoStreamAnalog;
-            var decfactor = ((SpikeCutoutDisplayViewModel)((OfflineSpikeDetectorViewModel)spikeDetectorViewModel).SpikeCutoutDisplayViewModel);
-            decfactor.GainValues = new ElectrodeGains();
-            var decfactor1 = ((SpikeTsDisplayViewModel) ((OfflineSpikeDetectorViewModel) spikeDetectorViewModel).SpikeTsDisplayViewModel);
-            decfactor1.GainValues = new ElectrodeGains();
+            var analogInfo = inportStreamSettings.InfoStream as InfoStreamAnalog;
+            var cutoutDisplayViewModel = ((SpikeCutoutDisplayViewModel)((OfflineSpikeDetectorViewModel)spikeDetectorViewModel).SpikeCutoutDisplayViewModel);
+            cutoutDisplayViewModel.GainValues = new ElectrodeGains();
+            var tsDisplayViewModel = ((SpikeTsDisplayViewModel) ((OfflineSpikeDetectorViewModel) spikeDetectorViewModel).SpikeTsDisplayViewModel);
+            tsDisplayViewModel.GainValues = new ElectrodeGains();
             spikeDetectorViewModel.GainValues = new ElectrodeGains();
 
             foreach (var item in channelStateMap.ChannelIDs)
@@ -1027,10 +1027,10 @@ namespace MellaNo.QualeVio
                 if (item.Value == ChannelStateMap.EnChannelState.Selected)
                 {
                     // Throws if a selected channel has no entity in the info stream.
-                    var infoChannel = phui.Entities[item.Key];
+                    var infoChannel = analogInfo.Entities[item.Key];
 
-                    decfactor.GainValues.CalibrationData[item.Key] = new ChannelCalibrationData(infoChannel.ConversionFactor / 1e6, infoChannel.Offset);
-                    decfactor1.GainValues.CalibrationData[item.Key] = new ChannelCalibrationData(infoChannel.ConversionFactor / 1e6, infoChannel.Offset);
+                    cutoutDisplayViewModel.GainValues.CalibrationData[item.Key] = new ChannelCalibrationData(infoChannel.ConversionFactor / 1e6, infoChannel.Offset);
+                    tsDisplayViewModel.GainValues.CalibrationData[item.Key] = new ChannelCalibrationData(infoChannel.ConversionFactor / 1e6, infoChannel.Offset);
                     spikeDetectorViewModel.GainValues.CalibrationData[item.Key] = new ChannelCalibrationData(infoChannel.ConversionFactor / 1e6, infoChannel.Offset);
                 }
             }
