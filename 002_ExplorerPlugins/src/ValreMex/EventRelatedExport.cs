@@ -237,15 +237,15 @@ namespace ExplorerPlugins.ValreMex
             {
                 // The window is clamped to the recording, 0 to Duration of the first recording
                 // header, and then rounded to the nearest sample multiple.
-                var evystart = GetMultipleBasedValue(Math.Max(0, explorerEvent.X1 - preTime), sampleDuration);
-                var evystop = GetMultipleBasedValue(Math.Min(reader.RecordingHdr[0].Duration, explorerEvent.X2 + postTime), sampleDuration);
+                var segmentStart = GetMultipleBasedValue(Math.Max(0, explorerEvent.X1 - preTime), sampleDuration);
+                var segmentStop = GetMultipleBasedValue(Math.Min(reader.RecordingHdr[0].Duration, explorerEvent.X2 + postTime), sampleDuration);
 
                 WriteAroundEvent(
                     reader,
                     electrodeSettings,
                     saveFilePath,
-                    evystart,
-                    evystop,
+                    segmentStart,
+                    segmentStop,
                     explorerEvent,
                     null);
             }
@@ -263,28 +263,28 @@ namespace ExplorerPlugins.ValreMex
             long postTime,
             string saveFilePath)
         {
-            var evystarts = new List<ExportEvent>();
-            evystarts.Add(new ExportEvent(0, 0));
-            evystarts.AddRange(eventList);
-            evystarts.Add(new ExportEvent(reader.RecordingHdr[0].Duration, reader.RecordingHdr[0].Duration));
+            var eventsWithBounds = new List<ExportEvent>();
+            eventsWithBounds.Add(new ExportEvent(0, 0));
+            eventsWithBounds.AddRange(eventList);
+            eventsWithBounds.Add(new ExportEvent(reader.RecordingHdr[0].Duration, reader.RecordingHdr[0].Duration));
 
             var sampleDuration = (long)(1000000 / electrodeSettings.PhysicalUnitInfoHandler.SampleRate);
 
-            for (var i = 0; i < evystarts.Count - 1; i++)
+            for (var i = 0; i < eventsWithBounds.Count - 1; i++)
             {
-                var explorerStartEvent = evystarts[i];
-                var explorerEndEvent = evystarts[i + 1];
+                var explorerStartEvent = eventsWithBounds[i];
+                var explorerEndEvent = eventsWithBounds[i + 1];
 
                 // The pre-time is applied to the start event and the post-time to the following
                 // event. Adjacent segments therefore overlap when either is non-zero.
-                var evystart = GetMultipleBasedValue(Math.Max(0, explorerStartEvent.X1 - preTime), sampleDuration);
-                var evystop = GetMultipleBasedValue(Math.Min(reader.RecordingHdr[0].Duration, explorerEndEvent.X2 + postTime), sampleDuration);
+                var segmentStart = GetMultipleBasedValue(Math.Max(0, explorerStartEvent.X1 - preTime), sampleDuration);
+                var segmentStop = GetMultipleBasedValue(Math.Min(reader.RecordingHdr[0].Duration, explorerEndEvent.X2 + postTime), sampleDuration);
                 WriteAroundEvent(
                     reader,
                     electrodeSettings,
                     saveFilePath,
-                    evystart,
-                    evystop,
+                    segmentStart,
+                    segmentStop,
                     explorerStartEvent,
                     explorerEndEvent);
             }
@@ -313,14 +313,14 @@ namespace ExplorerPlugins.ValreMex
                 {
                     if (endEvent.X1 - startEvent.X1 > 0 && endEvent.X1 - startEvent.X1 < timeoutUs)
                     {
-                        var evystart = GetMultipleBasedValue(Math.Max(0, startEvent.X1 - preTimeUs), sampleDuration);
-                        var evystop = GetMultipleBasedValue(Math.Min(reader.RecordingHdr[0].Duration, endEvent.X2 + postTimeUs), sampleDuration);
+                        var segmentStart = GetMultipleBasedValue(Math.Max(0, startEvent.X1 - preTimeUs), sampleDuration);
+                        var segmentStop = GetMultipleBasedValue(Math.Min(reader.RecordingHdr[0].Duration, endEvent.X2 + postTimeUs), sampleDuration);
                         WriteAroundEvent(
                             reader,
                             electrodeSettings,
                             saveFilePath,
-                            evystart,
-                            evystop,
+                            segmentStart,
+                            segmentStop,
                             startEvent,
                             endEvent);
                         // Only one segment is written per start event.
@@ -356,10 +356,10 @@ namespace ExplorerPlugins.ValreMex
             Reader reader,
             SampledDataStreamSettings electrodeSettings,
             string saveFilePath,
-            long evystart,
-            long evystop,
-            ExportEvent evx1,
-            ExportEvent evx2)
+            long segmentStart,
+            long segmentStop,
+            ExportEvent startEvent,
+            ExportEvent endEvent)
         {
             var sampleDuration = (long)(1000000 / electrodeSettings.PhysicalUnitInfoHandler.SampleRate);
             var conversionFactor = electrodeSettings.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
@@ -368,14 +368,14 @@ namespace ExplorerPlugins.ValreMex
 
             using (var streamWriter = new StreamWriter(saveFilePath, true))
             {
-                for (var i = evystart; i < evystop; i += 1000000)
+                for (var i = segmentStart; i < segmentStop; i += 1000000)
                 {
                     var channelData = reader.GetChannelData<int>(
                         0,
                         electrodeSettings.StreamID.Guid,
                         electrodes,
                         i,
-                        Math.Min(i + 1000000, evystop));
+                        Math.Min(i + 1000000, segmentStop));
 
                     var lines = new List<string>();
                     // Only the first channel's sample count is checked. An empty chunk writes no
@@ -385,7 +385,7 @@ namespace ExplorerPlugins.ValreMex
                     {
                         firstChannel = channelData.First();
                         var numberOfSamples = firstChannel.Value.Values.First().Length * 1;
-                        var ev1start = i;
+                        var sampleTime = i;
 
                         for (var sampleIndex = 0; sampleIndex < numberOfSamples; sampleIndex++)
                         {
@@ -394,20 +394,20 @@ namespace ExplorerPlugins.ValreMex
                             // Only the segment's first sample carries the event start and stop (or
                             // duration) columns. Every later line leaves them empty but keeps the
                             // tabs so the columns stay aligned.
-                            if (ev1start == evystart)
+                            if (sampleTime == segmentStart)
                             {
-                                stringBuilder.Append(GetDurationInMicroSeconds(evx1.X1, sampleDuration));
+                                stringBuilder.Append(GetDurationInMicroSeconds(startEvent.X1, sampleDuration));
                                 stringBuilder.Append(Separator);
 
-                                if (evx2 != null)
+                                if (endEvent != null)
                                 {
-                                    stringBuilder.Append(GetDurationInMicroSeconds(evx2.X1, sampleDuration));
+                                    stringBuilder.Append(GetDurationInMicroSeconds(endEvent.X1, sampleDuration));
                                     stringBuilder.Append(Separator);
                                 }
                                 else
                                 {
                                     stringBuilder.Append(
-                                        GetDurationInMicroSeconds((evx1.X2 - evx1.X1), sampleDuration));
+                                        GetDurationInMicroSeconds((startEvent.X2 - startEvent.X1), sampleDuration));
                                     stringBuilder.Append(Separator);
                                 }
                             }
@@ -417,10 +417,10 @@ namespace ExplorerPlugins.ValreMex
                                 stringBuilder.Append(Separator);
                             }
 
-                            ev1start += sampleDuration;
+                            sampleTime += sampleDuration;
 
                             // Time
-                            stringBuilder.Append(GetTimeInMilliSeconds(i, sampleIndex, evx1.X1, sampleDuration));
+                            stringBuilder.Append(GetTimeInMilliSeconds(i, sampleIndex, startEvent.X1, sampleDuration));
                             stringBuilder.Append(Separator);
 
                             foreach (var electrodeId in electrodes)
