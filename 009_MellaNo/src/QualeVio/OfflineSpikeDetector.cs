@@ -464,23 +464,23 @@ namespace MellaNo.QualeVio
 
             // Cutouts are grouped per channel; channels without a segment mapping are left out,
             // and the event is sent even when no channel has cutouts.
-            var sweeponice = new Dictionary<int, List<DataSegment<int>>>();
-            foreach (var rowcutouts in cutoutData.Keys)
+            var cutoutsPerChannel = new Dictionary<int, List<DataSegment<int>>>();
+            foreach (var channelId in cutoutData.Keys)
             {
-                if (mapChannelIdToSegmentId.TryGetValue(rowcutouts, out var segID))
+                if (mapChannelIdToSegmentId.TryGetValue(channelId, out var segID))
                 {
                     var cutoutsForAChannel = new List<DataSegment<int>>();
-                    foreach (var cutout in cutoutData[rowcutouts])
+                    foreach (var cutout in cutoutData[channelId])
                     {
-                        var dataPerChannel = new Dictionary<int, int[]> { { rowcutouts, cutout.Data.ToArray() } };
+                        var dataPerChannel = new Dictionary<int, int[]> { { channelId, cutout.Data.ToArray() } };
                         cutoutsForAChannel.Add(new DataSegment<int>(segID, cutout.Timestamp, false, dataPerChannel));
                     }
 
-                    sweeponice.Add(rowcutouts, cutoutsForAChannel);
+                    cutoutsPerChannel.Add(channelId, cutoutsForAChannel);
                 }
             }
 
-            var evSweeps = new DataSweepsEventArgs(spikeDetectorSegmentStreamSettings.StreamID, from, to, sweeponice);
+            var evSweeps = new DataSweepsEventArgs(spikeDetectorSegmentStreamSettings.StreamID, from, to, cutoutsPerChannel);
 
 
             // Unlike the timestamps, waveforms are sent only in Explorer or Analyzer mode; in
