@@ -490,11 +490,11 @@ namespace AnalyzerMain {
         /// </summary>
         private Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> AddInstrument(string uniqueName)
         {
-            var video = symbolPaletteHandler.FindPaletteItem(uniqueName);
+            var paletteItem = symbolPaletteHandler.FindPaletteItem(uniqueName);
 
-            if (video != null)
+            if (paletteItem != null)
             {
-                var content = (PaletteItemContent)((System.Windows.Controls.ContentControl)video).Content;
+                var content = (PaletteItemContent)((System.Windows.Controls.ContentControl)paletteItem).Content;
                 var tuple = InstrumentFactory.GetInstrumentInstanceOf(content!.UniqueName, content.Guid);
 
                 if (instrumentControl.AddInstrument(tuple, false, null).IsOK())
