@@ -31,13 +31,13 @@ namespace AlvaLio.SpikeAnalyzerDisplay
         /// </summary>
         public void SetLayout(bool reinitialize, int arrayIndex, MeaLayout meaLayout)
         {
-            var tmpZoomSelectedChannelDisplayIdent = SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent;
+            var zoomDisplayIdent = SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent;
 
-            if (tmpZoomSelectedChannelDisplayIdent != null)
+            if (zoomDisplayIdent != null)
             {
-                var tmpZoomChartSurface = SpikeAnalyzerHistoOverviewDisplayViewModel.GetTraceViewModelForDisplay(SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent);
-                if (tmpZoomChartSurface != null)
-                    tmpZoomChartSurface.Selected = false;
+                var zoomedTraceViewModel = SpikeAnalyzerHistoOverviewDisplayViewModel.GetTraceViewModelForDisplay(SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent);
+                if (zoomedTraceViewModel != null)
+                    zoomedTraceViewModel.Selected = false;
             }
 
             SpikeAnalyzerHistoOverviewDisplayViewModel.SetLayout(reinitialize, arrayIndex, meaLayout);
@@ -83,9 +83,9 @@ namespace AlvaLio.SpikeAnalyzerDisplay
         {
             if (SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent != null)
             {
-                var tmpChartSurface = SpikeAnalyzerHistoOverviewDisplayViewModel.GetTraceViewModelForDisplay(SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent);
-                if (tmpChartSurface != null)
-                    tmpChartSurface.Selected = false;
+                var zoomedTraceViewModel = SpikeAnalyzerHistoOverviewDisplayViewModel.GetTraceViewModelForDisplay(SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent);
+                if (zoomedTraceViewModel != null)
+                    zoomedTraceViewModel.Selected = false;
             }
 
             var traceDisplayVM = SpikeAnalyzerHistoOverviewDisplayViewModel.GetTraceViewModelForDisplay(obj);
@@ -109,9 +109,9 @@ namespace AlvaLio.SpikeAnalyzerDisplay
             // every plot.
             if (SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent != null)
             {
-                var tmpSightChartSurface = SpikeAnalyzerHistoOverviewDisplayViewModel.GetTraceViewModelForDisplay(SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent);
-                UpdateDataInZoomDisplay(tmpSightChartSurface);
-                SpikeAnalyzerHistoZoomDisplayViewModel.VoltageRange = tmpSightChartSurface.VoltageRange;
+                var zoomedTraceViewModel = SpikeAnalyzerHistoOverviewDisplayViewModel.GetTraceViewModelForDisplay(SpikeAnalyzerHistoZoomDisplayViewModel.DisplayIdent);
+                UpdateDataInZoomDisplay(zoomedTraceViewModel);
+                SpikeAnalyzerHistoZoomDisplayViewModel.VoltageRange = zoomedTraceViewModel.VoltageRange;
             }
         }
 

@@ -180,22 +180,22 @@ namespace AlvaLio.SpikeAnalyzerDisplay
                 // An unmapped timestamp ID leaves hwId at 0, so its data goes to the channel with
                 // hardware ID 0 if one exists.
                 timeStampIdToHwId.TryGetValue(timeStampId, out var hwId);
-                var tmpChartSurface = GetTraceViewModelForDisplay(hwId);
+                var traceViewModel = GetTraceViewModelForDisplay(hwId);
 
-                if (tmpChartSurface != null)
+                if (traceViewModel != null)
                 {
-                    var tmpXyDataSeries = new XyDataSeries<double, double>();
+                    var histogramSeries = new XyDataSeries<double, double>();
                     for (var idxInHist = 0; idxInHist < hist.Value.Length; idxInHist++)
                     {
                         // Each bar sits at its bin centre in milliseconds; with 500 µs bins, bin 2
                         // is drawn at (2.5 × 500) / 1000 = 1.25 ms.
-                        tmpXyDataSeries.Append((idxInHist + 0.5) * histogramColumnWidthInMicroSecs / 1000.0, hist.Value[idxInHist]);
+                        histogramSeries.Append((idxInHist + 0.5) * histogramColumnWidthInMicroSecs / 1000.0, hist.Value[idxInHist]);
                     }
 
-                    tmpChartSurface.Histogram = tmpXyDataSeries;
+                    traceViewModel.Histogram = histogramSeries;
                     // The range is set on every plotted channel so they all share 0 to the largest
                     // bin count.
-                    tmpChartSurface.VoltageRange = new DoubleRange(0, idxMax);
+                    traceViewModel.VoltageRange = new DoubleRange(0, idxMax);
                 }
             }
         }
