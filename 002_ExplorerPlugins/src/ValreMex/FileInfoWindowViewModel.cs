@@ -47,14 +47,14 @@ namespace ExplorerPlugins.ValreMex
 
             // Start data displaying
             ResultTuple res = ShowFileInfo(FileName);
-            // A failed read still falls through to BtnCloseMakeYellow, so AllInfos may be null and
+            // A failed read still falls through to UpdateViewComponents, so AllInfos may be null and
             // the list then shows no rows.
             if (!res.IsOK())
             {
                 System.Windows.MessageBox.Show(res.Message);
                 this.ShouldBeClosed = true;
             }
-            BtnCloseMakeYellow(null);
+            UpdateViewComponents(null);
         }
 
         private bool CmdCloseDialogEventCanExecute(object b)
@@ -71,7 +71,7 @@ namespace ExplorerPlugins.ValreMex
         /// Shows the collected infos in the list box and toggles the caption of the close button.
         /// </summary>
         /// <param name="b"></param>
-        private void BtnCloseMakeYellow(object? b)
+        private void UpdateViewComponents(object? b)
         {
             // Binds AllInfos directly; it is a plain List, so items added later do not reach the
             // list box until ItemsSource is set again.
