@@ -390,7 +390,7 @@ namespace AlvaLio.SpikeSorterDisplay
             transformGroup.Children.Add(scaleTransform);
             element.RenderTransform = transformGroup;
             this.Canvas.Children.Add((UIElement) element);
-            var line = new System.Windows.Shapes.Ellipse()
+            var handle = new System.Windows.Shapes.Ellipse()
             {
                 Width = 4.0,
                 Height = 4.0,
@@ -398,20 +398,20 @@ namespace AlvaLio.SpikeSorterDisplay
                 Tag = (object) info
             };
             
-            TransformGroup transformGroup1 = new TransformGroup();
+            TransformGroup handleTransformGroup = new TransformGroup();
             // Places the handle on the minor axis, half the height away from the line's midpoint.
             // This is the spot the mouse-move resize logic measures from.
-            TranslateTransform translateTransform1 =
+            TranslateTransform handleTranslateTransform =
                 new TranslateTransform((info.Line.X1 + info.Line.X2) / 2.0 + info.Height / 2.0
                                        * Math.Cos(Math.PI / 2.0 - angle),
                     (info.Line.Y1 + info.Line.Y2) / 2.0 - info.Height / 2.0
                     * Math.Sin(Math.PI / 2.0 - angle));
-            transformGroup1.Children.Add((Transform) translateTransform1);
-            ScaleTransform scaleTransform1 =
+            handleTransformGroup.Children.Add((Transform) handleTranslateTransform);
+            ScaleTransform handleScaleTransform =
                 new ScaleTransform(this.Canvas.Width / info.OriginalCanvasWidth,
                     this.Canvas.Height / info.OriginalCanvasHeight);
-            transformGroup1.Children.Add((Transform) scaleTransform1);
-            line.RenderTransform = (Transform) transformGroup1;
+            handleTransformGroup.Children.Add((Transform) handleScaleTransform);
+            handle.RenderTransform = (Transform) handleTransformGroup;
             // The new outline is already added at the end of Children, so the old pair found here
             // always comes before it and the outline-then-handle ordering is kept for the new
             // pair.
@@ -431,7 +431,7 @@ namespace AlvaLio.SpikeSorterDisplay
 
             // The handle must be added after its outline so that ChangeGeometryData and
             // Canvas_OnSizeChanged can find the outline at index i - 1.
-            this.Canvas.Children.Add((UIElement) line);
+            this.Canvas.Children.Add((UIElement) handle);
             this.ChangeGeometryData(info);
         }
 
@@ -543,12 +543,12 @@ namespace AlvaLio.SpikeSorterDisplay
                     transformGroup.Children.Add(scaleTransform);
                     thresholdEllipse.RenderTransform = transformGroup;
 
-                    TransformGroup transformGroup1 = new TransformGroup();
-                    TranslateTransform translateTransform1 = new TranslateTransform((info.Line.X1 + info.Line.X2) / 2.0 + info.Height / 2.0 * Math.Cos(Math.PI / 2.0 - angle), (info.Line.Y1 + info.Line.Y2) / 2.0 - info.Height / 2.0 * Math.Sin(Math.PI / 2.0 - angle));
-                    transformGroup1.Children.Add(translateTransform1);
-                    ScaleTransform scaleTransform1 = new ScaleTransform(this.Canvas.Width / info.OriginalCanvasWidth, this.Canvas.Height / info.OriginalCanvasHeight);
-                    transformGroup1.Children.Add(scaleTransform1);
-                    ellipse.RenderTransform = transformGroup1;
+                    TransformGroup handleTransformGroup = new TransformGroup();
+                    TranslateTransform handleTranslateTransform = new TranslateTransform((info.Line.X1 + info.Line.X2) / 2.0 + info.Height / 2.0 * Math.Cos(Math.PI / 2.0 - angle), (info.Line.Y1 + info.Line.Y2) / 2.0 - info.Height / 2.0 * Math.Sin(Math.PI / 2.0 - angle));
+                    handleTransformGroup.Children.Add(handleTranslateTransform);
+                    ScaleTransform handleScaleTransform = new ScaleTransform(this.Canvas.Width / info.OriginalCanvasWidth, this.Canvas.Height / info.OriginalCanvasHeight);
+                    handleTransformGroup.Children.Add(handleScaleTransform);
+                    ellipse.RenderTransform = handleTransformGroup;
                 }
             });
             operation.Invoke();
