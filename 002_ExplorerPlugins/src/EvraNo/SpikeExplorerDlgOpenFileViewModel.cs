@@ -21,10 +21,10 @@ namespace ExplorerPlugins.EvraNo
         /// <param name="dataFilePath">The selected file path.</param>
         /// <param name="configFilePath">The path to the selected configuration or empty if no one was selected.</param>
         /// <param name="dlg">The data object of the dialog.</param>
-        /// <param name="isTormera">True if tormera.</param>
-        /// <param name="isVelvomex">True if Velvomex.</param>
-        public SpikeExplorerDlgOpenFileViewModel(string dataFilePath, string configFilePath, DlgOpenFile dlg, bool isTormera, bool isVelvomex)
-            : base(dataFilePath, configFilePath, dlg, EnExplorerType.SpikeExplorer, isTormera, isVelvomex)
+        /// <param name="isCampden">True if Campden.</param>
+        /// <param name="isPanlab">True if Panlab.</param>
+        public SpikeExplorerDlgOpenFileViewModel(string dataFilePath, string configFilePath, DlgOpenFile dlg, bool isCampden, bool isPanlab)
+            : base(dataFilePath, configFilePath, dlg, EnExplorerType.SpikeExplorer, isCampden, isPanlab)
         {
         }
 
