@@ -14,8 +14,8 @@ namespace ExplorerPlugins.SyreNor
 		/// Fixes the explorer type to SweepExplorer; the remaining arguments pass straight through
 		/// to the base dialog model.
 		/// </summary>
-		public SweepExplorerDlgOpenFileViewModel(string dataFilePath, string configFilePath, DlgOpenFile dlg, bool isCampden, bool isVelvomex)
-			: base(dataFilePath, configFilePath, dlg, EnExplorerType.SweepExplorer, isCampden, isVelvomex)
+		public SweepExplorerDlgOpenFileViewModel(string dataFilePath, string configFilePath, DlgOpenFile dlg, bool isCampden, bool isPanlab)
+			: base(dataFilePath, configFilePath, dlg, EnExplorerType.SweepExplorer, isCampden, isPanlab)
 		{
 		}
 
