@@ -180,7 +180,7 @@ namespace AlvaLio.LongtermDisplayDisplay
         }
         #endregion
 
-        internal void SetTimeAxisRange(double min, double max, long mxt)
+        internal void SetTimeAxisRange(double min, double max, long maxTimestamp)
         {
             this.XAxisRange = new SciChart.Data.Model.DoubleRange(min, max);
         }
