@@ -365,7 +365,7 @@ namespace AlvaLio.SpikeDisplay
             var rows = keys.Count;      // HwIDs in display fitting data.
             if (0 < rows)       // Make sure data are also available for something.
             {
-                var onehs = new SimpleNumberDistributionCounter();
+                var distCounter = new SimpleNumberDistributionCounter();
                 // The column count comes from the first dictionary entry, not from the first
                 // ordered key; every array in the map is expected to have this same length, or
                 // indexing the other rows fails.
@@ -384,7 +384,7 @@ namespace AlvaLio.SpikeDisplay
                         if (ts < cachedMinTimestamp) cachedMinTimestamp = ts;
                         if (cachedMaxTimestamp < ts) cachedMaxTimestamp = ts;
                         cachedMap[row, c] = ts;
-                        onehs.Add(ts);
+                        distCounter.Add(ts);
                         // Passing min 0 and max long.MaxValue makes the default transformation
                         // return the value unchanged for positive input, and 0 for values of 0 or
                         // below.
@@ -405,7 +405,7 @@ namespace AlvaLio.SpikeDisplay
                 // The X range is measured in column indices, not time; annotation positions are
                 // clamped against it.
                 XAxisTotalRange = new DoubleRange(0, columns);
-                updateHeatmapValueDistributionSeries(onehs);
+                updateHeatmapValueDistributionSeries(distCounter);
                 return new Heatmap2DArrayDataSeries<int, int, double>(ret, x => x, x => x);
             }
             return null;
