@@ -50,7 +50,7 @@ namespace AlvaLio.SpikeExplorerDisplay.TimestampDisplay
         {
             // Suspending updates lets the clear redraw once; with no surface attached yet the
             // null-conditional gives a null using, which is allowed.
-            using (var uPSplot = plotSurface?.SuspendUpdates())
+            using (var suspender = plotSurface?.SuspendUpdates())
             {
                 RenderableSeriesViewModels.Clear();
             }
