@@ -933,13 +933,13 @@ namespace AnalyzerMain {
         /// </summary>
         public void LoadExperimentSetup((string fileName, string description) fileNameFromDialog)
         {
-            var erg = experimentSetupPersistence.LoadFromXmlFile(
+            var loadResult = experimentSetupPersistence.LoadFromXmlFile(
                 fileNameFromDialog.fileName, ApplicationSettings.ConfigurationFilePath, applicationSettings.PathToCustomLayouts);
-            if (erg.LoadFailed)
+            if (loadResult.LoadFailed)
             {
                 Mouse.OverrideCursor = null;
                 LoadingExperimentVisible = false;
-                WpfTools.StandardMessageBoxes.DisplayStandardErrorMessage("Loading of Experiment Setup failed: " + erg.FailReason);
+                WpfTools.StandardMessageBoxes.DisplayStandardErrorMessage("Loading of Experiment Setup failed: " + loadResult.FailReason);
                 return;
             }
 
@@ -947,10 +947,10 @@ namespace AnalyzerMain {
             // after the first clear.
             ClearDiagramInstruments();
 
-            if (erg.HasFailedInstruments())
+            if (loadResult.HasFailedInstruments())
             {
                 var message = "The following instruments failed to load: \n";
-                foreach (var instrumentDescriptor in erg.FailedInstruments)
+                foreach (var instrumentDescriptor in loadResult.FailedInstruments)
                 {
                     message += instrumentDescriptor.Item1;
                     if (instrumentDescriptor.Item2 != null)
@@ -963,15 +963,15 @@ namespace AnalyzerMain {
                 WpfTools.StandardMessageBoxes.DisplayStandardErrorMessage(message);
             }
 
-            foreach (var addInstrument in erg.LoadedInstruments)
+            foreach (var addInstrument in loadResult.LoadedInstruments)
             {
                 instrumentControl.AddInstrument(addInstrument, true, null);
             }
 
-            foreach (var connection in erg.LoadedConnections)
+            foreach (var connection in loadResult.LoadedConnections)
             {
                 var connect = true;
-                foreach (var instrumentDescriptor in erg.FailedInstruments)
+                foreach (var instrumentDescriptor in loadResult.FailedInstruments)
                 {
                     if (instrumentDescriptor.Item3.ID.Equals(connection.InInstrument) ||
                         instrumentDescriptor.Item3.ID.Equals(connection.OutInstrument))
@@ -987,7 +987,7 @@ namespace AnalyzerMain {
                     var loadInPortID = connection.InPortID;
                     var loadOutPortID = connection.OutPortID;
 
-                    foreach (var instrumentDescriptor in erg.LoadedInstruments)
+                    foreach (var instrumentDescriptor in loadResult.LoadedInstruments)
                     {
                         if (instrumentDescriptor.Item2.ID.Equals(connection.InInstrument))
                         {
@@ -1021,11 +1021,11 @@ namespace AnalyzerMain {
             }
 
             // Load sync connections
-            foreach (var syncConnection in erg.LoadedSyncConnections)
+            foreach (var syncConnection in loadResult.LoadedSyncConnections)
             {
                 // Ignore sync connections to (recorder-) instruments that have failed to load
                 var connect = true;
-                foreach (var instrumentDescriptor in erg.FailedInstruments)
+                foreach (var instrumentDescriptor in loadResult.FailedInstruments)
                 {
                     if (instrumentDescriptor.Item3.ID.Equals(syncConnection.InInstrument) ||
                         instrumentDescriptor.Item3.ID.Equals(syncConnection.OutInstrument))
@@ -1043,7 +1043,7 @@ namespace AnalyzerMain {
                     var loadInPortID = syncConnection.InSyncPortID;
                     var loadOutPortID = syncConnection.OutSyncPortID;
 
-                    foreach (var instrumentDescriptor in erg.LoadedInstruments)
+                    foreach (var instrumentDescriptor in loadResult.LoadedInstruments)
                     {
                         if (instrumentDescriptor.Item2.ID.Equals(syncConnection.InInstrument))
                         {
@@ -1070,7 +1070,7 @@ namespace AnalyzerMain {
                 }
             }
 
-            diagramNodeHandler!.ExperimentDiagramSettings = erg.ExperimentDiagramSettings;
+            diagramNodeHandler!.ExperimentDiagramSettings = loadResult.ExperimentDiagramSettings;
 
             // False: saved connections are replayed as they are, without asking the user to change
             // ports.
