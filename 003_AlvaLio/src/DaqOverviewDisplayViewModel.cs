@@ -371,7 +371,7 @@ namespace AlvaLio
                     if ( electrodeId != -1)
                     {
                         int hardwareID = meaLayout.GetHardwareID(arrayIndex, electrodeId);
-                        var displayIdent = new DisplayIdent((int)row, (int)col, hardwareID);
+                        var displayIdent = new DisplayIdent(row, col, hardwareID);
                         daqOverviewPlotViewModel.DisplayIdent = displayIdent;
 
                         if (hardwareID == -1)
@@ -463,7 +463,7 @@ namespace AlvaLio
                             TraceDisplayViewModel daqOverviewPlotViewModel = new TraceDisplayViewModel();
                             if (electrodeID != -1)
                             {
-                                var displayIdent = new DisplayIdent((int)row, (int)col, hardwareID);
+                                var displayIdent = new DisplayIdent(row, col, hardwareID);
                                 daqOverviewPlotViewModel.DisplayIdent = displayIdent;
 
                                 if (hardwareID == -1)

@@ -1801,7 +1801,7 @@ namespace ExplorerPlugins.EvraNo
 
             // convert micro to milliseconds by dividing by 1000
             timeStampMuSec = timeStampMuSec / 1000;
-            long xAxisMin = (long)timeStampMuSec;
+            long xAxisMin = timeStampMuSec;
             if (xAxisMin < 0)
             {
                 xAxisMin = 0;

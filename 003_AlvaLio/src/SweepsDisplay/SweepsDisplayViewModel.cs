@@ -525,9 +525,7 @@ namespace AlvaLio.SweepsDisplay
         {
             if (!OverviewOffline)
             {
-                // The double cast on an already decimal value converts the sample rate for the
-                // displays.
-                SweepsOverviewDisplayViewModel.AddSegmentData(dataSegment, (double) (decimal) ElectrodeSampleRate, GainValues);
+                SweepsOverviewDisplayViewModel.AddSegmentData(dataSegment, (double) ElectrodeSampleRate, GainValues);
             }
 
             // The zoom view only takes data for the hardware channel it currently shows, and only
@@ -535,7 +533,7 @@ namespace AlvaLio.SweepsDisplay
             if ((SweepsZoomDisplayViewModel.DisplayIdent != null) && (SweepsZoomDisplayViewModel.DisplayIdent.HardwareID == hwid) && !ZoomOffline)
             {
                 // CalibrationData is indexed by hardware ID, so that ID must exist in GainValues.
-                SweepsZoomDisplayViewModel.AddSegmentData(dataSegment, (double) (decimal) ElectrodeSampleRate, GainValues.CalibrationData[hwid],
+                SweepsZoomDisplayViewModel.AddSegmentData(dataSegment, (double) ElectrodeSampleRate, GainValues.CalibrationData[hwid],
                     GainValues.Ge2100OffsetCorrection);
             }
         }
@@ -544,7 +542,7 @@ namespace AlvaLio.SweepsDisplay
         {
             if (!OverviewOffline)
             {
-                SweepsOverviewDisplayViewModel.AddAverageData(hwid, average, (double) (decimal) ElectrodeSampleRate, GainValues);
+                SweepsOverviewDisplayViewModel.AddAverageData(hwid, average, (double) ElectrodeSampleRate, GainValues);
             }
 
             if ((SweepsZoomDisplayViewModel.DisplayIdent != null) && (SweepsZoomDisplayViewModel.DisplayIdent.HardwareID == hwid) && !ZoomOffline)

@@ -1015,9 +1015,9 @@ namespace MellaNo.QualeVio
                 return;
 
             var analogInfo = inportStreamSettings.InfoStream as InfoStreamAnalog;
-            var cutoutDisplayViewModel = ((SpikeCutoutDisplayViewModel)((OfflineSpikeDetectorViewModel)spikeDetectorViewModel).SpikeCutoutDisplayViewModel);
+            var cutoutDisplayViewModel = ((OfflineSpikeDetectorViewModel)spikeDetectorViewModel).SpikeCutoutDisplayViewModel;
             cutoutDisplayViewModel.GainValues = new ElectrodeGains();
-            var tsDisplayViewModel = ((SpikeTsDisplayViewModel) ((OfflineSpikeDetectorViewModel) spikeDetectorViewModel).SpikeTsDisplayViewModel);
+            var tsDisplayViewModel = ((OfflineSpikeDetectorViewModel) spikeDetectorViewModel).SpikeTsDisplayViewModel;
             tsDisplayViewModel.GainValues = new ElectrodeGains();
             spikeDetectorViewModel.GainValues = new ElectrodeGains();
 

@@ -206,7 +206,7 @@ namespace AlvaLio.SpikeExplorerDisplay.CutoutDisplay
             var chNames = displayLayout.GetChannelDisplayNames(false);
             for (int i = 0; i < displayLayout.DisplayLayoutRows; i++)
             {
-                for (int j = 0; j < (int)displayLayout.DisplayLayoutColumns; j++)
+                for (int j = 0; j < displayLayout.DisplayLayoutColumns; j++)
                 {
                     int hwID = displayLayout.GetHwIDFromRowColumn(i, j);
                     SpikeCutoutDisplayViewModel vm = new SpikeCutoutDisplayViewModel();

@@ -29,7 +29,7 @@ namespace AlvaLio.WpfHelper.SciChartHelper
             double axisAreaWidth = 0;
             // The width stays 0 if the surface is not a SciChartSurface or the width is NaN; then
             // no press is filtered.
-            if (ParentSurface as SciChartSurface is SciChartSurface sciChartSurface)
+            if (ParentSurface is SciChartSurface sciChartSurface)
             {
                 if (sciChartSurface.AxisAreaLeft != null
                     && !double.IsNaN(sciChartSurface.AxisAreaLeft.ActualWidth))
