@@ -32,7 +32,7 @@ namespace AlvaLio.SpikeAnalyzerOfflineDisplay
             SciChartSurface surface = sender as SciChartSurface;
             if (surface != null)
             {
-                TraceDisplayViewModelBase specificTraceViewModel = ((FrameworkElement)surface).DataContext as TraceDisplayViewModelBase;
+                TraceDisplayViewModelBase specificTraceViewModel = surface.DataContext as TraceDisplayViewModelBase;
                 if (specificTraceViewModel != null)
                 {
                     specificTraceViewModel.PlotSurface = surface;

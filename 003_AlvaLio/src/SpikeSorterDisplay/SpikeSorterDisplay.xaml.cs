@@ -129,7 +129,7 @@ namespace AlvaLio.SpikeSorterDisplay
             if (this.press)
                 return;
 
-            this.start = e.GetPosition((System.Windows.IInputElement) this.Canvas);
+            this.start = e.GetPosition(this.Canvas);
             this.press = true;
         }
 
@@ -143,7 +143,7 @@ namespace AlvaLio.SpikeSorterDisplay
                     return;
                 }
 
-                Point p = e.GetPosition((IInputElement) this.Canvas);
+                Point p = e.GetPosition(this.Canvas);
                 // The line and the sizes are stored in the canvas coordinates at creation time, so
                 // the pointer is scaled back into that space before it is compared with them.
                 p.X *= ellipseInfo.OriginalCanvasWidth / Canvas.Width;
@@ -188,13 +188,13 @@ namespace AlvaLio.SpikeSorterDisplay
                 {
                     X1 = this.start.X,
                     Y1 = this.start.Y,
-                    X2 = e.GetPosition((IInputElement) this.Canvas).X,
-                    Y2 = e.GetPosition((IInputElement) this.Canvas).Y,
+                    X2 = e.GetPosition(this.Canvas).X,
+                    Y2 = e.GetPosition(this.Canvas).Y,
                     Stroke = new SolidColorBrush(
                         SpikeSorterTraceDisplayViewModel.GetUnitColor(channel))
                 };
                 line.MouseUp += this.MouseUp;
-                this.Canvas.Children.Add((UIElement) line);
+                this.Canvas.Children.Add(line);
             }
         }
 
@@ -203,7 +203,7 @@ namespace AlvaLio.SpikeSorterDisplay
             if (!this.press)
                 return;
             this.press = false;
-            this.Canvas.Children.Remove((UIElement) line);
+            this.Canvas.Children.Remove(line);
             double width = Math.Sqrt(Math.Pow(this.line.X2 - this.line.X1, 2.0) + Math.Pow(this.line.Y2
                                                                                            - this.line.Y1, 2.0));
             // A new ellipse starts with its cross-axis at half the drawn length. A 100 px line
@@ -301,7 +301,7 @@ namespace AlvaLio.SpikeSorterDisplay
                 .RenderableSeriesViewModels[index * 2 + 1].DataSeries).Clear(false);
             ((XyDataSeries<double, double>)spikeSorterScatterDisplayViewModel
                     .RenderableSeriesViewModels[index * 2 + 1].DataSeries)
-                .Append((IEnumerable<double>)x, (IEnumerable<double>)y);
+                .Append(x, y);
         }
 
         private void CalcXandY(List<Point> g, out double[] x, out double[] y)
@@ -389,13 +389,13 @@ namespace AlvaLio.SpikeSorterDisplay
                 this.Canvas.Height / info.OriginalCanvasHeight);
             transformGroup.Children.Add(scaleTransform);
             element.RenderTransform = transformGroup;
-            this.Canvas.Children.Add((UIElement) element);
+            this.Canvas.Children.Add(element);
             var handle = new System.Windows.Shapes.Ellipse()
             {
                 Width = 4.0,
                 Height = 4.0,
                 Stroke = info.Line.Stroke,
-                Tag = (object) info
+                Tag = info
             };
             
             TransformGroup handleTransformGroup = new TransformGroup();
@@ -406,12 +406,12 @@ namespace AlvaLio.SpikeSorterDisplay
                                        * Math.Cos(Math.PI / 2.0 - angle),
                     (info.Line.Y1 + info.Line.Y2) / 2.0 - info.Height / 2.0
                     * Math.Sin(Math.PI / 2.0 - angle));
-            handleTransformGroup.Children.Add((Transform) handleTranslateTransform);
+            handleTransformGroup.Children.Add(handleTranslateTransform);
             ScaleTransform handleScaleTransform =
                 new ScaleTransform(this.Canvas.Width / info.OriginalCanvasWidth,
                     this.Canvas.Height / info.OriginalCanvasHeight);
-            handleTransformGroup.Children.Add((Transform) handleScaleTransform);
-            handle.RenderTransform = (Transform) handleTransformGroup;
+            handleTransformGroup.Children.Add(handleScaleTransform);
+            handle.RenderTransform = handleTransformGroup;
             // The new outline is already added at the end of Children, so the old pair found here
             // always comes before it and the outline-then-handle ordering is kept for the new
             // pair.
@@ -431,7 +431,7 @@ namespace AlvaLio.SpikeSorterDisplay
 
             // The handle must be added after its outline so that ChangeGeometryData and
             // Canvas_OnSizeChanged can find the outline at index i - 1.
-            this.Canvas.Children.Add((UIElement) handle);
+            this.Canvas.Children.Add(handle);
             this.ChangeGeometryData(info);
         }
 
@@ -439,10 +439,10 @@ namespace AlvaLio.SpikeSorterDisplay
         {
             this.hitTestResult = null;
             this.ellipseResized = false;
-            var point = e.GetPosition((IInputElement) this.Canvas);
+            var point = e.GetPosition(this.Canvas);
             var geometryToTest = (Geometry) new EllipseGeometry(point, 1.0, 1.0);
             VisualTreeHelper.HitTest(this.Canvas, null, OnHitTestResult,
-                (HitTestParameters) new GeometryHitTestParameters(geometryToTest));
+                new GeometryHitTestParameters(geometryToTest));
             HitTestResult hitTestResult = this.hitTestResult;
             DependencyObject visualHit = hitTestResult?.VisualHit;
             Ellipse ellipse = visualHit as Ellipse;
@@ -464,10 +464,10 @@ namespace AlvaLio.SpikeSorterDisplay
                 this.ellipseResized = false;
                 return;
             }
-            var point = e.GetPosition((IInputElement) this.Canvas);
+            var point = e.GetPosition(this.Canvas);
             var geometryToTest = (Geometry) new EllipseGeometry(point, 1.0, 1.0);
             VisualTreeHelper.HitTest(this.Canvas, null, OnHitTestResult,
-                (HitTestParameters) new GeometryHitTestParameters(geometryToTest));
+                new GeometryHitTestParameters(geometryToTest));
             HitTestResult hitTestResult = this.hitTestResult;
             DependencyObject visualHit = hitTestResult?.VisualHit;
             Ellipse threshold = visualHit as Ellipse;

@@ -37,7 +37,7 @@ namespace AlvaLio.SweepsDisplay
         private void SciPlot_OnInitialized(object sender, EventArgs e)
         {
             for (var surface = sender as SciChartSurface; surface != null; ) {
-                var dataContext = ((FrameworkElement)surface).DataContext;
+                var dataContext = surface.DataContext;
                 var axis = dataContext as TraceDisplayViewModelBase;
                 if (axis != null) {
                     axis.PlotSurface = surface;

@@ -38,7 +38,7 @@ namespace AlvaLio.SpikeDetectorOnlineDisplay.SpikeTsDisplay
                 {
                     return new ObservableCollection<RawDataSpikeTsTraceDisplayViewModel>();
                 }
-                return new ObservableCollection<RawDataSpikeTsTraceDisplayViewModel>(((IEnumerable)displayItems).Cast<RawDataSpikeTsTraceDisplayViewModel>());
+                return new ObservableCollection<RawDataSpikeTsTraceDisplayViewModel>(displayItems.Cast<RawDataSpikeTsTraceDisplayViewModel>());
             }
         }
 
