@@ -2042,15 +2042,13 @@ namespace ExplorerPlugins.EvraNo
             if (selectedTimestampSettings != null)
             {
                 //all timestamp sources
-                List<ITimestampProvider> tsp = ExportHandler.GetTimeStampProvidersForSpikeStreams(jobQueue, new StreamSettingsWrapper(this.selectedTimestampSettings));
-                eventTSOut.AddRange(tsp);
+                eventTSOut.AddRange(ExportHandler.GetTimeStampProvidersForSpikeStreams(jobQueue, new StreamSettingsWrapper(this.selectedTimestampSettings)));
                 return eventTSOut;
             }
 
             if (selectedCutoutSettings != null)
             {
-                List<ITimestampProvider> tsp = ExportHandler.GetTimeStampProvidersForWaveformStreams(jobQueue, new StreamSettingsWrapper(this.selectedCutoutSettings));
-                eventTSOut.AddRange(tsp);
+                eventTSOut.AddRange(ExportHandler.GetTimeStampProvidersForWaveformStreams(jobQueue, new StreamSettingsWrapper(this.selectedCutoutSettings)));
                 return eventTSOut;
             }
 

@@ -589,9 +589,8 @@ namespace ExplorerPlugins.SyreNor
                                         if (this.reader.SetReaderPosition(0, this.selectedSweepsSettings.StreamID.Guid,
                                             entityId.Value, position.SweepPos, true))
                                         {
-                                            List<DataSegment> missingSegments = this.reader.ReadSegments<int>(this.selectedSweepsSettings.StreamID.Guid,
-                                                        entityId.Value, TypeHelper.SizeOf(typeof(int)), count - segments.Count, true);
-                                            segments.AddRange(missingSegments);
+                                            segments.AddRange(this.reader.ReadSegments<int>(this.selectedSweepsSettings.StreamID.Guid,
+                                                        entityId.Value, TypeHelper.SizeOf(typeof(int)), count - segments.Count, true));
                                         }
                                     }
                                 }

@@ -76,8 +76,7 @@ namespace ExplorerPlugins.ValreMex
             // Binds AllInfos directly; it is a plain List, so items added later do not reach the
             // list box until ItemsSource is set again.
             var inform = Window.ListBoxFileInfoData;
-            var tmp = AllInfos;
-            inform.ItemsSource = tmp;
+            inform.ItemsSource = AllInfos;
             // Each call switches the caption between "Close" and "Close...", so one call at
             // construction leaves "Close...".
             if((string)Window.ButtonClose.Content == "Close")

@@ -76,8 +76,7 @@ namespace AlvaLio.EventExplorerDisplay
         170 + b * 30 + 1)
       );
 
-      var data = new EventPlotData(0, "Event" + (b + 1), list, Guid.Empty);
-      return data;
+      return new EventPlotData(0, "Event" + (b + 1), list, Guid.Empty);
     }
 
     /// <summary>

@@ -304,8 +304,7 @@ namespace AlvaLio.SpikeDetectorOnlineDisplay.CutoutDisplay
         /// </summary>
         public IRange<double> GetVoltageRange()
         {
-            var result1=GetAllValidViewModels();
-            return (IRange<double>)result1.First().VoltageRange;
+            return (IRange<double>)GetAllValidViewModels().First().VoltageRange;
         }
 
         private List<SpikeCutoutTraceDisplayViewModel> GetAllValidViewModels()

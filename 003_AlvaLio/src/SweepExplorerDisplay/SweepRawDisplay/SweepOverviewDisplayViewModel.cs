@@ -269,8 +269,7 @@ namespace AlvaLio.SweepExplorerDisplay.SweepRawDisplay
 
             // Throws when no plot has a valid channel; call HasAnyValidViewModel first.
             var firstViewModel = validViewModels.First();
-            var res = (IRange<double>)firstViewModel.VoltageRange;
-            return res;
+            return (IRange<double>)firstViewModel.VoltageRange;
         }
 
         /// <summary>
