@@ -152,7 +152,7 @@ namespace AlvaLio.PsthDisplay
           {
             // Timestamps are converted from microseconds to seconds and keep their tag; for
             // example, 1,500,000 becomes 1.5.
-            view.AddTimestamps(timestampArray.Select(b => new Tuple<double, int>((double)b.Timestamp / 1e6, b.Tag)), true);
+            view.AddTimestamps(timestampArray.Select(b => new Tuple<double, int>((double)b.Timestamp / TimeBase, b.Tag)), true);
           }
         }
         else if (timestampArray != null && this.idxChannelIdToDisplayVM.ContainsKey(channelId) && timestampArray.Length == 0)
