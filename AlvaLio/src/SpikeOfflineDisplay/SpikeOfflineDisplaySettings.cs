@@ -35,8 +35,7 @@ namespace AlvaLio.SpikeOfflineDisplay
         {
             SpikeOfflineDisplaySettings loadedSettings = null;
             // Parses the outer element and deserializes only its first child node; the loaded
-            // result is applied to this instance and the result tuple is
-            // returned.
+            // result is applied to this instance and the result tuple is returned.
             ResultTuple result = FromXmlString(XElement.Parse(xmlString).FirstNode.ToString(), out loadedSettings);
             if (loadedSettings != null)
             {

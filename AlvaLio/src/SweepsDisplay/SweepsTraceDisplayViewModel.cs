@@ -61,8 +61,8 @@ namespace AlvaLio.SweepsDisplay
             set
             {
                 showMean = value;
-                // Only a mean trace with data is toggled. A new mean trace takes its visibility
-                // from showMean when it is created.
+                // Only a mean trace with data is toggled. A new or refilled mean trace takes its
+                // visibility from showMean.
                 if (RenderableSeriesViewModels.Any(b => b.Timestamp > long.MinValue && b.SeriesType == ExtendedLineRenderableSeriesViewModel.EnSeriesType.Mean))
                 {
                     RenderableSeriesViewModels.First(b => b.Timestamp > long.MinValue && b.SeriesType == ExtendedLineRenderableSeriesViewModel.EnSeriesType.Mean).IsVisible = value;

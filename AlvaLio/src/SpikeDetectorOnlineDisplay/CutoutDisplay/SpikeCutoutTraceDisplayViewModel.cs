@@ -232,7 +232,6 @@ namespace AlvaLio.SpikeDetectorOnlineDisplay.CutoutDisplay
         public SpikeCutoutTraceDisplayViewModel()
         {
             xAxisRange = new DoubleRange(0, 100);
-            // Min and max are given in order here.
             voltageRange = new DoubleRange(-100, 100);
             plotSurface = null;
             overlayNumber = 100;
