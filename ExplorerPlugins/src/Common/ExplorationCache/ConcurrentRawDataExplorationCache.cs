@@ -277,140 +277,140 @@ namespace ExplorerPlugins.Common.ExplorationCache
             try
             {
             
-            // Duration is read as an end tick, so the span is end minus start; a negative result
-            // falls back to using Duration as the span itself.
-            long duration = reader.RecordingHdr[recordingHeaderNumber].Duration -
-                       reader.RecordingHdr[recordingHeaderNumber].TimeStamp;
-            if (duration < 0)
-            {
-                duration = reader.RecordingHdr[recordingHeaderNumber].Duration;
-            }
-            const int bucketCount = 100;
+                // Duration is read as an end tick, so the span is end minus start; a negative result
+                // falls back to using Duration as the span itself.
+                long duration = reader.RecordingHdr[recordingHeaderNumber].Duration -
+                           reader.RecordingHdr[recordingHeaderNumber].TimeStamp;
+                if (duration < 0)
+                {
+                    duration = reader.RecordingHdr[recordingHeaderNumber].Duration;
+                }
+                const int bucketCount = 100;
 
-            var analogData = reader.RecordingHdr[recordingHeaderNumber].AnalogStreams[streamGuid]
-                .Entities;
+                var analogData = reader.RecordingHdr[recordingHeaderNumber].AnalogStreams[streamGuid]
+                    .Entities;
 
-            HashSet<int> channelUnfinishedNumbers = new HashSet<int>();
-            HashSet<int> channelFinishedNumbers = new HashSet<int>();
+                HashSet<int> channelUnfinishedNumbers = new HashSet<int>();
+                HashSet<int> channelFinishedNumbers = new HashSet<int>();
             
-            var transformBlockChunkersPerChannel = new 
-                Dictionary<int, TransformBlock<Tuple<DataChunk<int>, long>, Tuple<int, List<ResampleMinMaxPoint<int>>>>>();
-            // Batches of 100 channel results are handed to the sync block at a time, so the UI
-            // receives updates in groups rather than per chunk.
-            var processBlock = new BatchBlock<Tuple<int, List<ResampleMinMaxPoint<int>>>>(bucketCount,
-                new GroupingDataflowBlockOptions() {CancellationToken = cancellationToken});
-            processBlock.LinkTo(syncBlock);
+                var transformBlockChunkersPerChannel = new 
+                    Dictionary<int, TransformBlock<Tuple<DataChunk<int>, long>, Tuple<int, List<ResampleMinMaxPoint<int>>>>>();
+                // Batches of 100 channel results are handed to the sync block at a time, so the UI
+                // receives updates in groups rather than per chunk.
+                var processBlock = new BatchBlock<Tuple<int, List<ResampleMinMaxPoint<int>>>>(bucketCount,
+                    new GroupingDataflowBlockOptions() {CancellationToken = cancellationToken});
+                processBlock.LinkTo(syncBlock);
             
-            // The sync block completes only after the batch block completes, which lets the final
-            // partial batch be flushed first.
-            processBlock.Completion.ContinueWith((task) => syncBlock.Complete(), cancellationToken);
+                // The sync block completes only after the batch block completes, which lets the final
+                // partial batch be flushed first.
+                processBlock.Completion.ContinueWith((task) => syncBlock.Complete(), cancellationToken);
 
-            //the batching block is completed once all channel blocks are completed
-            Action<Task> channelCompletedAction = (task) =>
-            {
+                //the batching block is completed once all channel blocks are completed
+                Action<Task> channelCompletedAction = (task) =>
+                {
+                    try
+                    {
+                        // Every channel block's completion triggers this, but the batch block
+                        // completes only once all channel blocks have completed; completing it more
+                        // than once has no further effect.
+                        Task.WhenAll(transformBlockChunkersPerChannel.Values.Select(x => x.Completion))
+                            .ContinueWith((t) => processBlock.Complete());
+                    }
+                    catch (AggregateException)
+                    {
+                    }
+                    catch (OperationCanceledException)
+                    {
+                    }
+                };
+
+                //Create channel specific dataflow blocks
+                //apply bucketing to the incoming data and simultaneously perform subsampling
+                foreach (var channel in channelToEntityMap)
+                {
+                    // Each channel owns its own bucket, captured by its block's delegate; the bucket
+                    // is shared state across chunks, so chunks of one channel must be processed in
+                    // order, one at a time.
+                    Bucket bucket = new Bucket() {TickRange = duration / sampleRange, CurrentToTick = long.MinValue};
+                    int channelId = channel.Key;
+
+                    Func<Tuple<DataChunk<int>, long>, Tuple<int, List<ResampleMinMaxPoint<int>>>> funcProcessBlock =
+                        (chunk) => ProcessChunk(bucket, channelId, chunk);
+
+                    var channelTransformBlockChunker =
+                        new TransformBlock<Tuple<DataChunk<int>, long>,
+                                Tuple<int, List<ResampleMinMaxPoint<int>>>>(funcProcessBlock,
+                            new ExecutionDataflowBlockOptions()
+                            {
+                                CancellationToken = cancellationToken,
+                                SingleProducerConstrained = true
+                            });
+
+                    DataflowBlock.LinkTo(channelTransformBlockChunker, processBlock);
+                    channelTransformBlockChunker.Completion.ContinueWith(channelCompletedAction, cancellationToken);
+                    transformBlockChunkersPerChannel[channel.Key] = channelTransformBlockChunker;
+                    channelUnfinishedNumbers.Add(channel.Key);
+                
+                }
+
+                // Reading proceeds round robin over the unfinished channels so that all channels
+                // advance through the recording together.
+                reader.SetReaderPosition(recordingHeaderNumber, streamGuid);
                 try
                 {
-                    // Every channel block's completion triggers this, but the batch block
-                    // completes only once all channel blocks have completed; completing it more
-                    // than once has no further effect.
-                    Task.WhenAll(transformBlockChunkersPerChannel.Values.Select(x => x.Completion))
-                        .ContinueWith((t) => processBlock.Complete());
-                }
-                catch (AggregateException)
-                {
+                    do
+                    {
+                        cancellationToken.ThrowIfCancellationRequested();
+                        foreach (var channelId in channelUnfinishedNumbers)
+                        {
+                            var rawChannel = analogData.GetItem(channelToEntityMap[channelId]);
+                            DataChunk<int> dataChunk =
+                                reader.ReadNextAnalog<int>(streamGuid, channelToEntityMap[channelId], 4);
+                            if (dataChunk != null)
+                            {
+                                DataflowBlock.SendAsync(transformBlockChunkersPerChannel[channelId], new Tuple<DataChunk<int>, long>(dataChunk,
+                                    rawChannel.Tick));
+                                // A chunk marked Last ends its channel; its block is completed after
+                                // the chunk was sent so the chunk is still processed.
+                                if (dataChunk.Last)
+                                {
+                                    transformBlockChunkersPerChannel[channelId].Complete();
+                                    channelFinishedNumbers.Add(channelId);
+                                }
+                            }
+                            else
+                            {
+                                //begin shutdown chain 
+                                //this channel is finished on complete.
+                                channelFinishedNumbers.Add(channelId);
+                                transformBlockChunkersPerChannel[channelId].Complete();
+                            }
+                        }
+
+                        // Finished channels are removed after the loop because a HashSet cannot be
+                        // modified while it is being enumerated.
+                        if (channelFinishedNumbers.Count > 0)
+                        {
+                            channelUnfinishedNumbers.ExceptWith(channelFinishedNumbers);
+                            channelFinishedNumbers.Clear();
+                        }
+                    } while (channelUnfinishedNumbers.Count > 0);
                 }
                 catch (OperationCanceledException)
                 {
+                    //ok to catch here since it is already managed..
                 }
-            };
 
-            //Create channel specific dataflow blocks
-            //apply bucketing to the incoming data and simultaneously perform subsampling
-            foreach (var channel in channelToEntityMap)
-            {
-                // Each channel owns its own bucket, captured by its block's delegate; the bucket
-                // is shared state across chunks, so chunks of one channel must be processed in
-                // order, one at a time.
-                Bucket bucket = new Bucket() {TickRange = duration / sampleRange, CurrentToTick = long.MinValue};
-                int channelId = channel.Key;
-
-                Func<Tuple<DataChunk<int>, long>, Tuple<int, List<ResampleMinMaxPoint<int>>>> funcProcessBlock =
-                    (chunk) => ProcessChunk(bucket, channelId, chunk);
-
-                var channelTransformBlockChunker =
-                    new TransformBlock<Tuple<DataChunk<int>, long>,
-                            Tuple<int, List<ResampleMinMaxPoint<int>>>>(funcProcessBlock,
-                        new ExecutionDataflowBlockOptions()
-                        {
-                            CancellationToken = cancellationToken,
-                            SingleProducerConstrained = true
-                        });
-
-                DataflowBlock.LinkTo(channelTransformBlockChunker, processBlock);
-                channelTransformBlockChunker.Completion.ContinueWith(channelCompletedAction, cancellationToken);
-                transformBlockChunkersPerChannel[channel.Key] = channelTransformBlockChunker;
-                channelUnfinishedNumbers.Add(channel.Key);
-                
-            }
-
-            // Reading proceeds round robin over the unfinished channels so that all channels
-            // advance through the recording together.
-            reader.SetReaderPosition(recordingHeaderNumber, streamGuid);
-            try
-            {
-                do
+                try
                 {
-                    cancellationToken.ThrowIfCancellationRequested();
-                    foreach (var channelId in channelUnfinishedNumbers)
-                    {
-                        var rawChannel = analogData.GetItem(channelToEntityMap[channelId]);
-                        DataChunk<int> dataChunk =
-                            reader.ReadNextAnalog<int>(streamGuid, channelToEntityMap[channelId], 4);
-                        if (dataChunk != null)
-                        {
-                            DataflowBlock.SendAsync(transformBlockChunkersPerChannel[channelId], new Tuple<DataChunk<int>, long>(dataChunk,
-                                rawChannel.Tick));
-                            // A chunk marked Last ends its channel; its block is completed after
-                            // the chunk was sent so the chunk is still processed.
-                            if (dataChunk.Last)
-                            {
-                                transformBlockChunkersPerChannel[channelId].Complete();
-                                channelFinishedNumbers.Add(channelId);
-                            }
-                        }
-                        else
-                        {
-                            //begin shutdown chain 
-                            //this channel is finished on complete.
-                            channelFinishedNumbers.Add(channelId);
-                            transformBlockChunkersPerChannel[channelId].Complete();
-                        }
-                    }
-
-                    // Finished channels are removed after the loop because a HashSet cannot be
-                    // modified while it is being enumerated.
-                    if (channelFinishedNumbers.Count > 0)
-                    {
-                        channelUnfinishedNumbers.ExceptWith(channelFinishedNumbers);
-                        channelFinishedNumbers.Clear();
-                    }
-                } while (channelUnfinishedNumbers.Count > 0);
-            }
-            catch (OperationCanceledException)
-            {
-                //ok to catch here since it is already managed..
-            }
-
-            try
-            {
-                // Waits until the sync block has passed all merged results on, so the method
-                // returns only after the preview is complete or cancelled.
-                syncBlock.Completion.Wait();
-            }
-            catch(AggregateException)
-            {
-                // nothting to do since cancellation wants to kill everything
-            }
+                    // Waits until the sync block has passed all merged results on, so the method
+                    // returns only after the preview is complete or cancelled.
+                    syncBlock.Completion.Wait();
+                }
+                catch(AggregateException)
+                {
+                    // nothting to do since cancellation wants to kill everything
+                }
             }
             finally
             {
@@ -440,35 +440,35 @@ namespace ExplorerPlugins.Common.ExplorationCache
             await previewLoadLock.WaitAsync();
             try
             {
-            if (!previewComplete)
-            {
-                // Calls are serialized so a second call waits for the running load; the
-                // preview is built once per cache unless a load did not finish.
-                observerDataPreview = new Dictionary<int, List<ResampleMinMaxPoint<int>>>();
+                if (!previewComplete)
+                {
+                    // Calls are serialized so a second call waits for the running load; the
+                    // preview is built once per cache unless a load did not finish.
+                    observerDataPreview = new Dictionary<int, List<ResampleMinMaxPoint<int>>>();
 
-                var syncBlock = CreateSyncBlock(cancellationToken);
+                    var syncBlock = CreateSyncBlock(cancellationToken);
 
-                //create subscription for ui updates
-                var obs = syncBlock.AsObservable();
-                IDisposable subscription = obs.Subscribe(new PreviewObserver(this, uiUpdateAction));
-                try
-                {
-                    await Task.Factory.StartNew(() =>
-                        ChunkedLoadIntoDataflow(sampleRange, DataFile, RecordingHeaderNumber, StreamGuid,
-                            ChannelToEntityMap,
-                            cancellationToken, syncBlock), cancellationToken);
+                    //create subscription for ui updates
+                    var obs = syncBlock.AsObservable();
+                    IDisposable subscription = obs.Subscribe(new PreviewObserver(this, uiUpdateAction));
+                    try
+                    {
+                        await Task.Factory.StartNew(() =>
+                            ChunkedLoadIntoDataflow(sampleRange, DataFile, RecordingHeaderNumber, StreamGuid,
+                                ChannelToEntityMap,
+                                cancellationToken, syncBlock), cancellationToken);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                    }
+                    finally
+                    {
+                        // The subscription ends once loading has finished or been cancelled, so no further
+                        // UI updates arrive.
+                        subscription.Dispose();
+                    }
+                    previewComplete = !cancellationToken.IsCancellationRequested;
                 }
-                catch (OperationCanceledException)
-                {
-                }
-                finally
-                {
-                // The subscription ends once loading has finished or been cancelled, so no further
-                // UI updates arrive.
-                subscription.Dispose();
-                }
-                previewComplete = !cancellationToken.IsCancellationRequested;
-            }
             }
             finally
             {

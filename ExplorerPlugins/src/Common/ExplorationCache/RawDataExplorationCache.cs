@@ -150,134 +150,134 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 try
                 {
 
-                long duration = reader.RecordingHdr[recordingHeaderNumber].Duration;
+                    long duration = reader.RecordingHdr[recordingHeaderNumber].Duration;
 
-                StreamItems<InfoChannel> channels = reader.RecordingHdr[recordingHeaderNumber].AnalogStreams[streamGuid].Entities;
+                    StreamItems<InfoChannel> channels = reader.RecordingHdr[recordingHeaderNumber].AnalogStreams[streamGuid].Entities;
 
-                HashSet<int> activeIDs = new HashSet<int>();
-                HashSet<int> endedIDs = new HashSet<int>();
+                    HashSet<int> activeIDs = new HashSet<int>();
+                    HashSet<int> endedIDs = new HashSet<int>();
 
-                Dictionary<int, long> lastTimeStamps = new Dictionary<int, long>();
+                    Dictionary<int, long> lastTimeStamps = new Dictionary<int, long>();
 
-                Dictionary<int, Bucket> buckets = new Dictionary<int, Bucket>();
+                    Dictionary<int, Bucket> buckets = new Dictionary<int, Bucket>();
 
-                Dictionary<int, List<ResampleMinMaxPoint<int>>> subsampledData = new Dictionary<int, List<ResampleMinMaxPoint<int>>>();
-                Dictionary<int, ResampleMinMaxPoint<int>[]> subsampledDataResult = new Dictionary<int, ResampleMinMaxPoint<int>[]>();
+                    Dictionary<int, List<ResampleMinMaxPoint<int>>> subsampledData = new Dictionary<int, List<ResampleMinMaxPoint<int>>>();
+                    Dictionary<int, ResampleMinMaxPoint<int>[]> subsampledDataResult = new Dictionary<int, ResampleMinMaxPoint<int>[]>();
 
-                foreach (var channelPair in channelToEntityMap)
-                {
-                    // Bucket width is duration divided by sampleCount, so sampleCount must be
-                    // nonzero; for example duration 1,000,000 and 500 samples gives a width of
-                    // 2000 ticks.
-                    Bucket bucket = new Bucket
+                    foreach (var channelPair in channelToEntityMap)
                     {
-                        TickRange = duration / sampleCount
-                    };
-                    buckets[channelPair.Key] = bucket;
+                        // Bucket width is duration divided by sampleCount, so sampleCount must be
+                        // nonzero; for example duration 1,000,000 and 500 samples gives a width of
+                        // 2000 ticks.
+                        Bucket bucket = new Bucket
+                        {
+                            TickRange = duration / sampleCount
+                        };
+                        buckets[channelPair.Key] = bucket;
 
-                    activeIDs.Add(channelPair.Key);
-                    lastTimeStamps[channelPair.Key] = long.MinValue;
-                    subsampledData[channelPair.Key] = new List<ResampleMinMaxPoint<int>>();
-                    subsampledDataResult[channelPair.Key] = new ResampleMinMaxPoint<int>[0];
-                }
-
-                reader.SetReaderPosition(recordingHeaderNumber, streamGuid);
-                while (true)
-                {
-                    // Cancellation is checked once per round over all channels and yields null
-                    // instead of a partial result.
-                    if (cancellationToken.IsCancellationRequested)
-                    {
-                        return null;
+                        activeIDs.Add(channelPair.Key);
+                        lastTimeStamps[channelPair.Key] = long.MinValue;
+                        subsampledData[channelPair.Key] = new List<ResampleMinMaxPoint<int>>();
+                        subsampledDataResult[channelPair.Key] = new ResampleMinMaxPoint<int>[0];
                     }
 
-                    // Each round reads one chunk per active channel, so all channels advance
-                    // through the file together.
-                    foreach (var ID in activeIDs)
+                    reader.SetReaderPosition(recordingHeaderNumber, streamGuid);
+                    while (true)
                     {
-                        var channel = channels.GetItem(channelToEntityMap[ID]);
-
-                        var chunk = reader.ReadNextAnalog<int>(streamGuid, channelToEntityMap[ID], 4);
-
-                        if (chunk == null)
+                        // Cancellation is checked once per round over all channels and yields null
+                        // instead of a partial result.
+                        if (cancellationToken.IsCancellationRequested)
                         {
-                            endedIDs.Add(ID);
-                            continue;
+                            return null;
                         }
 
-                        // A gap between the expected next timestamp and the chunk start closes the
-                        // open bucket so no min/max point spans the gap.
-                        if (lastTimeStamps[ID] != chunk.TimeStamp)
+                        // Each round reads one chunk per active channel, so all channels advance
+                        // through the file together.
+                        foreach (var ID in activeIDs)
                         {
-                            Bucket b = buckets[ID];
-                            if (!b.Empty)
+                            var channel = channels.GetItem(channelToEntityMap[ID]);
+
+                            var chunk = reader.ReadNextAnalog<int>(streamGuid, channelToEntityMap[ID], 4);
+
+                            if (chunk == null)
                             {
-                                subsampledData[ID].Add(new ResampleMinMaxPoint<int>(b.CurrentStartTick,
-                                    b.Minimum, b.Maximum));
-                                b.Reset();
+                                endedIDs.Add(ID);
+                                continue;
                             }
 
-                            if (subsampledData[ID].Count > 0)
-                            {
-                                subsampledDataResult[ID] = subsampledDataResult[ID]
-                                    .Concat(subsampledData[ID].ToArray()).ToArray();
-                                subsampledData[ID].Clear();
-                            }
-                        }
-
-                        for (int i = 0; i < chunk.Data.Length; i++)
-                        {
-                            long currentTimeStamp = chunk.TimeStamp + (i * channel.Tick);
-                            // A rejected sample closes the current bucket and starts the next one
-                            // with that sample.
-                            if (!buckets[ID].Add(currentTimeStamp, chunk.Data[i]))
+                            // A gap between the expected next timestamp and the chunk start closes the
+                            // open bucket so no min/max point spans the gap.
+                            if (lastTimeStamps[ID] != chunk.TimeStamp)
                             {
                                 Bucket b = buckets[ID];
-                                subsampledData[ID].Add(new ResampleMinMaxPoint<int>(b.CurrentStartTick,
-                                    b.Minimum, b.Maximum));
-                                b.Reset();
-                                b.Add(currentTimeStamp, chunk.Data[i]);
+                                if (!b.Empty)
+                                {
+                                    subsampledData[ID].Add(new ResampleMinMaxPoint<int>(b.CurrentStartTick,
+                                        b.Minimum, b.Maximum));
+                                    b.Reset();
+                                }
+
+                                if (subsampledData[ID].Count > 0)
+                                {
+                                    subsampledDataResult[ID] = subsampledDataResult[ID]
+                                        .Concat(subsampledData[ID].ToArray()).ToArray();
+                                    subsampledData[ID].Clear();
+                                }
+                            }
+
+                            for (int i = 0; i < chunk.Data.Length; i++)
+                            {
+                                long currentTimeStamp = chunk.TimeStamp + (i * channel.Tick);
+                                // A rejected sample closes the current bucket and starts the next one
+                                // with that sample.
+                                if (!buckets[ID].Add(currentTimeStamp, chunk.Data[i]))
+                                {
+                                    Bucket b = buckets[ID];
+                                    subsampledData[ID].Add(new ResampleMinMaxPoint<int>(b.CurrentStartTick,
+                                        b.Minimum, b.Maximum));
+                                    b.Reset();
+                                    b.Add(currentTimeStamp, chunk.Data[i]);
+                                }
+                            }
+
+                            // Expected start of the next contiguous chunk, compared against the next
+                            // chunk's timestamp.
+                            lastTimeStamps[ID] = chunk.TimeStamp + (chunk.Data.Length * channel.Tick);
+
+                            if (chunk.Last)
+                            {
+                                Bucket b = buckets[ID];
+                                if (!b.Empty)
+                                {
+                                    subsampledData[ID].Add(new ResampleMinMaxPoint<int>(b.CurrentStartTick,
+                                        b.Minimum, b.Maximum));
+                                    b.Reset();
+                                }
+
+                                if (subsampledData[ID].Count > 0)
+                                {
+                                    subsampledDataResult[ID] = subsampledDataResult[ID]
+                                        .Concat(subsampledData[ID].ToArray()).ToArray();
+                                    subsampledData[ID].Clear();
+                                }
+                                endedIDs.Add(ID);
                             }
                         }
 
-                        // Expected start of the next contiguous chunk, compared against the next
-                        // chunk's timestamp.
-                        lastTimeStamps[ID] = chunk.TimeStamp + (chunk.Data.Length * channel.Tick);
-
-                        if (chunk.Last)
+                        // Ended channels are removed after the loop because a HashSet cannot change
+                        // while it is enumerated.
+                        if (endedIDs.Count > 0)
                         {
-                            Bucket b = buckets[ID];
-                            if (!b.Empty)
-                            {
-                                subsampledData[ID].Add(new ResampleMinMaxPoint<int>(b.CurrentStartTick,
-                                    b.Minimum, b.Maximum));
-                                b.Reset();
-                            }
+                            activeIDs.ExceptWith(endedIDs);
+                            endedIDs.Clear();
+                        }
 
-                            if (subsampledData[ID].Count > 0)
-                            {
-                                subsampledDataResult[ID] = subsampledDataResult[ID]
-                                    .Concat(subsampledData[ID].ToArray()).ToArray();
-                                subsampledData[ID].Clear();
-                            }
-                            endedIDs.Add(ID);
+                        if (activeIDs.Count <= 0)
+                        {
+                            break;
                         }
                     }
-
-                    // Ended channels are removed after the loop because a HashSet cannot change
-                    // while it is enumerated.
-                    if (endedIDs.Count > 0)
-                    {
-                        activeIDs.ExceptWith(endedIDs);
-                        endedIDs.Clear();
-                    }
-
-                    if (activeIDs.Count <= 0)
-                    {
-                        break;
-                    }
-                }
-                return subsampledDataResult;
+                    return subsampledDataResult;
                 }
                 finally
                 {

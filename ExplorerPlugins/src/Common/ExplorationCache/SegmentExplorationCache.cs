@@ -243,64 +243,64 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 try
                 {
 
-                // Lower bound -1 keeps a segment at time 0 inside the first bucket; the default
-                // upper bound is the recording duration.
-                if (!lowerBound.HasValue)
-                    lowerBound = -1;
-                if (!upperBound.HasValue)
-                    upperBound = tempReader.RecordingHdr[recordingHeaderNumber].Duration;
+                    // Lower bound -1 keeps a segment at time 0 inside the first bucket; the default
+                    // upper bound is the recording duration.
+                    if (!lowerBound.HasValue)
+                        lowerBound = -1;
+                    if (!upperBound.HasValue)
+                        upperBound = tempReader.RecordingHdr[recordingHeaderNumber].Duration;
 
-                var channels = new HashSet<int>();
-                var needData = new HashSet<int>();
+                    var channels = new HashSet<int>();
+                    var needData = new HashSet<int>();
 
-                // Make a new histogram for every entity
-                foreach (var entity in channelToEntityMap)
-                {
-                    // Histograms are keyed by channel ID, not entity ID, so the result is indexed
-                    // by channel.
-                    histograms[entity.Key] = new Histogram(countBuckets,
-                                                           lowerBound.Value, upperBound.Value);
-
-                    channels.Add(entity.Key);
-                }
-
-                // Sets the position for the whole stream rather than per entity, starting at the
-                // beginning of the data.
-                tempReader.SetReaderPosition(recordingHeaderNumber, streamGuid);
-
-                while (channels.Count > 0)
-                {
-                    // Cancellation is checked once per round-robin pass, so up to one segment per
-                    // channel is read after the request; the file is closed before returning null.
-                    if (cancellationToken.IsCancellationRequested)
+                    // Make a new histogram for every entity
+                    foreach (var entity in channelToEntityMap)
                     {
-                        tempReader.FileClose();
-                        return null;
+                        // Histograms are keyed by channel ID, not entity ID, so the result is indexed
+                        // by channel.
+                        histograms[entity.Key] = new Histogram(countBuckets,
+                                                               lowerBound.Value, upperBound.Value);
+
+                        channels.Add(entity.Key);
                     }
 
-                    foreach (var ch in channels)
+                    // Sets the position for the whole stream rather than per entity, starting at the
+                    // beginning of the data.
+                    tempReader.SetReaderPosition(recordingHeaderNumber, streamGuid);
+
+                    while (channels.Count > 0)
                     {
-                        var entityId = channelToEntityMap[ch];
-                        var segment = tempReader.ReadNextSegment<T>(streamGuid, entityId, typeSize);
-                        if (segment != null)
+                        // Cancellation is checked once per round-robin pass, so up to one segment per
+                        // channel is read after the request; the file is closed before returning null.
+                        if (cancellationToken.IsCancellationRequested)
                         {
-                            histograms[ch].AddData(segment.TimeStamp);
-                        }
-                        // A channel drops out on end of data or on its last segment; the last
-                        // segment is still counted.
-                        if (segment == null || segment.Last)
-                        {
-                            needData.Add(ch);
+                            tempReader.FileClose();
+                            return null;
                         }
 
-                    }
+                        foreach (var ch in channels)
+                        {
+                            var entityId = channelToEntityMap[ch];
+                            var segment = tempReader.ReadNextSegment<T>(streamGuid, entityId, typeSize);
+                            if (segment != null)
+                            {
+                                histograms[ch].AddData(segment.TimeStamp);
+                            }
+                            // A channel drops out on end of data or on its last segment; the last
+                            // segment is still counted.
+                            if (segment == null || segment.Last)
+                            {
+                                needData.Add(ch);
+                            }
 
-                    if (0 < needData.Count)
-                    {
-                        channels.ExceptWith(needData);
-                        needData.Clear();
+                        }
+
+                        if (0 < needData.Count)
+                        {
+                            channels.ExceptWith(needData);
+                            needData.Clear();
+                        }
                     }
-                }
                 }
                 catch
                 {

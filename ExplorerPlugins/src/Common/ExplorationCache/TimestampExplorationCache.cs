@@ -150,67 +150,67 @@ namespace ExplorerPlugins.Common.ExplorationCache
                 Dictionary<int, Histogram> histograms = new();
                 try
                 {
-                if (!lowerBound.HasValue)
-                {
-                    // With no lower bound the range starts at -1 instead of 0.
-                    lowerBound = -1;
-                }
-
-                if (!upperBound.HasValue)
-                {
-                    upperBound = dataReader.RecordingHdr[recordingHeaderNumber].Duration;
-                }
-
-                // in this HashSet we track for which channels we have not yet read all timestamps
-                HashSet<int> channelsWithNextData = new();
-                // Completed channels are collected apart and removed after the loop, because
-                // removing from the set being enumerated would throw.
-                HashSet<int> completedChannels = new();
-                foreach (KeyValuePair<int, int> x in channelToTimestampEntityMap)
-                {
-                    histograms[x.Key] = new Histogram(countBuckets, lowerBound.Value, upperBound.Value);
-                    channelsWithNextData.Add(x.Key);
-                }
-                dataReader.SetReaderPosition(recordingHeaderNumber, streamGuid);
-
-                // Reads one segment per open channel per round, so channels advance interleaved
-                // through the stream.
-                while (channelsWithNextData.Count > 0)
-                {
-                    // Checked once per round, so cancelling takes effect only after the current
-                    // round finishes.
-                    if (cancellationToken.IsCancellationRequested)
+                    if (!lowerBound.HasValue)
                     {
-                        dataReader.FileClose();
-                        return null;
+                        // With no lower bound the range starts at -1 instead of 0.
+                        lowerBound = -1;
                     }
-                    foreach (int channelID in channelsWithNextData)
+
+                    if (!upperBound.HasValue)
                     {
-                        int tsStreamEntityID = channelToTimestampEntityMap[channelID];
-                        DataTimeStamp dataSegment = dataReader.ReadNextTimeStamp(streamGuid, tsStreamEntityID);
-                        if (dataSegment != null)
+                        upperBound = dataReader.RecordingHdr[recordingHeaderNumber].Duration;
+                    }
+
+                    // in this HashSet we track for which channels we have not yet read all timestamps
+                    HashSet<int> channelsWithNextData = new();
+                    // Completed channels are collected apart and removed after the loop, because
+                    // removing from the set being enumerated would throw.
+                    HashSet<int> completedChannels = new();
+                    foreach (KeyValuePair<int, int> x in channelToTimestampEntityMap)
+                    {
+                        histograms[x.Key] = new Histogram(countBuckets, lowerBound.Value, upperBound.Value);
+                        channelsWithNextData.Add(x.Key);
+                    }
+                    dataReader.SetReaderPosition(recordingHeaderNumber, streamGuid);
+
+                    // Reads one segment per open channel per round, so channels advance interleaved
+                    // through the stream.
+                    while (channelsWithNextData.Count > 0)
+                    {
+                        // Checked once per round, so cancelling takes effect only after the current
+                        // round finishes.
+                        if (cancellationToken.IsCancellationRequested)
                         {
-                            // ReSharper disable once LambdaShouldNotCaptureContext
-                            IEnumerable<long> timestamps = dataSegment.TimeStamps.Select(s => s.Timestamp);
-                            histograms[channelID].AddData(timestamps);
+                            dataReader.FileClose();
+                            return null;
+                        }
+                        foreach (int channelID in channelsWithNextData)
+                        {
+                            int tsStreamEntityID = channelToTimestampEntityMap[channelID];
+                            DataTimeStamp dataSegment = dataReader.ReadNextTimeStamp(streamGuid, tsStreamEntityID);
+                            if (dataSegment != null)
+                            {
+                                // ReSharper disable once LambdaShouldNotCaptureContext
+                                IEnumerable<long> timestamps = dataSegment.TimeStamps.Select(s => s.Timestamp);
+                                histograms[channelID].AddData(timestamps);
+                            }
+
+                            // A null segment or the last segment ends that channel; a channel whose
+                            // reads keep returning segments never marked Last keeps the loop going.
+                            if (dataSegment == null || dataSegment.Last)
+                            {
+                                completedChannels.Add(channelID);
+                            }
                         }
 
-                        // A null segment or the last segment ends that channel; a channel whose
-                        // reads keep returning segments never marked Last keeps the loop going.
-                        if (dataSegment == null || dataSegment.Last)
+                        if (0 < completedChannels.Count)
                         {
-                            completedChannels.Add(channelID);
+                            channelsWithNextData.ExceptWith(completedChannels);
+                            completedChannels.Clear();
                         }
                     }
 
-                    if (0 < completedChannels.Count)
-                    {
-                        channelsWithNextData.ExceptWith(completedChannels);
-                        completedChannels.Clear();
-                    }
-                }
-
-                dataReader.FileClose();
+                    dataReader.FileClose();
                 }
                 catch
                 {
