@@ -1206,17 +1206,25 @@ namespace ExplorerPlugins.ValreMex
             // else branch handles the display alone.
             if (sendToInstruments)
             {
-                var dataChunks = new Dictionary<int, DataChunk<int>>();
+                var dataChunks = new List<Dictionary<int, DataChunk<int>>> { new Dictionary<int, DataChunk<int>>() };
                 foreach (var channelData in rawDataExplorationCache.GetData(channelIDs, from, to))
                 {
-                    // Channels with no samples in the range are skipped. Only the first
-                    // timestamp's block of each channel is put into the chunk.
+                    // Channels with no samples in the range are skipped. The n-th gap-free block
+                    // of each channel, in time order, goes into the n-th packet.
                     if (channelData.Value.Count == 0)
                     {
                         continue;
                     }
 
-                    dataChunks[channelData.Key] = new DataChunk<int>(channelData.Key, from, false, channelData.Value.First().Value);
+                    int block = 0;
+                    foreach (var samples in channelData.Value.OrderBy(b => b.Key))
+                    {
+                        if (dataChunks.Count == block)
+                        {
+                            dataChunks.Add(new Dictionary<int, DataChunk<int>>());
+                        }
+                        dataChunks[block++][channelData.Key] = new DataChunk<int>(channelData.Key, samples.Key, false, samples.Value);
+                    }
 
                     if (updateDisplay)
                     {
@@ -1314,7 +1322,7 @@ namespace ExplorerPlugins.ValreMex
         /// <summary>
         /// Sends the explored raw data to the connected instruments.
         /// </summary>
-        private void SendExplorerDataPacket(Dictionary<int, DataChunk<int>> dataChunks, long from, long to)
+        private void SendExplorerDataPacket(List<Dictionary<int, DataChunk<int>>> dataChunks, long from, long to)
         {
             if (selectedSettings != null)
             {
@@ -1325,8 +1333,11 @@ namespace ExplorerPlugins.ValreMex
                 Ports.GetDataOutPort(streamType).SendEvtExplorerXAxisPosition(xAxisPositionEventArgs);
                 Ports.GetDataOutPort(streamType).SendEvtExplorerStarted(from);
 
-                var dataPacketEventArgs = new DataPacketEventArgs(selectedSettings.StreamID, new RawDataPacket<int>(from, to, dataChunks));
-                Ports.GetDataOutPort(streamType, specificType).SendEvtExplorerDatapacket(dataPacketEventArgs);
+                foreach (var packetChunks in dataChunks)
+                {
+                    var dataPacketEventArgs = new DataPacketEventArgs(selectedSettings.StreamID, new RawDataPacket<int>(from, to, packetChunks));
+                    Ports.GetDataOutPort(streamType, specificType).SendEvtExplorerDatapacket(dataPacketEventArgs);
+                }
                 Ports.GetDataOutPort(streamType, specificType).SendEvtExplorerFinished();
             }
         }
