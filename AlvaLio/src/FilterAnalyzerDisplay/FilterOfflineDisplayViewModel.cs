@@ -205,11 +205,11 @@ namespace AlvaLio.FilterAnalyzerDisplay
             if (FilterOfflineZoomDisplayViewModel.DisplayIdent != null)
             {
                 var xValuesTuple = GetIndexedData(FilterOfflineZoomDisplayViewModel.DisplayIdent, rawDataPacket,
-                    ElectrodeSampleRate, ElectrodeAdcStepFactor);
+                    ElectrodeSampleRate);
                 if (xValuesTuple != null)
                     FilterOfflineZoomDisplayViewModel.AddChannelData(xValuesTuple.Item1, xValuesTuple.Item2);
                 var xValuesFilterTuple = GetIndexedData(FilterOfflineZoomDisplayViewModel.DisplayIdent, filterDataPacket,
-                    FilteredElectrodeSampleRate, ElectrodeAdcStepFactor);
+                    FilteredElectrodeSampleRate);
                 if (xValuesFilterTuple != null)
                     FilterOfflineZoomDisplayViewModel.AddFilterData(xValuesFilterTuple.Item1, xValuesFilterTuple.Item2);
             }
@@ -220,9 +220,10 @@ namespace AlvaLio.FilterAnalyzerDisplay
         /// <summary>
         /// Returns null when the packet lacks the channel. X is in seconds: timestamp in
         /// microseconds plus index over sample rate, e.g. timestamp 2000000, rate 1000, index 5
-        /// gives 2.005. Y is ADC counts times the step factor.
+        /// gives 2.005. Y is calibrated as in the overview: ADC counts less the channel offset,
+        /// times its conversion factor.
         /// </summary>
-        private Tuple<IEnumerable<double>, IEnumerable<double>> GetIndexedData(DisplayIdent displayIdent, RawDataPacket<int> dataPacket, decimal sampleRate, decimal adcStepFactor)
+        private Tuple<IEnumerable<double>, IEnumerable<double>> GetIndexedData(DisplayIdent displayIdent, RawDataPacket<int> dataPacket, decimal sampleRate)
         {
             if (dataPacket.Data.Keys.Contains(displayIdent.HardwareID))
             {
@@ -232,7 +233,7 @@ namespace AlvaLio.FilterAnalyzerDisplay
                 for (var i = 0; i < dataChunk.Data.Length; i++)
                 {
                     x.Add(dataChunk.TimeStamp / 1000000.0 + i * 1.0 / (double)sampleRate);
-                    y.Add(dataChunk.Data[i] * (double)adcStepFactor);
+                    y.Add((dataChunk.Data[i] - GainValues.CalibrationData[displayIdent.HardwareID].Offset) * GainValues.CalibrationData[displayIdent.HardwareID].ConversionFactor);
                 }
 
                 return new Tuple<IEnumerable<double>, IEnumerable<double>>(x, y);
@@ -250,7 +251,7 @@ namespace AlvaLio.FilterAnalyzerDisplay
             if (FilterOfflineZoomDisplayViewModel.DisplayIdent != null)
             {
                 var xValuesFilterTuple = GetIndexedData(FilterOfflineZoomDisplayViewModel.DisplayIdent, filterDataPacket,
-                    FilteredElectrodeSampleRate, ElectrodeAdcStepFactor);
+                    FilteredElectrodeSampleRate);
                 if (xValuesFilterTuple != null)
                     FilterOfflineZoomDisplayViewModel.AddFilterData(xValuesFilterTuple.Item1, xValuesFilterTuple.Item2);
             }
