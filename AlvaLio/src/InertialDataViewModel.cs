@@ -330,9 +330,8 @@ namespace AlvaLio
 
     public void AddData(RawDataPacket<int> dataPacket)
     {
-      // Packets carrying none of the three channels are skipped; one that carries only some of
-      // them will throw on the missing key below.
-      if (!new[] {channelIDs.Item1, channelIDs.Item2, channelIDs.Item3}.Any(b => dataPacket.Data.ContainsKey(b)))
+      // Packets lacking any of the three channels are skipped.
+      if (!new[] {channelIDs.Item1, channelIDs.Item2, channelIDs.Item3}.All(b => dataPacket.Data.ContainsKey(b)))
         return;
       if (OfflineMode)
         return;

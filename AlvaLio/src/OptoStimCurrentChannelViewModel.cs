@@ -21,7 +21,7 @@ namespace AlvaLio
         private bool isW2100StimulatorAdded;
         private bool optoStimCurrentChannelsAvailable;
 
-        private readonly int fifoSize;
+        private int fifoSize;
         private decimal adcStepFactor;
         private double adcStepFactorDbl;
         private Tuple<int, int> channelIDs;
@@ -41,8 +41,7 @@ namespace AlvaLio
         public OptoStimCurrentChannelViewModel(Tuple<int, int> channelIDs, TimeResolutionInterval timeResolutionInterval, ResolutionIntervalBase valueResolution)
         {
             this.timeResolutionInterval = timeResolutionInterval;
-            // Initial capacity before any sample rate is known. The FifoSize setter updates only
-            // the series capacities, so this field keeps this value afterwards.
+            // Initial capacity before any sample rate is known.
             this.fifoSize = 10000;
             // Takes a copy of the pair so that SetChannels compares against this instance's own
             // IDs.
@@ -130,10 +129,10 @@ namespace AlvaLio
             get => fifoSize;
             set
             {
-                // Negative sizes are ignored. The comparison is against the constructor value, so
-                // a request equal to 10000 leaves the series capacities unchanged.
+                // Negative sizes are ignored.
                 if (value != fifoSize && value >= 0)
                 {
+                    fifoSize = value;
                     s1.FifoCapacity = value;
                     s2.FifoCapacity = value;
                     OnChanged(nameof(FifoSize));
