@@ -562,9 +562,9 @@ namespace Branelor.NeuroTools
                 }
                 else if (SlopeDetection == enSlopeDetectionType.SlopeStdDev)
                 {
-                    // In this mode the slope amplitude is an absolute raw level built from the
-                    // baseline, not a width in units of standard deviation.
-                    minSlopeRiseAmplitudeInRaw = (int)Math.Round(channelDataBaselineMean + ((double)MinSlopeStdDev) * channelDataBaselineStdDev);
+                    // The rise amplitude is a multiple of the baseline standard deviation; while no
+                    // baseline is estimated yet it stays out of reach.
+                    minSlopeRiseAmplitudeInRaw = (int)Math.Min(int.MaxValue, Math.Round(((double)MinSlopeStdDev) * channelDataBaselineStdDev));
                 }
             }
 

@@ -84,6 +84,36 @@ namespace Tests
         }
 
         [Fact]
+        public void SlopeDetectionInStandardDeviationModeIgnoresTheBaselineOffset()
+        {
+            // Noise of SD 10 around a raw offset of 500, with rises of 200 within two samples that
+            // fall back after four, all after the measuring window.
+            var data = Noise(new Random(3), 25, c => 10).Select(v => v + 500).ToArray();
+            int[] spikeSamples = { 8000, 12345, 20010 };
+            foreach (int s in spikeSamples)
+            {
+                for (int i = 1; i <= 4; i++)
+                {
+                    data[s + i] = 700;
+                }
+            }
+
+            var detector = NewDetector();
+            detector.DetectionType = SpikeDetectorAlgorithm.enDetectionType.Slope;
+            detector.SlopeDetection = SpikeDetectorAlgorithm.enSlopeDetectionType.SlopeStdDev;
+            detector.MinSlopeStdDev = 8;
+            detector.MinSlopeRiseTime = 2 * Tick;
+            detector.MaxSlopeRiseTime = 10 * Tick;
+            var timeStamps = new List<long>();
+            detector.EvtSpikeTimeStamps += (s, e) => timeStamps.AddRange(e.TimeStamps);
+
+            Feed(detector, data);
+
+            // A rise is found once the 10-sample window starts just before it.
+            Assert.Equal(spikeSamples.Select(s => (s + 9) * Tick), timeStamps);
+        }
+
+        [Fact]
         public void ThresholdEstimationKeepsTheQuietestOfSeveralWindows()
         {
             // Windows of chunks 0-4, 6-9 and 11-14 (the chunk that ends a window is not counted)
