@@ -134,8 +134,8 @@ namespace AlvaLio.PsthDisplay
             DisplayIdent = null;
             selected = false;
 
-            // Axis values are in seconds and the stored bounds are scaled by 1000, so 0..1000 here
-            // lines up with the default x range of 0..1000.
+            // Stored timestamps are in µs and axis values in ms; the overall histogram's bounds
+            // follow the x range set below.
             stimulusSpikeTsData = new PostStimulusSpikeTs(10, 0L, 1000L)
             {
                 Resolution = 1000
@@ -148,7 +148,7 @@ namespace AlvaLio.PsthDisplay
                 AcceptsUnsortedData = true,
             };
 
-            xAxisRange = new DoubleRange(0, 1000);
+            XAxisRange = new DoubleRange(0, 1000);
             yAxisRange = new DoubleRange(0, 20);
             InitializeRois();
         }
@@ -159,8 +159,8 @@ namespace AlvaLio.PsthDisplay
             set
             {
                 xAxisRange = value;
-                // Converts the axis range in seconds to the units of the stored timestamps. For
-                // example, an axis range of 0.05..0.2 s becomes bounds of 50..200.
+                // Converts the axis range in ms to the µs of the stored timestamps. For example,
+                // an axis range of 50..200 ms becomes bounds of 50000..200000.
                 stimulusSpikeTsData.SetLowerBound(xAxisRange.Min * 1000);
                 stimulusSpikeTsData.SetUpperBound(xAxisRange.Max * 1000);
                 OnChanged("XAxisRange");
