@@ -14,7 +14,7 @@ namespace AlvaLio.PsthDisplay
 {
     /// <summary>
     /// Holds, per stimulus event, the spike timestamps that followed it, and turns them into raster
-    /// points: x is the time after the event in seconds, y is the row index of that event.
+    /// points: x is the time after the event in ms, y is the row index of that event.
     /// </summary>
     public class MultiRowSpikeTsDisplayViewModel : ViewModelBase
     {
